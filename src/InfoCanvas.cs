@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class InfoCanvas : MonoBehaviour {
+	public Canvas infoCanvas;
+
+	// Use this for initialization
+	void Start () {
+		// The info canvas starts hidden.
+		infoCanvas.enabled = false;
+	}
+}

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Story;
 using Prime31.StateKitLite;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;

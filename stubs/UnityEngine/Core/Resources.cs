@@ -1,0 +1,50 @@
+// Stand-in for the engine's Resources and TextAsset: a data file under Resources/ in the output folder
+// (<path>.json or .txt), a prefab that the host registered under that path, or a blank placeholder asset.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly string content;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { content = text; }
+        public string text { get { return content; } }
+        public byte[] bytes { get { return Encoding.UTF8.GetBytes(content); } }
+        public override string ToString() { return content; }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
+
+        // Host: a prefab (kept inactive and out of the scenes) served under a path.
+        public static void RegisterPrefab(string path, GameObject prefab)
+        {
+            prefab.SetActive(false);
+            Object.DontDestroyOnLoad(prefab);
+            registered[path] = prefab;
+        }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (registered.TryGetValue(path, out Object prefab) && prefab != null && systemTypeInstance.IsInstanceOfType(prefab)) return prefab;
+            if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
+                foreach (string extension in new[] { ".json", ".txt" })
+                {
+                    string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + extension);
+                    if (File.Exists(file)) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
+                }
+            if (systemTypeInstance == typeof(Shader) || systemTypeInstance == typeof(Material) || systemTypeInstance == typeof(Sprite) || systemTypeInstance == typeof(Texture2D))
+                return (Object)Activator.CreateInstance(systemTypeInstance, true);
+            return null;
+        }
+    }
+}

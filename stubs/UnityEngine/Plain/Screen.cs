@@ -1,0 +1,83 @@
+// Stand-in for the engine's UnityEngine.Screen, Resolution, Cursor, SystemInfo and QualitySettings: a fixed
+// 1920x1080 display whose settings are kept; nothing is shown.
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+
+        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
+    }
+
+    public static class Screen
+    {
+        static int s_Width, s_Height;
+        static bool s_FullScreen;
+
+        static Screen() { Reset(); }
+
+        /// <summary>Back to the start: 1920x1080 full screen (called between tests).</summary>
+        internal static void Reset()
+        {
+            s_Width = 1920;
+            s_Height = 1080;
+            s_FullScreen = true;
+        }
+
+        public static int width => s_Width;
+        public static int height => s_Height;
+        public static float dpi => 96f;
+
+        public static bool fullScreen { get => s_FullScreen; set => s_FullScreen = value; }
+
+        public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
+
+        public static Resolution[] resolutions => new[]
+        {
+            new Resolution { width = 1024, height = 768, refreshRate = 60 },
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1366, height = 768, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 2560, height = 1440, refreshRate = 60 },
+        };
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            s_Width = width;
+            s_Height = height;
+            s_FullScreen = fullscreen;
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        {
+            SetResolution(width, height, fullscreen);
+        }
+    }
+
+    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+    }
+
+    public static class SystemInfo
+    {
+        public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Null;
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+}

@@ -51,7 +51,6 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in Engine.AllObjects())
                 if (go.transform.parent == null && !go.keptOnLoad) Object.DestroyImmediate(go);
             active = new Scene { name = sceneName, buildIndex = index };
-            Time.LevelLoaded();
             builders[index].build();
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }

@@ -23,15 +23,7 @@ namespace UnityEngine
 
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
-
         public static bool runInBackground { get; set; }
-
-        public static bool isPlaying { get { return true; } }
-
-        public static bool isEditor { get { return false; } }
-
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
         public static bool isQuitting { get; private set; }
 
@@ -44,12 +36,5 @@ namespace UnityEngine
         }
 
         internal static void Reset() { isQuitting = false; }
-    }
-
-    public enum RuntimePlatform
-    {
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        LinuxPlayer = 13
     }
 }

@@ -37,8 +37,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return attachedObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return attachedObject.GetComponentsInChildren<T>(includeInactive); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { attachedObject.GetComponentsInChildren(includeInactive, results); }
-        public T GetComponentInParent<T>() { return attachedObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return attachedObject.GetComponentsInParent<T>(includeInactive); }
 
         public void SendMessage(string methodName) { attachedObject.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { attachedObject.SendMessage(methodName, value); }
@@ -78,8 +76,6 @@ namespace UnityEngine
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<InvokeTimer> invokes = new List<InvokeTimer>();
-
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -139,8 +135,6 @@ namespace UnityEngine
         public bool IsInvoking() { return invokes.Count > 0; }
 
         public bool IsInvoking(string methodName) { return invokes.Any(i => i.methodName == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
 
         internal void RunInvokes()
         {

@@ -5,8 +5,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild { get { return false; } }
-
         static void Write(string level, object message)
         {
             Console.WriteLine(level + (message == null ? "Null" : message.ToString()));

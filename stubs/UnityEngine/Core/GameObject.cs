@@ -154,26 +154,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = transformComponent; t != null; t = t.parentTransform)
-            {
-                Component c = t.attachedObject.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (Transform t = transformComponent; t != null; t = t.parentTransform)
-                if (includeInactive || t.attachedObject.activeInHierarchy) found.AddRange(t.attachedObject.GetComponents<T>());
-            return found.ToArray();
-        }
-
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }

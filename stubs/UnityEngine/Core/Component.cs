@@ -136,6 +136,8 @@ namespace UnityEngine
 
         public bool IsInvoking(string methodName) { return invokes.Any(i => i.methodName == methodName); }
 
+        public static void print(object message) { Debug.Log(message); }
+
         internal void RunInvokes()
         {
             foreach (InvokeTimer timer in invokes.ToList())

@@ -1,5 +1,6 @@
 // Stand-in for the engine's player loop: keeps every live object, runs the messages (Awake, OnEnable, Start,
-// Update, LateUpdate, OnDisable, OnDestroy) found by name whatever their access, coroutines and Invoke timers,
+// Update, LateUpdate, OnDisable, OnDestroy) found by name whatever their access, coroutines, Invoke timers
+// (which fire on disabled components and inactive objects too),
 // destroys at the end of the frame, copies objects for Instantiate. The host and the tests drive it with Step().
 using System;
 using System.Collections;
@@ -30,7 +31,7 @@ namespace UnityEngine
             foreach (Component c in Running()) if (!c.started) { c.started = true; Call(c, "Start"); }
             Run("Update");
             foreach (MonoBehaviour mb in MonoBehaviours()) foreach (Coroutine co in mb.coroutines.ToList()) co.Step(CoroutinePhase.Frame);
-            foreach (MonoBehaviour mb in MonoBehaviours()) mb.RunInvokes();
+            foreach (MonoBehaviour mb in AllObjects().SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList()) mb.RunInvokes();
             Run("LateUpdate");
             foreach (MonoBehaviour mb in MonoBehaviours()) foreach (Coroutine co in mb.coroutines.ToList()) co.Step(CoroutinePhase.EndOfFrame);
             foreach (var entry in destroyQueue.Where(e => e.at <= Time.time).ToList())
@@ -255,17 +256,37 @@ namespace UnityEngine
 
         static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform) };
 
+        // The engine copies a component's serialized fields only: public ones (or marked SerializeField) of
+        // serializable types; the rest keep the values the new instance starts with. The stand-ins' own
+        // components keep all their state.
+        static bool IsSerialized(FieldInfo f)
+        {
+            if (f.IsNotSerialized) return false;
+            if (f.DeclaringType.Assembly == typeof(Engine).Assembly) return true;
+            return (f.IsPublic || f.IsDefined(typeof(SerializeField))) && IsSerializable(f.FieldType);
+        }
+
+        static bool IsSerializable(Type t)
+        {
+            if (t.IsArray) return IsSerializable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsSerializable(t.GetGenericArguments()[0]);
+            if (typeof(Delegate).IsAssignableFrom(t)) return false;
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.Assembly == typeof(Engine).Assembly
+                || t.Attributes.HasFlag(TypeAttributes.Serializable) && t.Assembly != typeof(object).Assembly;
+        }
+
         static void CopyFields(object from, object to, Dictionary<object, object> map)
         {
             for (Type t = from.GetType(); t != null && !engineBases.Contains(t); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    f.SetValue(to, CloneValue(f.GetValue(from), map));
+                    if (IsSerialized(f)) f.SetValue(to, CloneValue(f.GetValue(from), map));
         }
 
         static object CloneValue(object value, Dictionary<object, object> map)
         {
-            if (value == null || value is string || value is Delegate || value.GetType().IsValueType && value.GetType().IsPrimitive) return value;
+            if (value == null || value is string || value.GetType().IsPrimitive) return value;
             if (map.TryGetValue(value, out object mapped)) return mapped;
+            if (value is Delegate listener) return Rebind(listener, map);
             if (value is Object) return value;
             Type type = value.GetType();
             if (type.IsValueType) return value;
@@ -283,15 +304,37 @@ namespace UnityEngine
                 foreach (object item in (IList)value) copy.Add(CloneValue(item, map));
                 return copy;
             }
-            if (type.Assembly != typeof(object).Assembly && (type.IsSerializable || type.Assembly == typeof(Engine).Assembly))
+            if (IsSerializable(type) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
-                if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return value;
                 object copy = Activator.CreateInstance(type, true);
                 map[value] = copy;
                 CopyFields(value, copy, map);
                 return copy;
             }
             return value;
+        }
+
+        // A listener wired to the copied hierarchy (as the editor's persistent listeners are) calls the copy:
+        // its target, or the captured objects of a lambda, are mapped to their copies.
+        static Delegate Rebind(Delegate listener, Dictionary<object, object> map)
+        {
+            Delegate[] calls = listener.GetInvocationList();
+            if (calls.Length > 1) return Delegate.Combine(calls.Select(c => Rebind(c, map)).ToArray());
+            object target = listener.Target;
+            if (target == null) return listener;
+            if (!map.TryGetValue(target, out object copy))
+            {
+                if (!target.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute))) return listener;
+                FieldInfo[] fields = target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (!fields.Any(f => f.GetValue(target) is object v && map.ContainsKey(v))) return listener;
+                copy = Activator.CreateInstance(target.GetType(), true);
+                foreach (FieldInfo f in fields)
+                {
+                    object v = f.GetValue(target);
+                    f.SetValue(copy, v != null && map.TryGetValue(v, out object m) ? m : v);
+                }
+            }
+            return Delegate.CreateDelegate(listener.GetType(), copy, listener.Method);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the engine's Resources and TextAsset: a data file under Resources/ in the output folder
-// (<path>.json or .txt), a prefab that the host registered under that path, or a blank placeholder asset.
+// (<path>.json or .txt), a prefab that the host registered under that path, or a blank placeholder shader.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,8 +42,7 @@ namespace UnityEngine
                     string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + extension);
                     if (File.Exists(file)) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
                 }
-            if (systemTypeInstance == typeof(Shader) || systemTypeInstance == typeof(Material) || systemTypeInstance == typeof(Sprite) || systemTypeInstance == typeof(Texture2D))
-                return (Object)Activator.CreateInstance(systemTypeInstance, true);
+            if (systemTypeInstance == typeof(Shader)) return Shader.Find(path);
             return null;
         }
     }

@@ -53,7 +53,9 @@ namespace UnityEngine
 
         public Vector3 InverseTransformPoint(Vector3 point) { return Divide(Inverse(rotation) * (point - position), lossyScale); }
 
-        public void Translate(float x, float y, float z) { position += rotation * new Vector3(x, y, z); }
+        public void Translate(Vector3 translation) { position += rotation * translation; }
+
+        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
         public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
 

@@ -172,7 +172,7 @@ public class BriefingNotebook : MonoBehaviour
 		// Add in the entry
 		if (entry == null) return;
 		// Entries aimed at other targets are ignored.
-		if (entry.target != Notebook.Target.Briefing) return;
+		if (entry.target != Notebook.Tabs.APB) return;
 		
 		if (!first) PoolManager.Pools["Entries"].Spawn("NotebookSeparator", Instance.contents);
 		

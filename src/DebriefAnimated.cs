@@ -86,11 +86,11 @@ public class DebriefAnimated : MonoBehaviour {
     statTexts[StatsChange.StatChangeType.Gang] = Strings.GetCodeString("M_DEBRIEF_GANG") + " ";
     statTexts[StatsChange.StatChangeType.People] = GetPeopleStandingsText();
 
-    startStats[StatsChange.StatChangeType.Money]    = Globals.GameVariables["money_day_start"];
-    startStats[StatsChange.StatChangeType.Police]   = Globals.GameVariables["police_day_start"];
-    startStats[StatsChange.StatChangeType.Mafia]    = Globals.GameVariables["mafia_day_start"];
-    startStats[StatsChange.StatChangeType.Gang]     = Globals.GameVariables["gang_day_start"];
-    startStats[StatsChange.StatChangeType.People]   = Globals.GameVariables["people_day_start"];
+    startStats[StatsChange.StatChangeType.Money]    = Globals.GetSavedStats()["Money"];
+    startStats[StatsChange.StatChangeType.Police]   = Globals.GetSavedStats()["Police"];
+    startStats[StatsChange.StatChangeType.Mafia]    = Globals.GetSavedStats()["Mafia"];
+    startStats[StatsChange.StatChangeType.Gang]     = Globals.GetSavedStats()["Gang"];
+    startStats[StatsChange.StatChangeType.People]   = Globals.GetSavedStats()["People"];
 
     // Each initial change is today's current value minus the day-start value, e.g. money 120 at
     // start and 150 now gives +30 to animate before the comments.

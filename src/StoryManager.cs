@@ -962,7 +962,7 @@ public class StoryManager : MonoBehaviour
     {
       Story.Event current = activeEvents[i];
       StoryNPC npc = (StoryNPC)current.component;
-      if (npc.Finished != StoryNPC.FinishType.None)
+      if (npc.Finished != StoryNPC.Result.Running)
       {
         // The npc is reusable, so just store it without destroying...
         if (Story.NPCIsReusable(current))

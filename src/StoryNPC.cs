@@ -254,7 +254,7 @@ public class StoryNPC : InterfaceBase, ITalkable, IClickable, ISelectable
 
 		// Only story events with the story marker are listed as active NPCs and get an
 		// AttractionDispatcher; MarkDone undoes both under the same test.
-		if (AttachedEvent.type == Story.EventTypes.Story
+		if (AttachedEvent.type == Story.EventTypes.NPC
 			&& AttachedEvent.marker == "marker_story")
 		{
 			Game.Instance.storyManager.ActiveNPCs.Add (transform);
@@ -300,7 +300,7 @@ public class StoryNPC : InterfaceBase, ITalkable, IClickable, ISelectable
         // reusable.
         forcedFinish = Story.NPCIsReusable(AttachedEvent);
 
-		if (AttachedEvent.type == Story.EventTypes.Story 
+		if (AttachedEvent.type == Story.EventTypes.NPC 
 			&& AttachedEvent.marker == "marker_story")
 		{
 			Game.Instance.storyManager.ActiveNPCs.Remove (transform);

@@ -143,7 +143,7 @@ public class People : MonoBehaviour
 
 	}
 
-	public void Panic(Vector3 panicPos, float panicRadius)
+	public void Panic(Vector3 panicPos, float panicRadius = 500f)
 	{
 		foreach (Collider2D col in Physics2D.OverlapCircleAll(panicPos, panicRadius))
 		{

@@ -355,7 +355,7 @@ public class OptionsMenu : MonoBehaviour {
 
 	void UpdateConversationText(int index)
     {
-		if (GameSettings.Languages == null || GameSettings.ConversationSpeed.Count == 0)
+		if (GameSettings.ConversationSpeed == null || GameSettings.ConversationSpeed.Count == 0)
 		{
 			return;
 		}

@@ -1,0 +1,118 @@
+// The engine's part that a player meets: starts the game, runs its frames and reads the player's
+// commands, one a line (see README.md, "Start"). Tests drive it the same way.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class GameHost
+{
+    // Builds the start scene; the game's frames start with the first command.
+    public void Start()
+    {
+        Scenes.Register();
+        StartScene.Build();
+    }
+
+    // Runs one command and at least one frame after it; false when the program should end.
+    public bool Execute(string command)
+    {
+        string[] words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#")) return !Application.isQuitting;
+        string arg = string.Join(" ", words.Skip(1));
+        float seconds = Engine.FrameTime;
+        try
+        {
+            switch (words[0].ToLowerInvariant())
+            {
+                case "quit": return false;
+                case "wait": seconds = Number(words[1]); break;
+                case "click": Click(arg); break;
+                case "key": Input.PressKey(Enum.Parse<KeyCode>(arg, true)); break;
+                case "mouse": Input.mousePosition = new Vector3(Number(words[1]), Number(words[2]), 0f); break;
+                case "tap":
+                    Input.mousePosition = new Vector3(Number(words[1]), Number(words[2]), 0f);
+                    Input.PressMouseButton(0);
+                    break;
+                case "slide": Slide(words[1], Number(words[2])); break;
+                case "screen": Console.Write(ScreenText()); break;
+                default: Console.WriteLine("Unknown command: " + command); return true;
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
+        {
+            Console.WriteLine("Bad command: " + command);
+            return true;
+        }
+        for (float t = 0f; t < seconds - 1e-4f || t == 0f; t += Engine.FrameTime)
+        {
+            Engine.Step();
+            if (Application.isQuitting) return false;
+        }
+        return true;
+    }
+
+    static float Number(string word) { return float.Parse(word, CultureInfo.InvariantCulture); }
+
+    // A button or toggle is pressed as a click on it (it checks that it is active and interactable);
+    // any other object of that name is clicked with the mouse at its collider.
+    static void Click(string name)
+    {
+        var controls = UnityEngine.Object.FindObjectsOfType<Selectable>().Where(s => s.name == name && (s is Button || s is Toggle)).ToList();
+        var control = controls.FirstOrDefault(CanPress) ?? controls.FirstOrDefault();
+        if (control != null && !CanPress(control)) Console.WriteLine(name + " can't be pressed");
+        if (control is Button button) button.OnPointerClick(null);
+        else if (control is Toggle toggle) toggle.OnPointerClick(null);
+        else
+        {
+            var collider = UnityEngine.Object.FindObjectsOfType<Collider2D>().FirstOrDefault(c => c.name == name && c.enabled);
+            if (collider == null) { Console.WriteLine("Nothing to click named " + name); return; }
+            Input.mousePosition = Camera.main.WorldToScreenPoint(collider.bounds.center);
+            Input.PressMouseButton(0);
+        }
+    }
+
+    // Drags a slider to a value.
+    static void Slide(string name, float value)
+    {
+        var slider = UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.name == name && CanPress(s));
+        if (slider == null) Console.WriteLine("No slider to move named " + name);
+        else slider.value = value;
+    }
+
+    static bool CanPress(Selectable s) { return s.IsActive() && s.IsInteractable(); }
+
+    // A control's label is shown with the control.
+    static bool InControl(Component c)
+    {
+        for (var t = c.transform; t != null; t = t.parent)
+            if (t.GetComponent<Selectable>() != null) return true;
+        return false;
+    }
+
+    // What the player sees: the scene, the texts, and the controls with whether they can be used.
+    public string ScreenText()
+    {
+        var screen = new StringBuilder();
+        screen.AppendLine("scene " + (SceneManager.GetActiveScene().name ?? "start"));
+        foreach (var text in UnityEngine.Object.FindObjectsOfType<Graphic>())
+        {
+            string shown = text is TMP_Text tmp ? tmp.text : text is Text legacy ? legacy.text : null;
+            if (string.IsNullOrEmpty(shown) || !text.isActiveAndEnabled || InControl(text)) continue;
+            screen.AppendLine("  \"" + string.Join(" / ", shown.Split('\n', StringSplitOptions.RemoveEmptyEntries)) + "\"");
+        }
+        foreach (var control in UnityEngine.Object.FindObjectsOfType<Selectable>())
+        {
+            string label = control.GetComponentInChildren<TMP_Text>()?.text;
+            string state = control is Toggle toggle ? (toggle.isOn ? " on" : " off")
+                : control is Slider slider ? " " + slider.value.ToString(CultureInfo.InvariantCulture) : "";
+            screen.AppendLine("  [" + control.name + "]" + (string.IsNullOrEmpty(label) ? "" : " \"" + label + "\"")
+                + state + (CanPress(control) ? "" : " (can't be pressed)"));
+        }
+        return screen.ToString();
+    }
+}

@@ -73,6 +73,8 @@ public class StartTests : IDisposable
         Assert.Contains("\"Polski\"", screen);
         Assert.Contains("\"1.50x\"", screen);
         Assert.Contains("[Volume] 40", screen);
+        Assert.Contains("\"1600 x 900\"", screen);
+        Assert.Contains("[Windowed] on", screen);
     }
 
     [Fact]

@@ -18,7 +18,7 @@ namespace UnityEngine
                 Directory.CreateDirectory(dataFolder);
                 return dataFolder;
             }
-            set { dataFolder = value; PlayerPrefs.Unload(); }
+            set { dataFolder = value; PlayerPrefs.Unload(); Screen.Reset(); }
         }
 
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }

@@ -1,5 +1,5 @@
-// Stand-in for the engine's UnityEngine.Screen, Resolution, Cursor, SystemInfo and QualitySettings: a fixed
-// 1920x1080 display whose settings are kept; nothing is shown.
+// Stand-in for the engine's UnityEngine.Screen, Resolution, Cursor, SystemInfo and QualitySettings: a
+// 1920x1080 display whose mode is kept in PlayerPrefs across runs, as the engine keeps it; nothing is shown.
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -16,25 +16,25 @@ namespace UnityEngine
     public static class Screen
     {
         static int s_Width, s_Height;
-        static bool s_FullScreen;
+        static bool s_FullScreen, s_Loaded;
 
-        static Screen() { Reset(); }
+        /// <summary>The mode is read again from PlayerPrefs (called between tests).</summary>
+        internal static void Reset() { s_Loaded = false; }
 
-        /// <summary>Back to the start: 1920x1080 full screen (called between tests).</summary>
-        internal static void Reset()
+        static void Load()
         {
-            s_Width = 1920;
-            s_Height = 1080;
-            s_FullScreen = true;
+            if (s_Loaded) return;
+            s_Loaded = true;
+            s_Width = PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+            s_Height = PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
+            s_FullScreen = PlayerPrefs.GetInt("Screenmanager Fullscreen mode", 1) == 1;
         }
 
-        public static int width => s_Width;
-        public static int height => s_Height;
+        public static int width { get { Load(); return s_Width; } }
+        public static int height { get { Load(); return s_Height; } }
         public static float dpi => 96f;
 
-        public static bool fullScreen { get => s_FullScreen; set => s_FullScreen = value; }
-
-        public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
+        public static bool fullScreen { get { Load(); return s_FullScreen; } set { SetResolution(width, height, value); } }
 
         public static Resolution[] resolutions => new[]
         {
@@ -48,9 +48,13 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
+            s_Loaded = true;
             s_Width = width;
             s_Height = height;
             s_FullScreen = fullscreen;
+            PlayerPrefs.SetInt("Screenmanager Resolution Width", width);
+            PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
+            PlayerPrefs.SetInt("Screenmanager Fullscreen mode", fullscreen ? 1 : 0);
         }
 
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)

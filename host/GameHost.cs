@@ -1,6 +1,7 @@
 // The engine's part that a player meets: starts the game, runs its frames and reads the player's
 // commands, one a line (see README.md, "Start"). Tests drive it the same way.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -94,20 +95,34 @@ public class GameHost
         return false;
     }
 
+    // The texts shown, each on one line; short texts side by side under one parent (the clock's
+    // digits) read as one.
+    static List<string> Texts(IEnumerable<Graphic> graphics)
+    {
+        var texts = new List<string>();
+        Transform lastParent = null;
+        foreach (var text in graphics)
+        {
+            string shown = text is TMP_Text tmp ? tmp.text : text is Text legacy ? legacy.text : null;
+            if (string.IsNullOrEmpty(shown) || !text.isActiveAndEnabled) continue;
+            shown = string.Join(" / ", shown.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+            if (texts.Count > 0 && text.transform.parent == lastParent && shown.Length <= 2 && texts[^1].Length < 8) texts[^1] += shown;
+            else texts.Add(shown);
+            lastParent = text.transform.parent;
+        }
+        return texts;
+    }
+
     // What the player sees: the scene, the texts, and the controls with whether they can be used.
     public string ScreenText()
     {
         var screen = new StringBuilder();
         screen.AppendLine("scene " + (SceneManager.GetActiveScene().name ?? "start"));
-        foreach (var text in UnityEngine.Object.FindObjectsOfType<Graphic>())
-        {
-            string shown = text is TMP_Text tmp ? tmp.text : text is Text legacy ? legacy.text : null;
-            if (string.IsNullOrEmpty(shown) || !text.isActiveAndEnabled || InControl(text)) continue;
-            screen.AppendLine("  \"" + string.Join(" / ", shown.Split('\n', StringSplitOptions.RemoveEmptyEntries)) + "\"");
-        }
+        foreach (string shown in Texts(UnityEngine.Object.FindObjectsOfType<Graphic>().Where(g => !InControl(g))))
+            screen.AppendLine("  \"" + shown + "\"");
         foreach (var control in UnityEngine.Object.FindObjectsOfType<Selectable>())
         {
-            string label = control.GetComponentInChildren<TMP_Text>()?.text;
+            string label = string.Join(" ", Texts(control.GetComponentsInChildren<Graphic>()));
             string state = control is Toggle toggle ? (toggle.isOn ? " on" : " off")
                 : control is Slider slider ? " " + slider.value.ToString(CultureInfo.InvariantCulture) : "";
             screen.AppendLine("  [" + control.name + "]" + (string.IsNullOrEmpty(label) ? "" : " \"" + label + "\"")

@@ -12,7 +12,12 @@ static class Scenes
         SceneManager.RegisterScene("splash", BuildSplash);
         SceneManager.RegisterScene("menu", BuildMenu);
         SceneManager.RegisterScene("credits", BuildCredits);
+        GameScene.Register();
         // The day's scenes come here: intro, precinct, game, debrief and gameover.
+        SceneManager.RegisterScene("intro", DayScenes.BuildIntro);
+        SceneManager.RegisterScene("precinct", DayScenes.BuildPrecinct);
+        SceneManager.RegisterScene("debrief", DayScenes.BuildDebrief);
+        SceneManager.RegisterScene("gameover", DayScenes.BuildGameOver);
     }
 
     static void BuildSplash()

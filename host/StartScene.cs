@@ -78,6 +78,7 @@ static class StartScene
         marker.SetActive(false);
 
         // The game's scenes register their pools and prefabs here (with their builders).
+        Pools.Build();
     }
 
     // The in-game menu with its windows: top menu, options, rewind time and the confirmation.
@@ -250,7 +251,7 @@ static class StartScene
         root.AddComponent<BehaviorTree>();
         root.AddComponent<splineMove>();
         var avatar = player.avatar = Make.Child("avatar", root.transform, true, false);
-        avatar.AddComponent<SpriteRenderer>();
+        avatar.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(32, 64), new Rect(0, 0, 32, 64), new Vector2(0.5f, 0f), 1f);
         avatar.AddComponent<Animator>();
         avatar.AddComponent<Actor>();
         avatar.AddComponent<ParkedSort>();

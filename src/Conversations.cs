@@ -278,7 +278,13 @@ public class Conversations : MonoBehaviour
         string text = Text(line);
         bubble.AddText(text);
 
-        if (line.options.Count == 2) {
+        // The time left and the two options are shown for a choice only.
+        bool choosing = line.options.Count == 2;
+        bubble.slider?.gameObject.SetActive(choosing);
+        bubble.option1Text?.transform.parent.gameObject.SetActive(choosing);
+        bubble.option2Text?.transform.parent.gameObject.SetActive(choosing);
+
+        if (choosing) {
             bubble.AddOptions(Text(line.options[0]), Text(line.options[1]));
             bubble.Show(target, placement);
             float timeLeft = Game.DECISION_TIMEOUT;

@@ -66,7 +66,7 @@ public class GameTimer : MonoBehaviour {
       // While the button is held, the clock shows the time left until 18:00: at 14:20 that is 3
       // hours and 40 minutes.
       hours = 18 - hours;
-      mins = 60 - mins;
+      mins = (60 - mins) % 60;
       if (mins != 0) hours -= 1;
       
       time = hours * 100 + mins;

@@ -812,7 +812,7 @@ public static class Globals
         Debug.Log("[Globals] Loading specific save game from: " + path);
 
         // Make sure we have saves to load
-        if (!Directory.Exists(savesFolder) || !AnySaveGameExist())
+        if (!Directory.Exists(savesFolder) || !AnySaveGameExist() || path == null)
         {
             return null;
         }
@@ -879,9 +879,10 @@ public static class Globals
     /// <returns>The last save game path.</returns>
     public static string GetSpecificSaveGame(int value)
     {
-        if (SaveGameList.Length == 0 && !string.IsNullOrEmpty(SaveGameList[value]))
+        if (value < 0 || value >= SaveGameList.Length)
         {
             Debug.LogError("[Globals] No such save game file");
+            return null;
         }
         ClearSavedGamesUntillDay(value);
         return SaveGameList[value];
@@ -922,8 +923,8 @@ public static class Globals
     {
         // Ensure we have most up to date info
         UpdateSaveGameList();
-        // This deletes the highest-sorted file, which is the latest day.
-        File.Delete(SaveGameList[SaveGameList.Length-1]);
+        // This deletes the highest-sorted file, which is the latest day, if there is one.
+        if (AnySaveGameExist()) File.Delete(SaveGameList[SaveGameList.Length-1]);
     }
 
     /// <summary>
@@ -2520,8 +2521,8 @@ end
         public static int badLights;
         public static void Dump()
         {
-            // The bad counts are shown as integer percentages of spawned cars.
-            Debug.LogFormat("[Car Stats] Spawned: {0} {1}% bad tires {2}% bad lights", spawned, badTires * 100 / spawned, badLights * 100 / spawned);
+            // The bad counts are shown as integer percentages of spawned cars (0% when none spawned).
+            Debug.LogFormat("[Car Stats] Spawned: {0} {1}% bad tires {2}% bad lights", spawned, badTires * 100 / Math.Max(1, spawned), badLights * 100 / Math.Max(1, spawned));
         }
 
         public static void Reset()

@@ -43,8 +43,12 @@ public class Precinct : StateKitLite<Precinct.States>
     private int lineIndex;
     private PrecinctActor speaker;
 
+    /// <summary>
+    /// The menu and the intro leave the screen black: the precinct fades in.
+    /// </summary>
     void Start()
     {
+        Game.Instance.screenFader.FadeIn();
         initialState = States.Wait;
     }
 

@@ -335,7 +335,7 @@ public class SpawnPointsPool : MonoBehaviour
 
     /// <summary>
     /// Picks a key with probability proportional to its SpawnsDB weight, e.g. weights 3,2 give
-    /// slots 0-2 and 3-6 with rand drawn from 0..4.
+    /// slots 0-2 and 3-4 with rand drawn from 0..4.
     /// </summary>
     public static Transform GetRandomSpawn()
     {
@@ -344,8 +344,6 @@ public class SpawnPointsPool : MonoBehaviour
 
         for (int i = 0; i < randomWieghts.Length; ++i)
         {
-            // Ranges after the first one are one slot wider than their weight, so later rows get
-            // more than their share and some draws can fall past a row into the next one.
             if (rand >= randomWieghts[i].StartVal && rand <= randomWieghts[i].EndVal)
             {
                 spawnKey = randomWieghts[i].Name;
@@ -449,7 +447,7 @@ public class SpawnPointsPool : MonoBehaviour
                 {
                     int last = curr - 1;
                     randomWieghts[curr] = new RandomSpawnWeight(name, randomWieghts[last].EndVal + 1,
-                        randomWieghts[last].EndVal + 1 + rand);
+                        randomWieghts[last].EndVal + rand);
                 }
 
                 curr++;

@@ -49,7 +49,7 @@ namespace UnityEngine
             for (int i = 0, n = Mathf.CeilToInt(seconds / FrameTime); i < n; i++) Step();
         }
 
-        // Forgets every object and resets time, input and scene state (tests start from nothing).
+        // Forgets every object and resets time, the random draws, input and scene state (tests start from nothing).
         public static void Reset()
         {
             foreach (GameObject go in objects)
@@ -60,6 +60,7 @@ namespace UnityEngine
             objects.Clear();
             destroyQueue.Clear();
             Time.Reset();
+            Random.InitState(0);
             Input.EndFrame();
             SceneManager.Reset();
             Application.Reset();
@@ -241,6 +242,7 @@ namespace UnityEngine
                 if (c is Transform || c.isDestroyed) continue;
                 var clone = (Component)Activator.CreateInstance(c.GetType(), true);
                 clone.attachedObject = copy;
+                if (c is Behaviour b) ((Behaviour)clone).isEnabled = b.enabled;
                 copy.components.Add(clone);
                 map[c] = clone;
             }
@@ -250,7 +252,7 @@ namespace UnityEngine
                 childCopy.transform.parentTransform = copy.transform;
                 copy.transform.children.Add(childCopy.transform);
             }
-            if (source.activeSelf) copy.SetActiveQuietly();
+            if (source.activeSelf || source.isAsset) copy.SetActiveQuietly();
             return copy;
         }
 

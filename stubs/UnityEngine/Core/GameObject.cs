@@ -12,6 +12,7 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal Transform transformComponent;
         internal bool keptOnLoad;
+        internal bool isAsset;
         bool selfActive = true;
 
         public string tag = "Untagged";

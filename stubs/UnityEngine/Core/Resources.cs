@@ -21,10 +21,11 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 
-        // Host: a prefab (kept inactive and out of the scenes) served under a path.
+        // Host: a prefab served under a path. It is kept inactive and out of the scenes; its copies are active.
         public static void RegisterPrefab(string path, GameObject prefab)
         {
             prefab.SetActive(false);
+            prefab.isAsset = true;
             Object.DontDestroyOnLoad(prefab);
             registered[path] = prefab;
         }

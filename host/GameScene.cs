@@ -1,0 +1,375 @@
+// The game scene: the street of a day. Its managers (level, story, people, crowd, traffic, parking,
+// interiors, props, garbage, puddles, mini-games, intercom, off-screen markers), the walk area, the
+// spawn points and parking slots, the pools only the street spawns from (People, Markers,
+// StoryItems, StoryFX, Timers, Traffic) and the prefabs the code loads by path. Art is blank.
+//
+// The street runs from x -960 to 960: the pavement (the walk area) from y -45 to 75 with the shop
+// doors at its top, the parking slots at y -70, the traffic lane at y -100 and the middle of the
+// street, where the police car and the dump truck stop, at y -130.
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using PathologicalGames;
+using SWS;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+static class GameScene
+{
+    const float SlotY = -70f, LaneY = -100f, MiddleY = -130f, DoorY = 70f;
+
+    // The people's models (the MODELs of ActorsDB) and the cars' (of the parking data).
+    static readonly string[] PersonModels = { "m_generic", "f_generic", "m_police", "m_worker", "m_punk", "m_suit" };
+    static readonly string[] CarModels = { "sedan", "van" };
+
+    // The shop doors (RandomSpawn points, as SpawnsDB and InteriorsDB name them).
+    static readonly (string name, float x)[] Doors = { ("diner", -300f), ("pizza", 250f), ("laundry", 600f) };
+
+    public static void Register()
+    {
+        SceneManager.RegisterScene("game", Build);
+        RegisterPrefabs();
+    }
+
+    // Prefabs the code instantiates from Resources by path.
+    static void RegisterPrefabs()
+    {
+        var sight = Make.Root("CrossSight");
+        var crossSight = sight.AddComponent<CrossSight>();
+        sight.AddComponent<SpriteRenderer>();
+        crossSight.pointer = Make.Child("Pointer", sight.transform, true, false).transform;
+        crossSight.pointer.gameObject.AddComponent<SpriteRenderer>();
+        Resources.RegisterPrefab("CrossSight", sight);
+
+        var cuffs = Make.Root("HandcuffsIcon");
+        var icon = cuffs.AddComponent<HandcuffsIcon>();
+        icon.red = Make.Child("Red", cuffs.transform, false, false);
+        icon.red.AddComponent<SpriteRenderer>();
+        icon.green = Make.Child("Green", cuffs.transform, false, false);
+        icon.green.AddComponent<SpriteRenderer>();
+        Resources.RegisterPrefab("Gameplay/HandcuffsIcon", cuffs);
+
+        Resources.RegisterPrefab("Gameplay/WantedIconGreen", Make.Root("WantedIconGreen", typeof(SpriteRenderer)));
+        Resources.RegisterPrefab("Gameplay/WantedIconRed", Make.Root("WantedIconRed", typeof(SpriteRenderer)));
+    }
+
+    static void Build()
+    {
+        BuildPools();
+
+        // Prefabs that the managers copy with Instantiate sit, active, under this inactive holder,
+        // so that they never wake and their copies do.
+        var prefabs = Make.Root("Prefabs");
+
+        var walkmesh = Make.Root("Walkmesh");
+        var area = walkmesh.AddComponent<PolyNav2D>();
+        area.center = new Vector2(0f, 15f);
+        area.size = new Vector2(1920f, 120f);
+
+        var start = Make.Root("StartPoint");
+        start.tag = "StartPoint";
+
+        var spawns = BuildSpawnPoints();
+        var people = Make.Root("People", typeof(People));
+
+        var traffic = BuildTraffic();
+        var trafficManager = traffic.GetComponent<TrafficManager>();
+
+        var crowd = Make.Root("Crowd");
+        var generator = crowd.AddComponent<CrowdGenerator>();
+        generator.walkmesh = area;
+        generator.left = spawns.transform.Find("left_3");
+        generator.right = spawns.transform.Find("right_3");
+        generator.maxPeople = 12;
+
+        // The radio's voice: a story NPC without a body, switched on by each radio event, and not
+        // to be clicked.
+        var radio = Make.Root("RadioNPC");
+        var radioNPC = radio.AddComponent<StoryNPC>();
+        radioNPC.enabled = false;
+        radio.GetComponent<BoxCollider2D>().enabled = false;
+
+        var story = Make.Root("Story");
+        story.AddComponent<Story>();
+        var storyManager = story.AddComponent<StoryManager>();
+        storyManager.people = people.GetComponent<People>();
+        storyManager.spawnPool = spawns.GetComponent<SpawnPointsPool>();
+        storyManager.radioNPC = radioNPC;
+
+        var level = Make.Root("Level", typeof(GameLevelController));
+        var interiors = BuildInteriors();
+        var props = Make.Root("Props", typeof(PropMaster));
+        var garbage = BuildGarbage(trafficManager.dumpTruck, prefabs.transform);
+
+        var puddles = Make.Root("Puddles");
+        var puddle = Make.Child<Puddle>("Puddle", prefabs.transform);
+        puddle.sRenderer = puddle.gameObject.AddComponent<SpriteRenderer>();
+        puddles.AddComponent<PuddleManager>().prefab = puddle;
+
+        var miniGames = Make.Root("MiniGames", typeof(Canvas));
+        var manager = miniGames.AddComponent<MiniGamesManager>();
+        manager.container = miniGames.transform;
+        manager.miniGames = new MiniGame[] { BuildTrunk(prefabs.transform) };
+
+        var intercom = Make.Root("Intercom", typeof(Intercom));
+        var markers = Make.Root("OffscreenMarkers", typeof(OffscreenMarkers));
+        // The stats' changes float up over the player.
+        var emitter = Make.Root("TextEmitter", typeof(TextEmitter));
+
+        // Spawn points and traffic before those who look them up in Awake (interiors, story).
+        Make.Activate(false, walkmesh, start, spawns, people, traffic, crowd, radio, story, level,
+            interiors, props, garbage, puddles, miniGames, intercom, markers, emitter);
+    }
+
+    #region Pools
+
+    static void BuildPools()
+    {
+        var people = PoolManager.Pools.Create("People");
+        foreach (string model in PersonModels) people.AddPrefab(Person(model));
+
+        var markers = PoolManager.Pools.Create("Markers");
+        markers.AddPrefab(Marker("marker_npc", false));
+        markers.AddPrefab(Marker("marker_story", true));
+        markers.AddPrefab(Make.Root("offscreen_left", typeof(SpriteRenderer)));
+        markers.AddPrefab(Make.Root("offscreen_right", typeof(SpriteRenderer)));
+
+        PoolManager.Pools.Create("StoryItems");
+        PoolManager.Pools.Create("StoryFX");
+
+        var timers = PoolManager.Pools.Create("Timers");
+        var timer = new GameObject("StoryTimer", typeof(RectTransform));
+        Make.Text("Text", timer.transform);
+        timers.AddPrefab(timer);
+
+        var cars = PoolManager.Pools.Create(TrafficManager.POOL);
+        foreach (string model in CarModels) cars.AddPrefab(TrafficCarPrefab(model));
+    }
+
+    // A person of the street: a passer-by, a spectator, a driver, a policeman, a tow truck driver
+    // or a thief (these add their own component), with the feet that panic looks for.
+    static GameObject Person(string model)
+    {
+        var person = Make.Root(model, typeof(SpriteRenderer), typeof(Animator), typeof(MoveVector), typeof(AutoAnimate),
+            typeof(PolyNavAgent), typeof(Actor), typeof(PassingNPC), typeof(SpectatorNPC), typeof(BoxCollider2D),
+            typeof(BehaviorTree), typeof(Autosort));
+        person.layer = LayerMask.NameToLayer("People");
+        person.GetComponent<BoxCollider2D>().size = new Vector2(12f, 30f);
+        var feet = Make.Child("Feet", person.transform, true, false);
+        feet.AddComponent<BoxCollider2D>().size = new Vector2(12f, 4f);
+        return person;
+    }
+
+    static GameObject Marker(string name, bool story)
+    {
+        var marker = Make.Root(name, typeof(SpriteRenderer));
+        marker.AddComponent<NPCMarker>().storyMarker = story;
+        return marker;
+    }
+
+    #endregion
+
+    #region Spawn points
+
+    // Points tagged Spawn (the street's edges left_1..5 and right_1..5) and the shop doors tagged
+    // RandomSpawn under RandomSpawns, where the interiors find theirs.
+    static GameObject BuildSpawnPoints()
+    {
+        var root = Make.Root("SpawnPoints");
+        root.AddComponent<SpawnPointsPool>().SpectatorsForbiddenSpawns = new List<GameObject>();
+        for (int i = 1; i <= 5; i++)
+        {
+            Point("left_" + i, root.transform, new Vector2(-950f, -40f + i * 20f), "Spawn");
+            Point("right_" + i, root.transform, new Vector2(950f, -40f + i * 20f), "Spawn");
+        }
+        var doors = Make.Child("RandomSpawns", root.transform, true, false);
+        foreach (var door in Doors) Point(door.name, doors.transform, new Vector2(door.x, DoorY), "RandomSpawn");
+        return root;
+    }
+
+    static GameObject Point(string name, Transform parent, Vector2 position, string tag = "Untagged")
+    {
+        var point = Make.Child(name, parent, true, false);
+        point.tag = tag;
+        point.transform.position = position;
+        return point;
+    }
+
+    #endregion
+
+    #region Traffic
+
+    // The traffic manager with the parking slots and the vehicles that come for the player: the tow
+    // truck, the police car and the dump truck (inactive until called) and the partner's squad car.
+    static GameObject BuildTraffic()
+    {
+        var root = Make.Root("Traffic");
+        var traffic = root.AddComponent<TrafficManager>();
+        root.AddComponent<CarManager>();
+        root.AddComponent<ParkingSlotManager>();
+
+        traffic.laneStart = Point("LaneStart", root.transform, new Vector2(-1100f, LaneY)).transform;
+        traffic.laneEnd = Point("LaneEnd", root.transform, new Vector2(1100f, LaneY)).transform;
+        foreach (float x in new[] { -400f, 0f, 400f })
+            traffic.middleSlots.Add(Point("MiddleSlot", root.transform, new Vector2(x, MiddleY)));
+        traffic.carModels.AddRange(CarModels);
+
+        string[] streets = { "12 Main St", "14 Main St", "20 Main St", "26 Main St", "30 Main St", "34 Main St" };
+        for (int i = 0; i < 6; i++)
+        {
+            var go = Point("Slot" + (i + 1), root.transform, new Vector2(-650f + i * 260f, SlotY), "ParkingSlot");
+            go.AddComponent<BoxCollider2D>().size = new Vector2(80f, 30f);
+            var slot = go.AddComponent<ParkingSlot>();
+            slot.number = i + 1;
+            slot.address = streets[i];
+            slot.hasParkingMeter = i < 4;
+            if (slot.hasParkingMeter)
+            {
+                var meter = Make.Child("Meter", go.transform, true, false);
+                meter.transform.localPosition = new Vector3(45f, 30f, 0f);
+                meter.AddComponent<Animator>();
+                meter.AddComponent<ParkingMeter>().slot = slot;
+            }
+            traffic.slots.Add(slot);
+        }
+
+        var tow = Vehicle("TowTruck", root.transform, false);
+        var towCar = traffic.towCar = tow.AddComponent<TowCar>();
+        towCar.enterPoint = traffic.laneStart;
+        towCar.leavePoint = traffic.laneEnd;
+        towCar.stopOffset = new Vector3(60f, LaneY - SlotY, 0f);
+        // The driver gets out beside the truck and walks to the car behind it.
+        tow.GetComponent<Car>().towPath = Path("Tow", tow.transform, new Vector2(-20f, 0f), new Vector2(-60f, 30f));
+
+        var police = Vehicle("PoliceCar", root.transform, false);
+        var policeCar = traffic.policeCar = police.AddComponent<PoliceCar>();
+        policeCar.enterPoint = traffic.laneStart;
+        policeCar.leavePoint = traffic.laneEnd;
+        // The policeman walks from the car to the pavement; the arrestee and he walk back.
+        var car = police.GetComponent<Car>();
+        car.arrestApproachPath = Path("ArrestApproach", police.transform, new Vector2(0f, 10f), new Vector2(0f, 90f));
+        car.arrestPrisonerPath = Path("ArrestPrisoner", police.transform, new Vector2(15f, 90f), new Vector2(15f, 10f));
+        car.arrestReturnPath = Path("ArrestReturn", police.transform, new Vector2(0f, 90f), new Vector2(0f, 10f));
+
+        var dump = Vehicle("DumpTruck", root.transform, false);
+        var dumpTruck = traffic.dumpTruck = dump.AddComponent<DumpTruck>();
+        dumpTruck.enterPoint = traffic.laneStart;
+        dumpTruck.leavePoint = traffic.laneEnd;
+
+        var squad = Vehicle("SquadCar", root.transform, true);
+        squad.transform.position = new Vector3(800f, MiddleY, 0f);
+        traffic.squadCar = squad.AddComponent<TrafficCar>();
+        return root;
+    }
+
+    // A vehicle of the street's own (not from the pool): a body and its Car.
+    static GameObject Vehicle(string name, Transform parent, bool active)
+    {
+        var go = Make.Child(name, parent, active, false);
+        Make.Child("body", go.transform, true, false).AddComponent<SpriteRenderer>();
+        go.AddComponent<Car>();
+        return go;
+    }
+
+    // A car of the Traffic pool: its body, outline, door and ticket, and under "Waypoints" the
+    // paths of the driver, the passengers and the player's jobs at it, from the pavement (40 above
+    // the car) to the car.
+    static GameObject TrafficCarPrefab(string model)
+    {
+        var go = Make.Root(model);
+        Make.Child("body", go.transform, true, false).AddComponent<SpriteRenderer>();
+        Make.Child("outline", go.transform, false, false).AddComponent<SpriteRenderer>();
+        Make.Child("door", go.transform, false, false).AddComponent<SpriteRenderer>();
+        var car = go.AddComponent<Car>();
+        go.AddComponent<TrafficCar>();
+        go.AddComponent<RandomCarPaint>().colors = new[] { Color.red, Color.blue, Color.white, Color.gray };
+        car.ticket = Make.Child("ticket", go.transform, false, false);
+
+        var w = Make.Child("Waypoints", go.transform, true, false).transform;
+        car.driverPath = car.robberyDriver = Path("Driver", w, new Vector2(-25f, 40f), new Vector2(-25f, 8f));
+        car.tiresPath = Path("Tires", w, new Vector2(0f, 40f), new Vector2(30f, 8f), new Vector2(30f, -25f),
+            new Vector2(-30f, -25f), new Vector2(-30f, 8f));
+        car.lightsPath = Path("Lights", w, new Vector2(0f, 40f), new Vector2(48f, 0f), new Vector2(-48f, 0f));
+        // The plates, the trunk and the windscreen are reached from the same place, as are the
+        // car's side for the tow, the arrest and the robbery.
+        car.platesPath = car.searchPath = car.ticketPath = Path("Work", w, new Vector2(0f, 40f), new Vector2(10f, 8f));
+        car.towPath = car.arrestApproachPath = car.arrestPrisonerPath = car.arrestReturnPath = car.robberyPassenger =
+            Path("Side", w, new Vector2(20f, 40f), new Vector2(20f, 8f));
+        car.passengerSpawns = new[] { Point("Passenger1", go.transform, new Vector2(20f, 8f)), Point("Passenger2", go.transform, new Vector2(-20f, -20f)) };
+        return go;
+    }
+
+    // A waypoint path; the points are relative to the parent.
+    static PathManager Path(string name, Transform parent, params Vector2[] points)
+    {
+        var path = Make.Child(name, parent, true, false).AddComponent<PathManager>();
+        path.waypoints = new Transform[points.Length];
+        for (int i = 0; i < points.Length; i++)
+        {
+            var point = Make.Child("Waypoint " + i, path.transform, true, false).transform;
+            point.localPosition = points[i];
+            path.waypoints[i] = point;
+        }
+        return path;
+    }
+
+    #endregion
+
+    #region Buildings
+
+    // One InteriorNPC per InteriorsDB row, named alike, at its door: clickable when the day opens
+    // it, with the inside (player, middle and actor seats) shown on entering.
+    static GameObject BuildInteriors()
+    {
+        var root = Make.Root("Interiors");
+        root.AddComponent<InteriorsManager>().fireBuildings = new List<FireBuilding>();
+        var door = Make.Child("diner", root.transform, true, false);
+        door.transform.position = new Vector3(-300f, DoorY + 10f, 0f);
+        door.AddComponent<BoxCollider2D>().size = new Vector2(30f, 40f);
+        var interior = door.AddComponent<InteriorNPC>();
+        var inside = Make.Child("Inside", door.transform, false, false).transform;
+        interior.interiorObject = inside;
+        float x = -40f;
+        foreach (string seat in new[] { "player", "middle", "actor" })
+        {
+            Make.Child(seat, inside, true, false).transform.localPosition = new Vector3(x, -20f, 0f);
+            x += 40f;
+        }
+        return root;
+    }
+
+    // Two bins of three bags each; the truck comes for them when one is full.
+    static GameObject BuildGarbage(DumpTruck truck, Transform prefabs)
+    {
+        var root = Make.Root("Garbage");
+        var garbage = root.AddComponent<GarbageManager>();
+        garbage.truck = truck;
+        garbage.arriveTimes = new List<int>();
+        garbage.streetGarbageContainer = Make.Child("StreetGarbage", root.transform, true, false);
+        garbage.garbage = Make.Child("Litter", prefabs, true, false).AddComponent<Garbage>();
+        garbage.garbage.gameObject.AddComponent<Animator>();
+        garbage.containers = new List<GarbageContainer>();
+        foreach (float x in new[] { -500f, 450f })
+        {
+            var bin = Point("Bin", root.transform, new Vector2(x, DoorY));
+            var container = bin.AddComponent<GarbageContainer>();
+            container.pickupNode = Point("Pickup", bin.transform, new Vector2(x, DoorY - 20f));
+            for (int i = 0; i < 3; i++) Point("garbageBag", bin.transform, new Vector2(x - 10f + i * 10f, DoorY)).AddComponent<SpriteRenderer>();
+            garbage.containers.Add(container);
+        }
+        return root;
+    }
+
+    // The trunk search: four things in the trunk, the contraband and the legal item under one.
+    static MGTrunk BuildTrunk(Transform prefabs)
+    {
+        var trunk = Make.Child<MGTrunk>("MGTrunk", prefabs);
+        trunk.items = new Button[4];
+        for (int i = 0; i < 4; i++) trunk.items[i] = Make.Button("Item" + (i + 1), trunk.transform, "Item " + (i + 1), null);
+        trunk.contraband = Make.Child("Contraband", trunk.transform, false);
+        trunk.legalItem = Make.Child("LegalItem", trunk.transform, false);
+        return trunk;
+    }
+
+    #endregion
+}

@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// A day on the street: a new game goes through the briefing to the street at eight, the clock runs
+// and the day ends at six with the debrief. Then the rules the day rests on: when the day's story
+// events start, what reward strings do, how conditions read, which shop doors the crowd walks to
+// and what the clock shows.
+public class GameDayTests : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "gameday-test-" + Guid.NewGuid().ToString("N"));
+    GameHost host;
+
+    void Start()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = folder;
+        host = new GameHost();
+        host.Start();
+    }
+
+    void Run(params string[] commands)
+    {
+        foreach (string command in commands) host.Execute(command);
+    }
+
+    // A new game straight onto the street of day 1 at eight: no splash, intro or briefing.
+    void StartOnTheStreet()
+    {
+        Start();
+        GameSettings.SkipSplash = true;
+        Run("wait 1");
+        GameSettings.SkipBriefing = true;
+        Game.IsNewGame = true;
+        Game.Instance.CurrentState = GameState.Briefing;
+        Run("wait 4");
+        Assert.Equal(GameLevelControllerState.PlayGame, GameLevelController.Instance.GetCurrentState());
+    }
+
+    // Moves the day's clock to the time (HHMM) and lets the street see it.
+    void Skip(int time)
+    {
+        Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(time));
+        Run("wait 0.3");
+    }
+
+    // The HUD clock as the player reads it.
+    static string Clock()
+    {
+        GameTimer timer = UnityEngine.Object.FindObjectOfType<GameTimer>();
+        return timer.hoursL.text + timer.hoursR.text + ":" + timer.minutesL.text + timer.minutesR.text + " " + timer.am.text + timer.pm.text;
+    }
+
+    public void Dispose()
+    {
+        GameSettings.SkipSplash = GameSettings.SkipBriefing = false;
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void ANewGameLeadsThroughTheBriefingToADayOnTheStreetFromEightToSix()
+    {
+        // The log, where the engine reports what the game's code throws.
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            PlayTheFirstDay();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.DoesNotContain(log.ToString().Split('\n'), line => line.StartsWith("Exception:"));
+    }
+
+    void PlayTheFirstDay()
+    {
+        Start();
+        Run("wait 14", "click NewGame", "wait 23", "click sergeant", "wait 25", "click door", "wait 3");
+        Assert.StartsWith("scene game", host.ScreenText());
+        Assert.Equal("8:00 AM", Clock());
+
+        // The day's radio call at ten past eight; people walk and cars are parked.
+        Run("wait 12");
+        Assert.Contains("\"Dispatch to the beat officer. Good morning, and welcome to the street.\"", host.ScreenText());
+        Assert.True(Game.Instance.crowdGenerator.peopleNow > 0);
+        Assert.True(TrafficManager.Instance.GetUsedSlots() > 0);
+
+        // Ten hours of the clock last the day's length of DaysDB, from about a second ago.
+        float day = DaysHandler.GetDayTime();
+        Run("wait " + (day / 2 - 12));
+        Assert.Equal("1:00 PM", Clock());
+        Run("wait " + (day / 2 - 8));
+        Assert.Equal("5:50 PM", Clock());
+        Assert.Equal(GameState.Game, Game.Instance.CurrentState);
+
+        Run("wait 15");
+        Assert.Equal(GameState.Debriefing, Game.Instance.CurrentState);
+        Assert.StartsWith("scene debrief", host.ScreenText());
+    }
+
+    // Day 1: the radio call at 8:10, the lunch money at 10:00 once the call is heard, the check of
+    // the tickets at noon.
+    [Fact]
+    public void AStoryEventStartsOnceAtItsTimeWhenItsConditionsHold()
+    {
+        StartOnTheStreet();
+        Skip(959);
+        Assert.True(Globals.FlagIsSet("radio_welcome"));
+        Assert.Equal(0, Globals.Money);
+
+        Globals.ClearFlag("radio_welcome");
+        Skip(1000);
+        Assert.Equal(0, Globals.Money);
+
+        Globals.SetDailyFlag("radio_welcome");
+        Skip(1001);
+        Assert.Equal(20, Globals.Money);
+        Skip(1002);
+        Assert.Equal(20, Globals.Money);
+    }
+
+    [Theory]
+    [InlineData(0, -5)]
+    [InlineData(1, 5)]
+    public void ACheckEventPaysItsRewardsOrItsPenaltiesAtItsTime(int tickets, int police)
+    {
+        StartOnTheStreet();
+        Globals.TicketsIssued = tickets;
+        Skip(1159);
+        Assert.Equal(0, Globals.Police);
+        Skip(1200);
+        Assert.Equal(police, Globals.Police);
+        Skip(1201);
+        Assert.Equal(police, Globals.Police);
+    }
+
+    static void ClearGlobals()
+    {
+        Globals.ClearAllFlags();
+        Globals.ClearGameVariables();
+        Globals.ClearGlobalVariables();
+        Globals.ClearLocalVariables();
+        Globals.EndDay = Game.EndDayReasons.None;
+    }
+
+    static void Rewards(params string[] rewards)
+    {
+        Globals.Rewards(Globals.PrecompileRewards(Globals.CleanData(rewards.ToList())));
+    }
+
+    static bool Conditions(params string[] conditions)
+    {
+        return Globals.CheckConditions(Globals.PrecompileConditions(Globals.CleanData(conditions.ToList())));
+    }
+
+    [Fact]
+    public void RewardStringsChangeTheStatsFlagsAndVariables()
+    {
+        Start();
+        Engine.Step();
+        ClearGlobals();
+
+        Rewards("money:20", "money: -5", "police:-5", "people:+3", "mafia:150", "stamina:-12");
+        Assert.Equal((15, -5, 3, 100, -10), (Globals.Money, Globals.Police, Globals.People, Globals.Mafia, Globals.Stamina));
+
+        Rewards("flag:met_baker", "daily:coffee", "volatile:queue");
+        Assert.True(Globals.Flags.ContainsKey("met_baker"));
+        Assert.True(Globals.Daily.ContainsKey("coffee") && Globals.Daily.ContainsKey("queue"));
+        Rewards("clear:met_baker", "clear:coffee");
+        Assert.False(Globals.FlagIsSet("met_baker") || Globals.FlagIsSet("coffee"));
+
+        Rewards("$debt:5", "$debt:+3", "#calls:-2", "#calls:-1", "$debt:-10");
+        Assert.Equal((-2, -3), (Globals.GlobalVariables["debt"], Globals.LocalVariables["calls"]));
+        Rewards("lua:globals.debt = globals.debt * 3");
+        Assert.Equal(-6, Globals.GlobalVariables["debt"]);
+
+        Rewards("time:stop");
+        Assert.True(Game.Instance.TimePaused);
+        Rewards("time:start");
+        Assert.False(Game.Instance.TimePaused);
+
+        Rewards("gameover:go_killed");
+        Assert.Equal((Game.EndDayReasons.GameOver, "go_killed"), (Globals.EndDay, Globals.GameOverReason));
+        Rewards("end");
+        Assert.Equal(Game.EndDayReasons.AbortNoFadeOut, Globals.EndDay);
+        ClearGlobals();
+    }
+
+    [Fact]
+    public void ConditionsHoldOnlyWhenAllOfThemHold()
+    {
+        Start();
+        Engine.Step();
+        ClearGlobals();
+        Assert.True(Conditions());
+        Assert.False(Globals.CheckFailConditions(new List<string>()));
+
+        // Flags: persistent and daily alike; not: neither.
+        Globals.SetFlag("met_baker");
+        Globals.SetDailyFlag("coffee");
+        Assert.True(Conditions("flag:met_baker", "daily:coffee", "flag:coffee", "auto:met_baker", "not:robbery"));
+        Assert.False(Conditions("flag:met_baker", "not:coffee"));
+        Assert.False(Conditions("flag:robbery"));
+
+        // Events running now.
+        Globals.SetActive("baker_hi");
+        Assert.True(Conditions("active:baker_hi", "inactive:tagger"));
+        Globals.ClearActive("baker_hi");
+        Assert.False(Conditions("active:baker_hi"));
+
+        // Comparisons of stats, globals ($) and locals (#) with numbers or one another.
+        Rewards("money:20", "police:-5", "$debt:3", "#calls:3");
+        Assert.True(Conditions("money>=20", "police<0", "$debt==#calls", "money > $debt", "day==1", "tickets<1"));
+        Assert.False(Conditions("money>20"));
+        Assert.False(Conditions("$debt!=3"));
+        Assert.False(Conditions("police>=-4"));
+        Assert.True(Conditions("lua:globals.debt == 3 and flags.met_baker"));
+        Assert.False(Conditions("lua:globals.debt > 3"));
+        Assert.True(Globals.CheckFailConditions(new List<string> { "money>=20" }));
+        ClearGlobals();
+    }
+
+    // SpawnsDB weighs the shop doors diner 2, pizza 1 and laundry 1.
+    [Fact]
+    public void TheCrowdGoesToEachShopDoorAsOftenAsItsWeight()
+    {
+        StartOnTheStreet();
+        UnityEngine.Random.InitState(7);
+        var picks = Enumerable.Range(0, 4000).Select(_ => SpawnPointsPool.GetRandomSpawn().name).GroupBy(n => n).ToDictionary(g => g.Key, g => g.Count());
+        Assert.InRange(picks["diner"], 1800, 2200);
+        Assert.InRange(picks.GetValueOrDefault("pizza"), 900, 1100);
+        Assert.InRange(picks.GetValueOrDefault("laundry"), 900, 1100);
+    }
+
+    [Fact]
+    public void TheClockShowsTheTimeInFiveMinuteStepsAndTheTimeLeftWhileHeld()
+    {
+        StartOnTheStreet();
+        GameTimer timer = UnityEngine.Object.FindObjectOfType<GameTimer>();
+        Skip(1107);
+        Assert.Equal("11:05 AM", Clock());
+        Skip(1304);
+        Assert.Equal("1:00 PM", Clock());
+        Assert.Equal(Color.black, timer.hoursR.color);
+        Skip(1752);
+        Assert.Equal("5:50 PM", Clock());
+        Assert.Equal(Color.red, timer.hoursR.color);
+
+        var trigger = timer.GetComponent<EventTrigger>();
+        trigger.OnPointerDown(null);
+        Skip(1400);
+        Assert.Equal("4:00 ", Clock());
+        Skip(1420);
+        Assert.Equal("3:40 ", Clock());
+        Skip(1759);
+        Assert.Equal("0:01 ", Clock());
+        trigger.OnPointerUp(null);
+        Run("wait 0.1");
+        Assert.Equal("5:55 PM", Clock());
+    }
+}

@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using BehaviorDesigner.Runtime;
+using PathologicalGames;
+using SWS;
+using UnityEngine;
+using Xunit;
+using static MGPokerDeck;
+using Hands = MGPokerHandsCalculator.Hands;
+using Result = MGPoker.FinalGameResult;
+
+// The rules of people: poker hands, an arrest handed over to the police car, a gun's rounds.
+public class PeopleRulesTests : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "people-test-" + Guid.NewGuid().ToString("N"));
+    readonly MGPokerHandsCalculator calculator = new MGPokerHandsCalculator();
+
+    void Reset()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = folder;
+    }
+
+    public void Dispose()
+    {
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+    }
+
+    // A hand from cards written as rank and suit letters: "AS KS QS JS TS".
+    static MGPokerCard[] Cards(string hand)
+    {
+        const string ranks = "23456789TJQKA", suits = "CDHS";
+        return hand.Split(' ').Select(c => new MGPokerCard((Rank)ranks.IndexOf(c[0]), (Suit)(suits.IndexOf(c[1]) + 1))).ToArray();
+    }
+
+    MGPokerHandsCalculator.Result Hand(string hand) { return calculator.CalculateHand(Cards(hand).ToList()); }
+
+    Result Compare(string player, string opponent) { return calculator.CompareSimilarHands(Hand(player), Hand(opponent)); }
+
+    [Fact]
+    public void EachOfTheNineHandsIsNamedInRankOrder()
+    {
+        Reset();
+        string[] hands =
+        {
+            "2C 5D 9H JS KC", "9C 9D 2H 5S KC", "9C 9D 2H 2S KC", "9C 9D 9H 2S KC", "5C 6D 7H 8S 9C",
+            "2H 5H 9H JH KH", "9C 9D 9H 2S 2C", "9C 9D 9H 9S 2C", "5S 6S 7S 8S 9S",
+        };
+        Assert.Equal(Enum.GetValues<Hands>(), hands.Select(h => Hand(h).hands));
+        // A royal flush is the top straight flush, an ace-high straight no more than a straight.
+        MGPokerHandsCalculator.Result royal = Hand("TS JS QS KS AS");
+        Assert.Equal((Hands.StraightFlush, Rank.Ace), (royal.hands, royal.ranks.Single()));
+        Assert.Equal(Hands.Straight, Hand("TC JS QS KS AS").hands);
+    }
+
+    [Fact]
+    public void TheAceCountsLowOnlyInTheFiveHighStraight()
+    {
+        Reset();
+        Assert.Equal(Rank.Five, Hand("AC 2D 3H 4S 5C").ranks.Single());
+        Assert.Equal(Hands.StraightFlush, Hand("AD 2D 3D 4D 5D").hands);
+        Assert.Equal(Result.Loss, Compare("AC 2D 3H 4S 5C", "2C 3D 4H 5S 6C"));
+        Assert.Equal(Hands.HighCard, Hand("QC KD AH 2S 3C").hands);
+    }
+
+    [Fact]
+    public void SameHandsAreSettledByGroupsThenKickersOrDrawn()
+    {
+        Reset();
+        Assert.Equal(Result.Win, Compare("8C 8D KH 4S 2C", "8H 8S QC JD 9C"));
+        Assert.Equal(Result.Loss, Compare("8C 8D KH 4S 2C", "8H 8S KC 4D 3C"));
+        // Two pairs: the higher pair first, whatever the kicker.
+        Assert.Equal(Result.Win, Compare("KC KD 3H 3S 2C", "QC QD JH JS AC"));
+        // A full house by its three of a kind.
+        Assert.Equal(Result.Win, Compare("3C 3D 3H 2S 2C", "2D 2H 2S AC AD"));
+        Assert.Equal(Result.Draw, Compare("AC KD 9H 7S 3C", "AD KH 9S 7C 3D"));
+    }
+
+    [Fact]
+    public void ADetainedShoplifterIsWalkedIntoThePoliceCarAndFreesThePlayer()
+    {
+        // The start scene, one frame on: the splash is up and the player inactive.
+        Reset();
+        new GameHost().Start();
+        Engine.Step();
+        var stories = new GameObject("StoryManager").AddComponent<StoryManager>();
+        stories.enabled = false;
+        Game.Instance.storyManager = stories;
+
+        // A person of the People pool, turned into a shoplifter as an arrest inside does.
+        var model = new GameObject("m_generic");
+        foreach (Type type in new[] { typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(PolyNavAgent), typeof(BehaviorTree), typeof(Actor) })
+            model.AddComponent(type);
+        model.GetComponent<Actor>().speed = 100f;
+        PoolManager.Pools.Create("People").AddPrefab(model);
+        GameObject person = PoolManager.Pools["People"].Spawn("m_generic").gameObject;
+        var thief = person.AddComponent<ShoplifterNPC>();
+        thief.Init();
+        int spawned = Globals.ThievesSpawned, missed = Globals.ThievesMissed;
+
+        thief.ArrestableDetained();
+        Assert.False(thief.CanBeArrested());
+
+        var policeCar = new GameObject("PoliceCar").AddComponent<Car>();
+        policeCar.arrestPrisonerPath = new GameObject("Path").AddComponent<PathManager>();
+        policeCar.arrestPrisonerPath.waypoints = new[] { new Vector3(150f, 0f, 0f), new Vector3(150f, 30f, 0f) }
+            .Select(at => { var point = new GameObject("Waypoint").transform; point.position = at; return point; }).ToArray();
+        thief.GoToPoliceCar(policeCar);
+
+        Engine.Run(1f);
+        Assert.True(thief != null && person.activeSelf);
+        Engine.Run(2f);
+        Assert.True(thief == null);
+        Assert.False(person.activeSelf);
+        Assert.True(Vector3.Distance(new Vector3(150f, 30f, 0f), person.transform.position) < 1f);
+        Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
+        Assert.Equal((spawned, missed), (Globals.ThievesSpawned, Globals.ThievesMissed));
+    }
+
+    [Fact]
+    public void AGunSpendsARoundAShotUntilItIsReloaded()
+    {
+        Reset();
+        var gun = new GameObject("Shooter").AddComponent<Gun>();
+        gun.Init(2);
+        int hits = 0;
+
+        gun.Shoot(new Vector3(300f, 15f, 0f), false, hit => hits++);
+        Engine.Step();
+        Assert.Equal(0, hits);
+        Engine.Run(0.3f);
+        Assert.Equal(1, hits);
+        Assert.True(gun.HasAmmo());
+
+        gun.Shoot(new Vector3(-300f, 15f, 0f), true, hit => hits++);
+        Assert.False(gun.HasAmmo());
+        Engine.Run(0.3f);
+        Assert.Equal(2, hits);
+
+        gun.Reload();
+        Assert.True(gun.HasAmmo());
+    }
+}

@@ -40,6 +40,16 @@ public class CarInfo
 /// </summary>
 public class Car : MonoBehaviour
 {
+	/// <summary>
+	/// Moves a called vehicle straight towards the target at speed, keeping its depth; true once there.
+	/// </summary>
+	public static bool Drive(Transform vehicle, Vector3 target, float speed)
+	{
+		target.z = vehicle.position.z;
+		vehicle.position = Vector3.MoveTowards(vehicle.position, target, speed * Time.deltaTime);
+		return vehicle.position == target;
+	}
+
 	[HideInInspector]
 	public CarInfo info = new CarInfo();
 

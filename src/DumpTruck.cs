@@ -100,13 +100,5 @@ public class DumpTruck : StateKitLite<DumpTruckState>
         done?.Invoke();
     }
 
-    /// <summary>
-    /// Moves straight towards the target at speed, keeping the truck's depth; true once there.
-    /// </summary>
-    bool Drive(Vector3 target)
-    {
-        target.z = transform.position.z;
-        transform.position = Vector3.MoveTowards(transform.position, target, speed * Time.deltaTime);
-        return transform.position == target;
-    }
+    bool Drive(Vector3 target) { return Car.Drive(transform, target, speed); }
 }

@@ -123,19 +123,6 @@ namespace BehaviorDesigner.Runtime
             return name != null && variables.TryGetValue(name, out SharedVariable v) ? v : null;
         }
 
-        public void SetVariable(string name, SharedVariable item)
-        {
-            item.Name = name;
-            variables[name] = item;
-        }
-
-        public void SetVariableValue(string name, object value)
-        {
-            SharedVariable v = GetVariable(name);
-            if (v != null) v.SetValue(value);
-            else Debug.LogError("[BehaviorTree] No variable named " + name);
-        }
-
         // The running leaf tasks, or null when the tree is not running.
         public List<Task> GetActiveTasks()
         {

@@ -1,6 +1,6 @@
 // Stand-in for the Behavior Designer library's parent tasks: Sequence runs its children in order
-// until one fails, Selector until one succeeds; a child that returns Running keeps its parent
-// running, and the next child starts in the same tick when the previous one finishes.
+// until one fails; a child that returns Running keeps its parent running, and the next child
+// starts in the same tick when the previous one finishes.
 using System.Collections.Generic;
 
 namespace BehaviorDesigner.Runtime.Tasks
@@ -34,7 +34,7 @@ namespace BehaviorDesigner.Runtime.Tasks
     {
         int current;
 
-        // The status that ends this composite early (Failure for a sequence, Success for a selector).
+        // The status that ends this composite early (Failure for a sequence).
         protected abstract TaskStatus StopsOn { get; }
 
         public override void OnStart() { current = 0; }
@@ -56,12 +56,5 @@ namespace BehaviorDesigner.Runtime.Tasks
         public Sequence(params Task[] children) { this.children.AddRange(children); }
 
         protected override TaskStatus StopsOn { get { return TaskStatus.Failure; } }
-    }
-
-    public class Selector : Composite
-    {
-        public Selector(params Task[] children) { this.children.AddRange(children); }
-
-        protected override TaskStatus StopsOn { get { return TaskStatus.Success; } }
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for the Behavior Designer library's Wait task, plus two tasks that run C# delegates so
-// that trees can be built in code: ActionTask (start and tick delegates returning a TaskStatus) and
-// ConditionalTask (a test that gives Success or Failure).
+// Stand-in for the Behavior Designer library's Wait task, plus a task that runs C# delegates so
+// that trees can be built in code: ActionTask (start and tick delegates returning a TaskStatus).
 using System;
 using UnityEngine;
 
@@ -11,8 +10,6 @@ namespace BehaviorDesigner.Runtime.Tasks
     {
         public SharedFloat waitTime = 1f;
         float startTime, duration;
-
-        public Wait() { }
 
         public Wait(SharedFloat waitTime) { this.waitTime = waitTime; }
 
@@ -54,22 +51,6 @@ namespace BehaviorDesigner.Runtime.Tasks
         public override TaskStatus OnUpdate()
         {
             return update != null ? update(this) : TaskStatus.Success;
-        }
-    }
-
-    public class ConditionalTask : Conditional
-    {
-        readonly Func<Task, bool> test;
-
-        public ConditionalTask(string name, Func<Task, bool> test)
-        {
-            FriendlyName = name;
-            this.test = test;
-        }
-
-        public override TaskStatus OnUpdate()
-        {
-            return test(this) ? TaskStatus.Success : TaskStatus.Failure;
         }
     }
 }

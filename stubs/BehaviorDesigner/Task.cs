@@ -1,4 +1,4 @@
-// Stand-in for the Behavior Designer library's Task, Action and Conditional: a node of a behaviour
+// Stand-in for the Behavior Designer library's Task and Action: a node of a behaviour
 // tree. A task gets OnStart when it is entered, OnUpdate on each tick while it runs and OnEnd when
 // it returns Success or Failure (or is aborted). Each run of a tree works on its own copy of the
 // tasks; SharedVariable fields with a Name are bound to the running tree's variables of that name.
@@ -24,8 +24,6 @@ namespace BehaviorDesigner.Runtime.Tasks
         public Behavior Owner { get; internal set; }
 
         public GameObject gameObject { get { return Owner != null ? Owner.gameObject : null; } }
-
-        public Transform transform { get { return Owner != null ? Owner.transform : null; } }
 
         public virtual void OnStart() { }
 
@@ -83,10 +81,6 @@ namespace BehaviorDesigner.Runtime.Tasks
     }
 
     public abstract class Action : Task
-    {
-    }
-
-    public abstract class Conditional : Task
     {
     }
 }

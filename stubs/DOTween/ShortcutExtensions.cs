@@ -6,7 +6,6 @@ namespace DG.Tweening
     public enum RotateMode
     {
         Fast,
-        FastBeyond360,
         WorldAxisAdd,
         LocalAxisAdd
     }
@@ -19,7 +18,7 @@ namespace DG.Tweening
             return new Tweener(target, duration, e => target.localScale = start + (endValue - start) * e);
         }
 
-        // Fast and FastBeyond360 turn the Euler angles to endValue; the AxisAdd modes add endValue
+        // Fast turns the Euler angles to endValue; the AxisAdd modes add endValue
         // degrees to the starting rotation, in world or local axes.
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {

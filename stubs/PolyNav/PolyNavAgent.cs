@@ -20,11 +20,6 @@ public class PolyNavAgent : MonoBehaviour
 
     public bool hasPath { get { return moving; } }
 
-    public float remainingDistance
-    {
-        get { return moving ? Vector2.Distance(transform.position, goal) : 0f; }
-    }
-
     public bool SetDestination(Vector2 goal, Action<bool> callback = null)
     {
         this.goal = goal;

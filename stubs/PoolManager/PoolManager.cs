@@ -24,11 +24,6 @@ namespace PathologicalGames
             }
         }
 
-        public bool ContainsKey(string poolName)
-        {
-            return pools.TryGetValue(poolName, out SpawnPool pool) && pool != null;
-        }
-
         // Creates a pool on a new GameObject of that name (its transform is the pool's group),
         // replacing any earlier pool of that name.
         public SpawnPool Create(string poolName)

@@ -97,12 +97,3 @@ namespace Prime31.StateKitLite
         }
     }
 }
-
-namespace Prime31
-{
-    // Marks the Prime31 namespace so that `using Prime31;` resolves; the state machine itself lives
-    // in Prime31.StateKitLite.
-    public static class Prime31Namespace
-    {
-    }
-}

@@ -4,16 +4,12 @@ namespace UnityEngine.EventSystems
 {
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public InputButton button;
-        public Vector2 position;
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.EventSystems.EventTrigger: entries of (event type,
-// callback) that the host fills to wire pointer down/up/click on an object; each OnPointer*
+// callback) that the host fills to wire pointer down/up on an object; each OnPointer*
 // call runs the callbacks of the entries of that type.
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -8,7 +8,7 @@ namespace UnityEngine.EventSystems
 {
     public enum EventTriggerType { PointerDown = 2, PointerUp = 3, PointerClick = 4 }
 
-    public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+    public class EventTrigger : MonoBehaviour
     {
         public class TriggerEvent : UnityEvent<BaseEventData> { }
 
@@ -29,6 +29,5 @@ namespace UnityEngine.EventSystems
 
         public virtual void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
         public virtual void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
-        public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
     }
 }

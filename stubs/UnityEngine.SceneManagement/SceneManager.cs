@@ -12,10 +12,9 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded { get { return name != null; } }
     }
 
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public static class SceneManager
     {
@@ -41,8 +40,6 @@ namespace UnityEngine.SceneManagement
             if (!builders.Any(b => b.name == sceneName)) Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
             else pending = sceneName;
         }
-
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(builders[sceneBuildIndex].name); }
 
         // Loads a scene now (the host's start scene, and pending loads at the end of a frame).
         public static void Load(string sceneName)

@@ -1,11 +1,11 @@
-// Stand-in for the engine's UnityEngine.UI.Button: a click or submit invokes onClick when the
+// Stand-in for the engine's UnityEngine.UI.Button: a click invokes onClick when the
 // button is active and enabled and IsInteractable(). The host presses it with OnPointerClick(null).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
 
@@ -27,7 +27,5 @@ namespace UnityEngine.UI
                 return;
             Press();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 }

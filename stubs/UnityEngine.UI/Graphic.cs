@@ -1,5 +1,5 @@
-// Stand-in for the engine's UnityEngine.UI.Graphic and MaskableGraphic: keeps colour and raycast
-// flag; nothing is drawn. CrossFadeColor sets the target colour at once.
+// Stand-in for the engine's UnityEngine.UI.Graphic and MaskableGraphic: keeps colour; nothing is
+// drawn. CrossFadeColor sets the target colour at once.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -10,8 +10,6 @@ namespace UnityEngine.UI
         Color m_Color = Color.white;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-
-        public virtual bool raycastTarget { get; set; } = true;
 
         // A RectTransform is required when added; one is swapped in if the transform is still plain.
         public RectTransform rectTransform

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.UI.Slider: value kept within minValue..maxValue (rounded
+// Stand-in for the engine's UnityEngine.UI.Slider: value kept within 0..maxValue (rounded
 // when wholeNumbers); a change raises onValueChanged. Changing the range re-clamps the value.
 using UnityEngine.Events;
 
@@ -15,13 +15,10 @@ namespace UnityEngine.UI
         bool m_WholeNumbers;
         float m_Value;
 
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value, true); } }
 
         public virtual float value { get { return m_Value; } set { Set(value, true); } }
-
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
         void Set(float input, bool notify)
         {

@@ -1,12 +1,12 @@
 // Stand-in for the engine's UnityEngine.UI.Toggle: setting isOn to a new value raises
-// onValueChanged; a click or submit flips it when the toggle is active and enabled and
+// onValueChanged; a click flips it when the toggle is active and enabled and
 // IsInteractable(). The host presses it with OnPointerClick(null).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
 
@@ -15,8 +15,6 @@ namespace UnityEngine.UI
         bool m_IsOn;
 
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
-
-        public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
         void Set(bool value, bool notify)
         {
@@ -41,7 +39,5 @@ namespace UnityEngine.UI
                 return;
             Flip();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData) { Flip(); }
     }
 }

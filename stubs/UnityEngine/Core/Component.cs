@@ -1,6 +1,5 @@
 // Stand-in for the engine's Component, Behaviour and MonoBehaviour: a component belongs to one GameObject;
 // a Behaviour can be enabled; a MonoBehaviour runs coroutines and Invoke timers in the frame loop.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,28 +23,12 @@ namespace UnityEngine
 
         public string tag { get { return attachedObject.tag; } set { attachedObject.tag = value; } }
 
-        public bool CompareTag(string value) { return attachedObject.tag == value; }
-
         public T GetComponent<T>() { return attachedObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return attachedObject.GetComponent(type); }
-        public Component GetComponent(string type) { return attachedObject.GetComponent(type); }
         public T[] GetComponents<T>() { return attachedObject.GetComponents<T>(); }
-        public void GetComponents<T>(List<T> results) { attachedObject.GetComponents(results); }
-        public Component[] GetComponents(Type type) { return attachedObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return attachedObject.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return attachedObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return attachedObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return attachedObject.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { attachedObject.GetComponentsInChildren(includeInactive, results); }
-
-        public void SendMessage(string methodName) { attachedObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { attachedObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { attachedObject.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { attachedObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { attachedObject.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { attachedObject.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { attachedObject.BroadcastMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { attachedObject.BroadcastMessage(methodName, parameter, options); }
 
         // Whether the frame loop may run this component's Update-like messages.
         internal virtual bool IsRunning { get { return !isDestroyed && attachedObject.activeInHierarchy; } }
@@ -101,12 +84,6 @@ namespace UnityEngine
             if (routine != null) routine.Stop();
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToList())
-                if (c.Runs(routine)) c.Stop();
-        }
-
         public void StopCoroutine(string methodName)
         {
             foreach (Coroutine c in coroutines.ToList())
@@ -131,10 +108,6 @@ namespace UnityEngine
         public void CancelInvoke() { invokes.Clear(); }
 
         public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.methodName == methodName); }
-
-        public bool IsInvoking() { return invokes.Count > 0; }
-
-        public bool IsInvoking(string methodName) { return invokes.Any(i => i.methodName == methodName); }
 
         public static void print(object message) { Debug.Log(message); }
 

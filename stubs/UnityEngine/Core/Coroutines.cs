@@ -60,8 +60,6 @@ namespace UnityEngine
             stack.Push(routine);
         }
 
-        internal bool Runs(IEnumerator routine) { return stack.Contains(routine); }
-
         internal void Stop()
         {
             done = true;

@@ -20,8 +20,6 @@ namespace UnityEngine
         // Host: a click of a mouse button (0 left, 1 right, 2 middle) at the current mouse position.
         public static void PressMouseButton(int button) { PressKey(KeyCode.Mouse0 + button); }
 
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.LayerMask: a bit mask of layers, with the project's fixed table of layer names.
+// Stand-in for the engine's UnityEngine.LayerMask: the project's fixed table of layer names, and masks made from them.
 namespace UnityEngine
 {
     public struct LayerMask
@@ -15,13 +15,6 @@ namespace UnityEngine
             s_Names[8] = "People";
             s_Names[9] = "Shadow";
         }
-
-        int m_Mask;
-
-        public int value { get => m_Mask; set => m_Mask = value; }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
         public static string LayerToName(int layer) =>
             layer >= 0 && layer < 32 && s_Names[layer] != null ? s_Names[layer] : "";

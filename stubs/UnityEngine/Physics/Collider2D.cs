@@ -48,8 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public bool OverlapPoint(Vector2 point) => ContainsPoint(point);
-
         internal abstract bool ContainsPoint(Vector2 p);
 
         /// <summary>Whether the circle touches this shape (edges included).</summary>

@@ -6,10 +6,5 @@ namespace UnityEngine
         public Collider2D collider;
         public Vector2 point;
         public float distance;
-
-        public Transform transform => collider != null ? collider.transform : null;
-
-        /// <summary>True when it hit a collider.</summary>
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UnityEngine.Animator: keeps the state last played, its time and the parameters; animates nothing.
+// Stand-in for the engine's UnityEngine.Animator: keeps the state last played and its time; animates nothing.
 using System.Collections.Generic;
 using System.Text;
 
@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public class RuntimeAnimatorController : Object
     {
-        public RuntimeAnimatorController() { }
-        public RuntimeAnimatorController(string name) { this.name = name; }
     }
 
     public struct AnimatorStateInfo
@@ -15,18 +13,7 @@ namespace UnityEngine
         internal int m_FullPath, m_Short;
         internal float m_NormalizedTime, m_Length, m_Speed;
 
-        public int fullPathHash => m_FullPath;
         public int shortNameHash => m_Short;
-        public int nameHash => m_FullPath;
-        public float normalizedTime => m_NormalizedTime;
-        public float length => m_Length;
-        public float speed => m_Speed;
-
-        public bool IsName(string name)
-        {
-            int h = Animator.StringToHash(name);
-            return h == m_FullPath || h == m_Short;
-        }
     }
 
     public class Animator : Behaviour
@@ -36,11 +23,6 @@ namespace UnityEngine
 
         static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
         static uint[] s_Crc;
-
-        readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
-        readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        readonly Dictionary<string, int> m_Ints = new Dictionary<string, int>();
-        readonly HashSet<string> m_Triggers = new HashSet<string>();
 
         int m_FullPathHash, m_ShortHash;
         float m_StateTime;
@@ -99,15 +81,6 @@ namespace UnityEngine
             m_Length = StateLength,
             m_Speed = speed
         };
-
-        public void SetBool(string name, bool value) { m_Bools[name] = value; }
-        public bool GetBool(string name) => m_Bools.TryGetValue(name, out bool v) && v;
-        public void SetFloat(string name, float value) { m_Floats[name] = value; }
-        public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetInteger(string name, int value) { m_Ints[name] = value; }
-        public int GetInteger(string name) => m_Ints.TryGetValue(name, out int v) ? v : 0;
-        public void SetTrigger(string name) { m_Triggers.Add(name); }
-        public void ResetTrigger(string name) { m_Triggers.Remove(name); }
 
         void Update()
         {

@@ -9,7 +9,6 @@ namespace UnityEngine
     public class GUISkin : Object
     {
         public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
-        public GUIStyle label { get; set; } = new GUIStyle { name = "label" };
     }
 
     public static class GUI
@@ -19,7 +18,6 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static void BeginArea(Rect screenRect) { }
         public static void BeginArea(Rect screenRect, GUIStyle style) { }
         public static void EndArea() { }
         public static void Label(string text) { }

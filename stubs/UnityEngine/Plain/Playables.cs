@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.Playables namespace: a file imports it; only its play-state enum is given.
 namespace UnityEngine.Playables
 {
-    public enum PlayState { Paused = 0, Playing = 1 }
+    public enum PlayState { }
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        public bool isVisible => true;
-
         public int sortingOrder { get; set; }
 
         public string sortingLayerName
@@ -43,14 +41,6 @@ namespace UnityEngine
 
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
 
-        public Material[] materials
-        {
-            get => new[] { sharedMaterial };
-            set => m_Material = value != null && value.Length > 0 ? value[0] : null;
-        }
-
-        public Material[] sharedMaterials { get => materials; set => materials = value; }
-
         // Box in the object's own space, before scale: 1x1 unless a subclass knows better.
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f));
 
@@ -70,8 +60,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
 
         internal override Bounds LocalBounds => sprite != null ? sprite.bounds : base.LocalBounds;
     }

@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public static int width { get { Load(); return s_Width; } }
         public static int height { get { Load(); return s_Height; } }
-        public static float dpi => 96f;
 
         public static bool fullScreen { get { Load(); return s_FullScreen; } set { SetResolution(width, height, value); } }
 
@@ -56,22 +55,12 @@ namespace UnityEngine
             PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
             PlayerPrefs.SetInt("Screenmanager Fullscreen mode", fullscreen ? 1 : 0);
         }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
-        }
     }
 
-    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorMode { Auto = 0 }
 
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for the engine's UnityEngine.Sprite: a blank placeholder keeping its texture, rectangles, pivot and border.
 namespace UnityEngine
 {
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum SpriteMeshType { Tight = 1 }
 
     public class Sprite : Object
     {
@@ -25,9 +25,6 @@ namespace UnityEngine
         }
 
         Sprite() { }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
             Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);

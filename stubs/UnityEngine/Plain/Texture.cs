@@ -1,23 +1,15 @@
-// Stand-in for the engine's textures (Texture, Texture2D, RenderTexture) and Graphics: blank placeholders; Texture2D keeps set pixels; nothing is drawn.
+// Stand-in for the engine's textures (Texture, Texture2D, RenderTexture) and Graphics: blank placeholders; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+    public enum RenderTextureFormat { Default = 7 }
 
     public class Texture : Object
     {
         protected int m_Width, m_Height;
 
         protected Texture() { }
-
-        public virtual int width { get => m_Width; set => m_Width = value; }
-        public virtual int height { get => m_Height; set => m_Height = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     public class Texture2D : Texture
@@ -25,8 +17,6 @@ namespace UnityEngine
         readonly Dictionary<long, Color> m_Pixels = new Dictionary<long, Color>();
 
         public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
-
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
         // Coordinates are clamped to the texture, as with the engine's clamp wrap mode.
         long Key(int x, int y)
@@ -37,10 +27,6 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => m_Pixels.TryGetValue(Key(x, y), out Color c) ? c : Color.clear;
-
-        public void SetPixel(int x, int y, Color color) { m_Pixels[Key(x, y)] = color; }
-
-        public void Apply() { }
     }
 
     public class RenderTexture : Texture
@@ -67,7 +53,6 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
     }
 }

@@ -4,9 +4,9 @@ using System;
 
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip = 0, Url = 1 }
+    public enum VideoSource { VideoClip = 0 }
 
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
+    public enum VideoAudioOutputMode { None = 0, Direct = 2 }
 
     public class VideoClip : Object
     {
@@ -29,7 +29,6 @@ namespace UnityEngine.Video
 
         public VideoClip clip { get; set; }
         public VideoSource source { get; set; } = VideoSource.VideoClip;
-        public string url { get; set; } = "";
         public bool isLooping { get; set; }
         public bool playOnAwake { get; set; } = true;
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
@@ -53,13 +52,6 @@ namespace UnityEngine.Video
             if (!isPrepared) Prepare();
             isPlaying = true;
             isPaused = false;
-        }
-
-        public void Pause()
-        {
-            if (!isPlaying) return;
-            isPlaying = false;
-            isPaused = true;
         }
 
         public void Stop()

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -95,8 +96,8 @@ public class GameHost
         return false;
     }
 
-    // The texts shown, each on one line; short texts side by side under one parent (the clock's
-    // digits) read as one.
+    // The texts shown, each on one line, without their rich-text tags; short texts side by side
+    // under one parent (the clock's digits) read as one.
     static List<string> Texts(IEnumerable<Graphic> graphics)
     {
         var texts = new List<string>();
@@ -105,7 +106,7 @@ public class GameHost
         {
             string shown = text is TMP_Text tmp ? tmp.text : text is Text legacy ? legacy.text : null;
             if (string.IsNullOrEmpty(shown) || !text.isActiveAndEnabled) continue;
-            shown = string.Join(" / ", shown.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+            shown = string.Join(" / ", Regex.Replace(shown, "<[^>]*>", "").Split('\n', StringSplitOptions.RemoveEmptyEntries));
             if (texts.Count > 0 && text.transform.parent == lastParent && shown.Length <= 2 && texts[^1].Length < 8) texts[^1] += shown;
             else texts.Add(shown);
             lastParent = text.transform.parent;

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -7,32 +6,24 @@ using Xunit;
 
 // The rules of the day's flow: the day's seeding, the debrief's end of the day with its save, and a
 // conversation's lines.
-public class DayFlowRulesTests : IDisposable
+public class DayFlowRulesTests : HostTest
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "dayflow-test-" + Guid.NewGuid().ToString("N"));
     static readonly string[] counters = { "any", "parking", "tires", "lights", "tow" };
-
-    void Reset()
-    {
-        Engine.Reset();
-        Application.persistentDataPath = folder;
-    }
 
     // The start scene as the program builds it, one frame on: the splash is up, and what a test
     // makes now stays until the splash ends.
     void StartGame()
     {
-        Reset();
-        new GameHost().Start();
+        Start();
         Engine.Step();
     }
 
     string[] Saves() { return Directory.GetFiles(folder, "*Save*.json", SearchOption.AllDirectories); }
 
-    public void Dispose()
+    public override void Dispose()
     {
         GameSettings.DemoDays = 0;
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        base.Dispose();
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -7,14 +6,12 @@ using Xunit;
 
 // The rules the day rests on: the clock's HHMM and seconds, the list of saved days, and the
 // debrief's counting of the day's stat changes.
-public class DayRulesTests : IDisposable
+public class DayRulesTests : HostTest
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "dayrules-test-" + Guid.NewGuid().ToString("N"));
-
-    void Reset()
+    // A new engine world on the test's folder, with the game's two days and no launch settings.
+    protected override void Reset()
     {
-        Engine.Reset();
-        Application.persistentDataPath = folder;
+        base.Reset();
         GameSettings.Days = new List<int> { 1, 2 };
         GameSettings.CustomLaunchSettings = GameSettings.ExpoMode = false;
         Globals.ClearGameVariables();
@@ -23,8 +20,7 @@ public class DayRulesTests : IDisposable
     // The start scene as the program builds it, one frame on (its objects awake and started).
     void StartGame()
     {
-        Reset();
-        new GameHost().Start();
+        Start();
         Engine.Step();
     }
 
@@ -39,11 +35,6 @@ public class DayRulesTests : IDisposable
     string[] Files()
     {
         return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(f => f).ToArray();
-    }
-
-    public void Dispose()
-    {
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -7,16 +6,12 @@ using Xunit;
 // A day from the main menu to its debrief, and the saved days, played as a player does through the
 // host's commands: new game, intro, briefing, the street, the debrief, continue, rewind, the pause
 // menu and the pause key.
-public class DayTests : IDisposable
+public class DayTests : HostTest
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "day-test-" + Guid.NewGuid().ToString("N"));
-    GameHost host;
-
     // Starts the program on the user's folder, with the saved days a player left there.
     void Start(params (int day, int money)[] saves)
     {
-        Engine.Reset();
-        Application.persistentDataPath = folder;
+        Reset();
         foreach (var (day, money) in saves)
         {
             Globals.ClearGameVariables();
@@ -26,11 +21,6 @@ public class DayTests : IDisposable
         }
         host = new GameHost();
         host.Start();
-    }
-
-    void Run(params string[] commands)
-    {
-        foreach (string command in commands) host.Execute(command);
     }
 
     string Screen() { return host.ScreenText().Replace("\r", ""); }
@@ -64,10 +54,10 @@ public class DayTests : IDisposable
         BriefAndGoOut();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         GameSettings.SkipIntro = false;
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        base.Dispose();
     }
 
     [Fact]

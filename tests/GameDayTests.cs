@@ -10,24 +10,8 @@ using Xunit;
 // and the day ends at six with the debrief. Then the rules the day rests on: when the day's story
 // events start, what reward strings do, how conditions read, which shop doors the crowd walks to
 // and what the clock shows.
-public class GameDayTests : IDisposable
+public class GameDayTests : HostTest
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "gameday-test-" + Guid.NewGuid().ToString("N"));
-    GameHost host;
-
-    void Start()
-    {
-        Engine.Reset();
-        Application.persistentDataPath = folder;
-        host = new GameHost();
-        host.Start();
-    }
-
-    void Run(params string[] commands)
-    {
-        foreach (string command in commands) host.Execute(command);
-    }
-
     // A new game straight onto the street of day 1 at eight: no splash, intro or briefing.
     void StartOnTheStreet()
     {
@@ -55,10 +39,10 @@ public class GameDayTests : IDisposable
         return timer.hoursL.text + timer.hoursR.text + ":" + timer.minutesL.text + timer.minutesR.text + " " + timer.am.text + timer.pm.text;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         GameSettings.SkipSplash = GameSettings.SkipBriefing = false;
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        base.Dispose();
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using BehaviorDesigner.Runtime;
 using PathologicalGames;
@@ -11,21 +10,9 @@ using Hands = MGPokerHandsCalculator.Hands;
 using Result = MGPoker.FinalGameResult;
 
 // The rules of people: poker hands, an arrest handed over to the police car, a gun's rounds.
-public class PeopleRulesTests : IDisposable
+public class PeopleRulesTests : HostTest
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "people-test-" + Guid.NewGuid().ToString("N"));
     readonly MGPokerHandsCalculator calculator = new MGPokerHandsCalculator();
-
-    void Reset()
-    {
-        Engine.Reset();
-        Application.persistentDataPath = folder;
-    }
-
-    public void Dispose()
-    {
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
-    }
 
     // A hand from cards written as rank and suit letters: "AS KS QS JS TS".
     static MGPokerCard[] Cards(string hand)
@@ -81,8 +68,7 @@ public class PeopleRulesTests : IDisposable
     public void ADetainedShoplifterIsWalkedIntoThePoliceCarAndFreesThePlayer()
     {
         // The start scene, one frame on: the splash is up and the player inactive.
-        Reset();
-        new GameHost().Start();
+        Start();
         Engine.Step();
         var stories = new GameObject("StoryManager").AddComponent<StoryManager>();
         stories.enabled = false;

@@ -1,38 +1,14 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 // The first screens, played as a player does: the host's start, its commands and its screen text.
-public class StartTests : IDisposable
+public class StartTests : HostTest
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "start-test-" + Guid.NewGuid().ToString("N"));
-    GameHost host;
-
-    // Starts the program (again, on the same folder of the user's).
-    void Start()
-    {
-        Engine.Reset();
-        Application.persistentDataPath = folder;
-        host = new GameHost();
-        host.Start();
-    }
-
-    void Run(params string[] commands)
-    {
-        foreach (string command in commands) host.Execute(command);
-    }
-
     // The splash clips last 13 s, the menu's fade-in 1 s.
     void StartAtMenu()
     {
         Start();
         Run("wait 14");
-    }
-
-    public void Dispose()
-    {
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
     }
 
     [Fact]

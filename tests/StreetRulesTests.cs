@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using BehaviorDesigner.Runtime;
 using SWS;
 using UnityEngine;
@@ -9,24 +7,16 @@ using Xunit;
 
 // The street's rules: a meter's paid time, what may be done with a parked car, a ticket's
 // validity, and the story's slot rewards.
-public class StreetRulesTests : IDisposable
+public class StreetRulesTests : HostTest
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "street-test-" + Guid.NewGuid().ToString("N"));
     TrafficManager traffic;
-
-    void Reset()
-    {
-        Engine.Reset();
-        Application.persistentDataPath = folder;
-    }
 
     // The start scene as the program builds it, at the main menu, then a street scene with a start point for the
     // player, the slots and the traffic manager, whose day the briefing has set up. The game finds
     // the traffic manager through the street's story manager, which this street lacks.
     void StartStreet(int slots)
     {
-        Reset();
-        new GameHost().Start();
+        Start();
         while (Game.Instance.CurrentState != GameState.MainMenu) Engine.Step();
         Engine.Step();
         SceneManager.RegisterScene("street", () =>
@@ -39,11 +29,6 @@ public class StreetRulesTests : IDisposable
         Game.Instance.trafficManager = traffic;
         Globals.ResetDailyVariables();
         DaysHandler.SetupDay();
-    }
-
-    public void Dispose()
-    {
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
     }
 
     // Metered slots 100 units apart, in number order, with the traffic manager.

@@ -20,7 +20,7 @@ static class GameScene
 
     // The people's models (the MODELs of ActorsDB) and the cars' (of the parking data).
     static readonly string[] PersonModels = { "m_generic", "f_generic", "m_police", "m_worker", "m_punk", "m_suit" };
-    static readonly string[] CarModels = { "sedan", "van" };
+    public static readonly string[] CarModels = { "sedan", "van" };
 
     // The shop doors (RandomSpawn points, as SpawnsDB and InteriorsDB name them).
     static readonly (string name, float x)[] Doors = { ("diner", -300f), ("pizza", 250f), ("laundry", 600f) };
@@ -127,6 +127,10 @@ static class GameScene
     {
         var people = PoolManager.Pools.Create("People");
         foreach (string model in PersonModels) people.AddPrefab(Person(model));
+        // The story NPCs' model: a person whose StoryNPC the story manager switches on.
+        var story = Person("f_story");
+        story.AddComponent<StoryNPC>().enabled = false;
+        people.AddPrefab(story);
 
         var markers = PoolManager.Pools.Create("Markers");
         markers.AddPrefab(Marker("marker_npc", false));
@@ -155,6 +159,8 @@ static class GameScene
             typeof(BehaviorTree), typeof(Autosort));
         person.layer = LayerMask.NameToLayer("People");
         person.GetComponent<BoxCollider2D>().size = new Vector2(12f, 30f);
+        // A gunman's animations are named after his controller (ArmedNPC).
+        person.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = model };
         var feet = Make.Child("Feet", person.transform, true, false);
         feet.AddComponent<BoxCollider2D>().size = new Vector2(12f, 4f);
         return person;
@@ -286,14 +292,17 @@ static class GameScene
         car.ticket = Make.Child("ticket", go.transform, false, false);
 
         var w = Make.Child("Waypoints", go.transform, true, false).transform;
-        car.driverPath = car.robberyDriver = Path("Driver", w, new Vector2(-25f, 40f), new Vector2(-25f, 8f));
+        car.driverPath = Path("Driver", w, new Vector2(-25f, 40f), new Vector2(-25f, 8f));
+        // The robbers' paths run the other way, from the car to the pavement.
+        car.robberyDriver = Path("RobberyDriver", w, new Vector2(-25f, 8f), new Vector2(-25f, 40f));
+        car.robberyPassenger = Path("RobberyPassenger", w, new Vector2(20f, 8f), new Vector2(20f, 40f));
         car.tiresPath = Path("Tires", w, new Vector2(0f, 40f), new Vector2(30f, 8f), new Vector2(30f, -25f),
             new Vector2(-30f, -25f), new Vector2(-30f, 8f));
         car.lightsPath = Path("Lights", w, new Vector2(0f, 40f), new Vector2(48f, 0f), new Vector2(-48f, 0f));
         // The plates, the trunk and the windscreen are reached from the same place, as are the
-        // car's side for the tow, the arrest and the robbery.
+        // car's side for the tow and the arrest.
         car.platesPath = car.searchPath = car.ticketPath = Path("Work", w, new Vector2(0f, 40f), new Vector2(10f, 8f));
-        car.towPath = car.arrestApproachPath = car.arrestPrisonerPath = car.arrestReturnPath = car.robberyPassenger =
+        car.towPath = car.arrestApproachPath = car.arrestPrisonerPath = car.arrestReturnPath =
             Path("Side", w, new Vector2(20f, 40f), new Vector2(20f, 8f));
         car.passengerSpawns = new[] { Point("Passenger1", go.transform, new Vector2(20f, 8f)), Point("Passenger2", go.transform, new Vector2(-20f, -20f)) };
         return go;
@@ -322,7 +331,7 @@ static class GameScene
     static GameObject BuildInteriors()
     {
         var root = Make.Root("Interiors");
-        root.AddComponent<InteriorsManager>().fireBuildings = new List<FireBuilding>();
+        root.AddComponent<InteriorsManager>().fireBuildings = new List<FireBuilding> { FireBuilding() };
         var door = Make.Child("diner", root.transform, true, false);
         door.transform.position = new Vector3(-300f, DoorY + 10f, 0f);
         door.AddComponent<BoxCollider2D>().size = new Vector2(30f, 40f);
@@ -336,6 +345,33 @@ static class GameScene
             x += 40f;
         }
         return root;
+    }
+
+    // The laundry's house, which a fire event may set alight: three windows above the door, each
+    // with its flames, sparks, smoke and burnt look (drawn on the "Fire" sorting layer). Not under
+    // Interiors, whose children are all doors.
+    static FireBuilding FireBuilding()
+    {
+        var building = Make.Root("LaundryBuilding").AddComponent<FireBuilding>();
+        building.windows = new List<FireWindow>();
+        for (int i = 0; i < 3; i++)
+        {
+            var go = Make.Child("Window" + (i + 1), building.transform, true, false);
+            go.transform.position = new Vector3(560f + i * 40f, DoorY + 60f, 0f);
+            var window = go.AddComponent<FireWindow>();
+            window.fireBuilding = building;
+            window.PSRoot = go.AddComponent<ParticleSystem>();
+            window.PSSparks = Make.Child("Sparks", go.transform, true, false).AddComponent<ParticleSystem>();
+            window.PSTopFire = Make.Child("TopFire", go.transform, true, false).AddComponent<ParticleSystem>();
+            window.PSSmoke = Make.Child("Smoke", go.transform, true, false).AddComponent<ParticleSystem>();
+            window.PSBottomFire = Make.Child("BottomFire", go.transform, true, false).AddComponent<ParticleSystem>();
+            foreach (var ps in new[] { window.PSSparks, window.PSTopFire, window.PSSmoke, window.PSBottomFire })
+                ps.gameObject.AddComponent<ParticleSystemRenderer>();
+            window.burntWindow = Make.Child("Burnt", go.transform, true, false).AddComponent<SpriteRenderer>();
+            building.windows.Add(window);
+        }
+        building.gameObject.SetActive(true);
+        return building;
     }
 
     // Two bins of three bags each; the truck comes for them when one is full.
@@ -367,7 +403,9 @@ static class GameScene
         trunk.items = new Button[4];
         for (int i = 0; i < 4; i++) trunk.items[i] = Make.Button("Item" + (i + 1), trunk.transform, "Item " + (i + 1), null);
         trunk.contraband = Make.Child("Contraband", trunk.transform, false);
+        Make.Text("Text", trunk.contraband.transform, "Contraband!");
         trunk.legalItem = Make.Child("LegalItem", trunk.transform, false);
+        Make.Text("Text", trunk.legalItem.transform, "Nothing illegal.");
         return trunk;
     }
 

@@ -249,15 +249,17 @@ static class StartScene
         var root = Make.Root("Player");
         var player = game.PC = root.AddComponent<Player>();
         root.AddComponent<BehaviorTree>();
-        root.AddComponent<splineMove>();
+        // The player walks the paths at a car at his walking speed.
+        root.AddComponent<splineMove>().speed = player.playerSpeed;
         var avatar = player.avatar = Make.Child("avatar", root.transform, true, false);
         avatar.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(32, 64), new Rect(0, 0, 32, 64), new Vector2(0.5f, 0f), 1f);
         avatar.AddComponent<Animator>();
         avatar.AddComponent<Actor>();
         avatar.AddComponent<ParkedSort>();
         avatar.AddComponent<Autosort>();
-        player.registrationsParent = Make.Child("Registrations", root.transform, true, false).transform;
-        player.tiresRefs = new Transform[0];
+        // The stars over an arrestee: a blank sprite, kept (inactive) with the player.
+        player.arrestCloudPrefab = Make.Child("ArrestCloud", root.transform, false, false);
+        player.arrestCloudPrefab.AddComponent<SpriteRenderer>();
         return player;
     }
 
@@ -266,14 +268,53 @@ static class StartScene
         return new Belt.Element { type = type, button = button, glow = Make.Child("Glow", button.transform, false) };
     }
 
+    // The close-ups the checks at a parked car show (hidden until then): a plate for each car model,
+    // on which the check writes the registration number; the tires, named by their state; and for
+    // each car model its lights, front and rear, working or broken.
+    static void BuildCloseUps(Player player, Transform hud)
+    {
+        player.registrationsParent = Make.Child("Registrations", hud).transform;
+        foreach (string model in GameScene.CarModels)
+            Make.Text("Number", Make.Child(model, player.registrationsParent, false).transform);
+        var tires = Make.Child("Tires", hud).transform;
+        player.tiresRefs = new[] { TiresCloseUp("okay", "Tires: okay", tires), TiresCloseUp("flat", "Tires: flat", tires) };
+        player.carLights = Make.Child<CarLights>("CarLights", hud);
+        foreach (string model in GameScene.CarModels)
+        {
+            var set = Make.Child(model, player.carLights.transform).transform;
+            Make.Text("Text", Make.Child("frontGood", set, false).transform, "Front lights: working");
+            Make.Text("Text", Make.Child("frontBad", set, false).transform, "Front lights: broken");
+            Make.Text("Text", Make.Child("rearGood", set, false).transform, "Rear lights: working");
+            Make.Text("Text", Make.Child("rearBad", set, false).transform, "Rear lights: broken");
+        }
+    }
+
+    static Transform TiresCloseUp(string name, string text, Transform parent)
+    {
+        var tires = Make.Child(name, parent, false);
+        Make.Text("Text", tires.transform, text);
+        return tires.transform;
+    }
+
     // The player's menus on the HUD: run meter, slot menu, ticket form and the pictures of checks.
     static void BuildPlayerHud(Player player, Transform hud)
     {
         player.runIndicator = Make.Child<Slider>("RunIndicator", hud, false);
         player.runIndicatorFill = Make.Child<Image>("Fill", player.runIndicator.transform);
-        player.carLights = Make.Child<CarLights>("CarLights", hud);
+        BuildCloseUps(player, hud);
         player.interiorShadow = Make.Child("InteriorShadow", hud, false);
         player.meter = Make.Child("Meter", hud, false);
+        // The meter's twelve faces, from expired to 90 minutes and more, with the minutes they show.
+        var meterDisplay = player.meter.AddComponent<ParkingMeterDisplay>();
+        meterDisplay.meterTransform = (RectTransform)player.meter.transform;
+        string[] faces = { "EXPIRED", "1", "2", "3", "4-7", "8-12", "13-17", "18-22", "23-27", "28-44", "45-89", "90+" };
+        meterDisplay.values = new GameObject[faces.Length];
+        for (int i = 0; i < faces.Length; i++)
+        {
+            meterDisplay.values[i] = Make.Child("Face" + i, player.meter.transform, false);
+            Make.Text("Minutes", meterDisplay.values[i].transform, i == 0 ? faces[i] : "Meter: " + faces[i] + " min");
+        }
+        Make.Button("CloseMeter", player.meter.transform, "Close", meterDisplay.Close);
 
         // ParkingSlotMenu sits on the slot menu; its first child is the panel placed at the slot.
         var slotMenu = player.slotMenu = Make.Child("SlotMenu", hud, false);

@@ -44,10 +44,11 @@ public class ExBTrees : MonoBehaviour
         Add("empty", new Sequence());
 
         // The player walks the car's path and works there for "Wait" seconds; the search's
-        // "Wait" task is the trunk's mini-game.
-        Add("player_check_plates", new Sequence(WalkPath(), Work()), PlayerVariables());
-        Add("player_check_tires", new Sequence(WalkPath(), Work()), PlayerVariables());
-        Add("player_check_lights", new Sequence(WalkPath(), Work()), PlayerVariables());
+        // "Wait" task is the trunk's mini-game. The checks show their close-up while he works:
+        // the plate and the tires are put away at the end, the lights by the player's state.
+        Add("player_check_plates", new Sequence(WalkPath(), ShowPlate(), Work(), HidePlates()), PlayerVariables());
+        Add("player_check_tires", new Sequence(WalkPath(), ShowTires(), Work(), HideTires()), PlayerVariables());
+        Add("player_check_lights", new Sequence(WalkPath(), ShowLights(), Work()), PlayerVariables());
         Add("player_search_car", new Sequence(WalkPath(), Work()), PlayerVariables());
         Add("player_check_tires_return", WalkPath(), PlayerVariables());
         Add("player_place_ticket", new Sequence(WalkPath(), Work(), ShowTicket()), PlayerVariables().Concat(new SharedVariable[] { G("ticket") }).ToArray());
@@ -108,6 +109,8 @@ public class ExBTrees : MonoBehaviour
         public Walker(Task task, Vector2[] points)
         {
             agent = task.gameObject.GetComponent<PolyNavAgent>();
+            // A person from the pool comes with the agent switched off.
+            agent.enabled = true;
             SharedVariable speed = task.Owner.GetVariable("speed");
             agent.maxSpeed = speed != null ? (float)speed.GetValue() : task.gameObject.GetComponent<Actor>().speed;
             this.points = points;
@@ -185,6 +188,82 @@ public class ExBTrees : MonoBehaviour
     private static Task Work()
     {
         return new Wait(new SharedFloat { Name = "Wait" });
+    }
+
+    /// <summary>
+    /// The car parked in the "Slot" variable's slot.
+    /// </summary>
+    private static Car SlotCar(Task task)
+    {
+        return ((GameObject)task.Owner.GetVariable("Slot").GetValue()).GetComponent<ParkingSlot>().parkedCar;
+    }
+
+    /// <summary>
+    /// Shows the plate close-up of the car's model (the player's registrations, by child name)
+    /// with the car's registration number on it.
+    /// </summary>
+    private static Task ShowPlate()
+    {
+        return new ActionTask("ShowPlate", t => {
+            Car car = SlotCar(t);
+            Player player = Game.Instance.PC;
+            player.HideAllPlates();
+            Transform plate;
+            if (player.registrations.TryGetValue(car.info.model, out plate)) {
+                plate.GetComponentInChildren<TMPro.TMP_Text>(true).text = CarManager.Instance.GetRegistrationNumber(car.info.registration).ToUpper();
+                plate.gameObject.SetActive(true);
+            }
+            return TaskStatus.Success;
+        });
+    }
+
+    private static Task HidePlates()
+    {
+        return new ActionTask("HidePlates", t => {
+            Game.Instance.PC.HideAllPlates();
+            return TaskStatus.Success;
+        });
+    }
+
+    /// <summary>
+    /// Shows the close-up of the car's tires (the player's tires, named by their state).
+    /// </summary>
+    private static Task ShowTires()
+    {
+        return new ActionTask("ShowTires", t => {
+            Player player = Game.Instance.PC;
+            player.HideAllTires();
+            Transform tires;
+            if (player.tires.TryGetValue(SlotCar(t).info.tires, out tires)) tires.gameObject.SetActive(true);
+            return TaskStatus.Success;
+        });
+    }
+
+    private static Task HideTires()
+    {
+        return new ActionTask("HideTires", t => {
+            Game.Instance.PC.HideAllTires();
+            return TaskStatus.Success;
+        });
+    }
+
+    /// <summary>
+    /// Shows the front and rear lights of the car's model, broken where the car's lights value
+    /// says ("front" or "rear").
+    /// </summary>
+    private static Task ShowLights()
+    {
+        return new ActionTask("ShowLights", t => {
+            Car car = SlotCar(t);
+            CarLights.LightSet set;
+            if (Game.Instance.PC.carLights.lightSets.TryGetValue(car.info.model, out set)) {
+                set.frontBad.SetActive(car.info.lights == "front");
+                set.frontGood.SetActive(car.info.lights != "front");
+                set.rearBad.SetActive(car.info.lights == "rear");
+                set.rearGood.SetActive(car.info.lights != "rear");
+            }
+            return TaskStatus.Success;
+        });
     }
 
     /// <summary>

@@ -200,6 +200,8 @@ public class TrafficCar : StateKitLite<TrafficCarState>
 	{
 		TrafficManager tm = TrafficManager.Instance;
 		if (tm.IsParkingLaneStopped || !tm.IsLaneClear(this)) return;
+		// Not while the player still works at the car (a ticket placed after a dispute).
+		if (slot != null && slot.isInteractingWithPC) return;
 		// Pulling out frees the slot; the car then drives to the end of the lane and is gone.
 		if (slot != null) slot.Release();
 		slot = null;

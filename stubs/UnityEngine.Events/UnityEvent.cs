@@ -1,7 +1,9 @@
 // Stand-in for the engine's UnityEngine.Events.UnityEvent and UnityEvent<T0>: runtime listeners
 // called in the order added; Invoke calls the listeners present when it starts, so a listener
 // added or removed during Invoke takes effect from the next Invoke. RemoveListener removes
-// every registration of that method on that target.
+// every registration of that method on that target. A listener that throws is logged, as the engine
+// does, and the others still run.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -17,7 +19,7 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (var call in listeners.ToArray())
-                call();
+                try { call(); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 
@@ -31,7 +33,7 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             foreach (var call in listeners.ToArray())
-                call(arg0);
+                try { call(arg0); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 }

@@ -1,0 +1,92 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// The people's jobs on day 1's street, played through the host: a story NPC walks in, is clicked,
+// talks and leaves; a shoplifter runs out of the diner, the player detains him and the squad car
+// takes him away.
+public class PeopleJobsTests : HostTest
+{
+    // A new game straight onto the street of day 1, with the clock moved to the time (HHMM).
+    void StartOnTheStreetAt(int time)
+    {
+        Start();
+        GameSettings.SkipSplash = true;
+        Run("wait 1");
+        GameSettings.SkipBriefing = true;
+        Game.IsNewGame = true;
+        Game.Instance.CurrentState = GameState.Briefing;
+        Run("wait 4");
+        Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(time));
+        Run("wait 0.3");
+    }
+
+    // Runs the command once a second until the condition holds (at most the given seconds).
+    bool Until(Func<bool> condition, int seconds, string command = "wait 1")
+    {
+        for (int i = 0; i < seconds && !condition(); i++) Run(command, "wait 1");
+        return condition();
+    }
+
+    public override void Dispose()
+    {
+        GameSettings.SkipSplash = GameSettings.SkipBriefing = false;
+        base.Dispose();
+    }
+
+    [Fact]
+    public void TheNeighbourWalksToTheDinerTalksWhenClickedAndLeaves()
+    {
+        StartOnTheStreetAt(830);
+        GameObject neighbour = GameObject.Find("neighbour");
+        Assert.NotNull(neighbour);
+        Assert.True(Until(() => neighbour.GetComponent<StoryNPC>().IsClickable, 60));
+
+        Run("click neighbour");
+        Assert.True(Until(() => host.ScreenText().Contains("\"Officer! Someone keeps leaving bags of trash by my door.\""), 10));
+        Assert.True(Until(() => Globals.People == 2, 10));
+        Assert.True(Globals.FlagIsSet("npc_neighbour"));
+        Assert.True(Until(() => !neighbour.activeInHierarchy, 90));
+    }
+
+    [Fact]
+    public void AShoplifterCaughtWithTheHandcuffsIsTakenAwayByTheSquadCar()
+    {
+        StartOnTheStreetAt(855);
+        // The radio call of the morning ends; the player walks up the street towards the diner.
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 15));
+        Vector3 point = Camera.main.WorldToScreenPoint(new Vector3(-150f, 30f, 0f));
+        Run("tap " + point.x + " " + point.y);
+        Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch to the beat officer. A shoplifter just ran out of the diner.\""), 15));
+
+        // He runs past the player, who presses the handcuffs as he comes near.
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 15, "click Handcuffs"));
+        Assert.Contains("\"You're under arrest!\"", host.ScreenText());
+        Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch, send a squad car. I've got one in custody.\""), 5));
+        Assert.True(Until(() => Game.Instance.storyManager.activeArrestableList.Count == 0, 120));
+        Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
+        Assert.Equal((1, 0), (Globals.ThievesSpawned, Globals.ThievesMissed));
+    }
+
+    [Fact]
+    public void ACarThiefCaughtAtTheCarIsTakenAwayAndTheCarStays()
+    {
+        StartOnTheStreetAt(1058);
+        Assert.True(Until(() => GameObject.Find("THIEF") != null, 15));
+        GameObject thief = GameObject.Find("THIEF");
+        Transform pc = Game.Instance.PC.transform;
+
+        // The player walks up the street to him (tapping near the screen's edge) and cuffs him.
+        for (int i = 0; i < 30 && Vector3.Distance(thief.transform.position, pc.position) >= 60; i++)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(thief.transform.position.x - 20f, 10f, 0f));
+            Run("tap " + Mathf.Clamp(p.x, 100f, 1820f) + " " + p.y, "wait 1");
+        }
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 10, "click Handcuffs"));
+        Assert.Contains("\"You're under arrest!\"", host.ScreenText());
+        ParkingSlot slot = TrafficManager.Instance.slots.Find(s => s.number == Globals.GlobalVariables["carthief"]);
+        Assert.True(Until(() => thief.GetComponent<CarThiefNPC>() == null, 120));
+        Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
+        Assert.NotNull(slot.parkedCar);
+    }
+}

@@ -6,33 +6,6 @@ using Xunit;
 // and the player shoots it out with them; a house on the street catches fire and is put out.
 public class FightJobsTests : HostTest
 {
-    // A new game straight onto the street of day 1, with the clock moved to the time (HHMM).
-    void StartOnTheStreetAt(int time)
-    {
-        Start();
-        GameSettings.SkipSplash = true;
-        Run("wait 1");
-        GameSettings.SkipBriefing = true;
-        Game.IsNewGame = true;
-        Game.Instance.CurrentState = GameState.Briefing;
-        Run("wait 4");
-        Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(time));
-        Run("wait 0.3");
-    }
-
-    // Runs the command once a second until the condition holds (at most the given seconds).
-    bool Until(Func<bool> condition, int seconds, string command = "wait 1")
-    {
-        for (int i = 0; i < seconds && !condition(); i++) Run(command, "wait 1");
-        return condition();
-    }
-
-    public override void Dispose()
-    {
-        GameSettings.SkipSplash = GameSettings.SkipBriefing = false;
-        base.Dispose();
-    }
-
     [Fact]
     public void TheRobbersComeBackToTheirCarAndTheOneInTheShootoutIsShot()
     {

@@ -12,16 +12,10 @@ using Xunit;
 // and what the clock shows.
 public class GameDayTests : HostTest
 {
-    // A new game straight onto the street of day 1 at eight: no splash, intro or briefing.
+    // A new game straight onto the street of day 1 at eight, in play.
     void StartOnTheStreet()
     {
-        Start();
-        GameSettings.SkipSplash = true;
-        Run("wait 1");
-        GameSettings.SkipBriefing = true;
-        Game.IsNewGame = true;
-        Game.Instance.CurrentState = GameState.Briefing;
-        Run("wait 4");
+        base.StartOnTheStreet();
         Assert.Equal(GameLevelControllerState.PlayGame, GameLevelController.Instance.GetCurrentState());
     }
 
@@ -37,12 +31,6 @@ public class GameDayTests : HostTest
     {
         GameTimer timer = UnityEngine.Object.FindObjectOfType<GameTimer>();
         return timer.hoursL.text + timer.hoursR.text + ":" + timer.minutesL.text + timer.minutesR.text + " " + timer.am.text + timer.pm.text;
-    }
-
-    public override void Dispose()
-    {
-        GameSettings.SkipSplash = GameSettings.SkipBriefing = false;
-        base.Dispose();
     }
 
     [Fact]

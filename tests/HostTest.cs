@@ -29,8 +29,36 @@ public abstract class HostTest : IDisposable
         foreach (string command in commands) host.Execute(command);
     }
 
+    // A new game straight onto the street of day 1 at eight: no splash, intro or briefing.
+    protected void StartOnTheStreet(string settle = "wait 4")
+    {
+        Start();
+        GameSettings.SkipSplash = true;
+        Run("wait 1");
+        GameSettings.SkipBriefing = true;
+        Game.IsNewGame = true;
+        Game.Instance.CurrentState = GameState.Briefing;
+        Run(settle);
+    }
+
+    // The same, with the clock moved to the time (HHMM).
+    protected void StartOnTheStreetAt(int time)
+    {
+        StartOnTheStreet();
+        Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(time));
+        Run("wait 0.3");
+    }
+
+    // Runs the command once a second until the condition holds (at most the given seconds).
+    protected bool Until(Func<bool> condition, int seconds, string command = "wait 1")
+    {
+        for (int i = 0; i < seconds && !condition(); i++) Run(command, "wait 1");
+        return condition();
+    }
+
     public virtual void Dispose()
     {
+        GameSettings.SkipSplash = GameSettings.SkipBriefing = false;
         if (Directory.Exists(folder)) Directory.Delete(folder, true);
     }
 }

@@ -15,13 +15,7 @@ public class StreetJobsTests : HostTest
     void StartOnTheStreet()
     {
         Console.SetOut(log);
-        Start();
-        GameSettings.SkipSplash = true;
-        Run("wait 1");
-        GameSettings.SkipBriefing = true;
-        Game.IsNewGame = true;
-        Game.Instance.CurrentState = GameState.Briefing;
-        Run("wait 6");
+        StartOnTheStreet("wait 6");
         Assert.Equal(GameLevelControllerState.PlayGame, GameLevelController.Instance.GetCurrentState());
     }
 
@@ -32,7 +26,6 @@ public class StreetJobsTests : HostTest
     public override void Dispose()
     {
         Console.SetOut(console);
-        GameSettings.SkipSplash = GameSettings.SkipBriefing = false;
         Assert.DoesNotContain(log.ToString().Split('\n'), line => line.StartsWith("Exception:"));
         base.Dispose();
     }

@@ -69,10 +69,18 @@ public class DriverNPC : StateKitLite<DriverNPCState>
 		}
 	}
 
-	void Return_Enter()
+	/// <summary>
+	/// Walks the driver's path back to the car's door.
+	/// </summary>
+	void WalkToCar()
 	{
 		Transform[] waypoints = car.driverPath.waypoints;
 		Walk("driver_return", waypoints[waypoints.Length - 1].position);
+	}
+
+	void Return_Enter()
+	{
+		WalkToCar();
 	}
 
 	void Return_Tick()
@@ -92,8 +100,7 @@ public class DriverNPC : StateKitLite<DriverNPCState>
 
 	void Approach_Enter()
 	{
-		Transform[] waypoints = car.driverPath.waypoints;
-		Walk("driver_return", waypoints[waypoints.Length - 1].position);
+		WalkToCar();
 	}
 
 	void Approach_Tick()

@@ -168,7 +168,7 @@ public class Robbery : MonoBehaviour
             // The getaway: the car pulls out of its slot into the traffic.
             slot.parkedCar.OpenCloseAnimation(0.5f);
             slot.isDriverInside = true;
-            slot.driver.CurrentState = DriverNPCState.Done;
+            if (slot.driver != null) slot.driver.CurrentState = DriverNPCState.Done;
             if (slot.trafficCar != null)
             {
                 slot.trafficCar.RemovePassengers();

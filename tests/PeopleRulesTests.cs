@@ -65,6 +65,30 @@ public class PeopleRulesTests : HostTest
     }
 
     [Fact]
+    public void ADealtRoundDecidesThePokerCondition()
+    {
+        Reset();
+        var poker = new GameObject("Poker").AddComponent<MGPoker>();
+        poker.Init();
+        var seen = new System.Collections.Generic.HashSet<Result>();
+        for (int round = 0; round < 40; round++)
+        {
+            poker.DealOutCards();
+            poker.CalculateFinalResult();
+            var player = calculator.CalculateHand(poker.GetPlayerCards());
+            var opponent = calculator.CalculateHand(poker.GetOpponentCards());
+            Result expected = player.hands == opponent.hands ? calculator.CompareSimilarHands(player, opponent)
+                : player.hands > opponent.hands ? Result.Win : Result.Loss;
+            Assert.Equal(expected, MGPoker.finalResult);
+            Assert.Equal(10, poker.GetPlayerCards().Concat(poker.GetOpponentCards()).Select(c => (c.rank, c.suit)).Distinct().Count());
+            Assert.Equal(expected != Result.Loss, Globals.CheckConditions(new System.Collections.Generic.List<string> { "poker == 1" }));
+            seen.Add(expected);
+        }
+        Assert.Contains(Result.Win, seen);
+        Assert.Contains(Result.Loss, seen);
+    }
+
+    [Fact]
     public void ADetainedShoplifterIsWalkedIntoThePoliceCarAndFreesThePlayer()
     {
         // The start scene, one frame on: the splash is up and the player inactive.

@@ -1,6 +1,9 @@
 // The builders of the scenes around a day: the intro of a new game, the briefing at the precinct,
 // the debrief and the game over. Each makes the objects its code finds, wires the fields it reads
 // and the buttons' handlers, and no more. Art is blank.
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
@@ -91,7 +94,8 @@ static class DayScenes
         gameOver.headline2 = Make.Text("Headline2", paper);
         gameOver.excerpt = Make.Text("Excerpt", paper);
         gameOver.backgrounds = Make.Child("Backgrounds", paper);
-        foreach (string reason in new[] { "go_killed", "go_terminated", "go_bomb" })
+        var rows = JsonConvert.DeserializeObject<List<GameOver.GameOverDBRow>>(((TextAsset)Resources.Load("Beat Cop Data/GameOverDB")).text);
+        foreach (string reason in rows.Select(row => row.NAME.ToLower()).Append("go_bomb"))
             Make.Child<Image>(reason, gameOver.backgrounds.transform, false);
         gameOver.contButton = Make.Button("Continue", root.transform, "Continue", gameOver.EndScene).gameObject;
         Make.Activate(false, root);

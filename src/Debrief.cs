@@ -37,12 +37,20 @@ public class Debrief : MonoBehaviour
     /// <summary>
     /// Raises the day and saves it (the save of day N is the start of day N), then goes to the next
     /// briefing. With a demo (GameSettings.DemoDays above 0), a day past the last demo day is not
-    /// saved and the game-over scene shows the demo's end instead.
+    /// saved and the game-over scene shows the demo's end instead; past the game's last day it shows
+    /// the ending. A restart of the day (Menus) goes back to the briefing, which replays the day from
+    /// its own save.
     /// </summary>
     public void EndScene()
     {
         if (ended) return;
         ended = true;
+
+        if (Globals.EndDay == Game.EndDayReasons.Restart)
+        {
+            Game.Instance.CurrentState = GameState.Briefing;
+            return;
+        }
 
         Globals.CurrentDay++;
 
@@ -50,6 +58,15 @@ public class Debrief : MonoBehaviour
         {
             Debug.Log("[Debrief] Demo days done");
             Globals.EndDay = Game.EndDayReasons.DemoEnd;
+            Game.Instance.CurrentState = GameState.GameOver;
+            return;
+        }
+
+        if (Globals.CurrentDay > Game.TotalDays)
+        {
+            Debug.Log("[Debrief] The last day is done");
+            Globals.EndDay = Game.EndDayReasons.GameOver;
+            Globals.GameOverReason = "go_the_end";
             Game.Instance.CurrentState = GameState.GameOver;
             return;
         }

@@ -128,8 +128,7 @@ public class Menus : StateKitLite<InGameMenuState>
     {
 
         // Each scene restarts differently. In Game the day is only flagged to end. In Briefing the
-        // briefing scene is re-entered. In Debriefing the day counter is stepped back, then the
-        // debrief scene is closed.
+        // briefing scene is re-entered. In Debriefing the debrief scene is closed for a restart.
         if (Game.Instance.sceneManager.GetCurrentState() == GameState.Game)
         {
             Globals.EndDay = Game.EndDayReasons.Restart;
@@ -148,16 +147,12 @@ public class Menus : StateKitLite<InGameMenuState>
         
         else if (Game.Instance.sceneManager.GetCurrentState() == GameState.Debriefing)
         {
-            // Debriefing happens after the day has been counted. Stepping back by one makes ending
-            // the scene replay that same day. For example, day 4 becomes 3, and the advance on
-            // ending brings it back to 4.
-            Globals.CurrentDay--;
-            Globals.ClearLastSavedGame();
+            // The day is counted and saved when the debrief ends; ending it for a restart does
+            // neither, so the briefing replays the day from its own save.
             Globals.EndDay = Game.EndDayReasons.Restart;
             Debrief.Instance.EndScene();
         }
-        // This runs for every scene state, including the ones not handled above. In Debriefing it
-        // logs the day after the decrement.
+        // This runs for every scene state, including the ones not handled above.
         Analytics.CustomEvent("Restart Day", new Dictionary<string, object>{
       { "Day", Globals.CurrentDay}
     });

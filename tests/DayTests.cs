@@ -231,6 +231,49 @@ public class DayTests : HostTest
         Assert.Equal(new[] { 2 }, Saves());
     }
 
+    // The saved day 2, the last of the game's days, played from the menu to its debrief with $30
+    // earned, the count hurried up.
+    void DebriefOfTheLastDay()
+    {
+        StartAtMenu((2, 20));
+        Run("click Continue", "wait 1.5");
+        BriefAndGoOut();
+        Globals.Money += 30;
+        Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(1759));
+        Run("wait 3", "key Space", "wait 2");
+        Assert.StartsWith("scene debrief", Screen());
+    }
+
+    [Fact]
+    public void AfterTheLastDaysDebriefTheEndingsNewspaperShowsAndContinueReturnsToTheMenu()
+    {
+        DebriefOfTheLastDay();
+        Run("tap 10 10", "wait 1.5");
+        string screen = Screen();
+        Assert.StartsWith("scene gameover", screen);
+        Assert.Contains("\"The end\"", screen);
+
+        Run("wait 5");
+        screen = Screen();
+        Assert.Contains("\"The beat goes on\"", screen);
+        Assert.Contains("\"Officer ends his days on the street\"", screen);
+        Assert.Equal(new[] { 2 }, Saves());
+
+        Run("click Continue", "wait 3");
+        Assert.StartsWith("scene menu", Screen());
+        Assert.Equal(new[] { 2 }, Saves());
+    }
+
+    [Fact]
+    public void RestartingTheDayFromItsDebriefReplaysItFromItsStart()
+    {
+        DebriefOfTheLastDay();
+        Run("key Escape", "click RestartDay", "click Yes", "wait 2");
+        Assert.StartsWith("scene precinct", Screen());
+        Assert.Equal((2, 20), (Globals.CurrentDay, Globals.Money));
+        Assert.Equal(new[] { 2 }, Saves());
+    }
+
     [Fact]
     public void ThePauseKeyStopsTheDayBehindThePauseScreenUntilPressedAgain()
     {

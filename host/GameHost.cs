@@ -114,12 +114,30 @@ public class GameHost
         return texts;
     }
 
-    // What the player sees: the scene, the texts, and the controls with whether they can be used.
+    // A hidden canvas draws nothing under it.
+    static bool OnShownCanvas(Component c)
+    {
+        for (var t = c.transform; t != null; t = t.parent)
+            if (t.GetComponent<Canvas>() is Canvas canvas && !canvas.enabled) return false;
+        return true;
+    }
+
+    // A point of the world on the screen, as "X Y" (null when off the screen).
+    static string ScreenPoint(Vector3 world)
+    {
+        Vector3 p = Camera.main.WorldToScreenPoint(world);
+        if (p.x < 0f || p.x > Screen.width || p.y < 0f || p.y > Screen.height) return null;
+        return Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y);
+    }
+
+    // What the player sees: the scene, the texts, the controls with whether they can be used, and
+    // in the world each person, car (its parking slot), door and prop that takes a click, by its
+    // name, at its screen point; while aiming, the cross sight and its pointer.
     public string ScreenText()
     {
         var screen = new StringBuilder();
         screen.AppendLine("scene " + (SceneManager.GetActiveScene().name ?? "start"));
-        foreach (string shown in Texts(UnityEngine.Object.FindObjectsOfType<Graphic>().Where(g => !InControl(g))))
+        foreach (string shown in Texts(UnityEngine.Object.FindObjectsOfType<Graphic>().Where(g => !InControl(g) && OnShownCanvas(g))))
             screen.AppendLine("  \"" + shown + "\"");
         foreach (var control in UnityEngine.Object.FindObjectsOfType<Selectable>())
         {
@@ -129,6 +147,12 @@ public class GameHost
             screen.AppendLine("  [" + control.name + "]" + (string.IsNullOrEmpty(label) ? "" : " \"" + label + "\"")
                 + state + (CanPress(control) ? "" : " (can't be pressed)"));
         }
+        if (Camera.main == null) return screen.ToString();
+        foreach (var c in UnityEngine.Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && c.GetComponent<IClickable>() is IClickable { IsClickable: true })
+            .OrderBy(c => c.bounds.center.x))
+            if (ScreenPoint(c.bounds.center) is string point) screen.AppendLine("  <" + c.name + "> at " + point);
+        foreach (var sight in UnityEngine.Object.FindObjectsOfType<CrossSight>())
+            screen.AppendLine("  <sight> at " + ScreenPoint(sight.transform.position) + ", pointer at " + ScreenPoint(sight.pointer.position));
         return screen.ToString();
     }
 }

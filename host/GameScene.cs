@@ -119,7 +119,52 @@ static class GameScene
         // Spawn points and traffic before those who look them up in Awake (interiors, story).
         Make.Activate(false, walkmesh, start, spawns, people, traffic, crowd, radio, story, level,
             interiors, props, garbage, puddles, miniGames, intercom, markers, emitter);
+        BuildEffects(trafficManager, interiors, start.transform);
     }
+
+    #region Effects
+
+    // What the street shows besides its people: the shadows over the day (five looks, from morning
+    // to evening), the sky that follows the camera, the skew and size of the people's shadows, the
+    // shadow occluders (the house that may burn; an interior while it is shown), the slots' timer
+    // and cooldown labels (their canvas hidden) and the label that flies over the start point.
+    static void BuildEffects(TrafficManager traffic, GameObject interiors, Transform start)
+    {
+        var shadows = Make.Root("Shadows");
+        var controller = shadows.AddComponent<ShadowsController>();
+        controller.shadows = new SpriteRenderer[5];
+        for (int i = 0; i < 5; i++)
+            controller.shadows[i] = Make.Child("Shadow" + i, shadows.transform, true, false).AddComponent<SpriteRenderer>();
+
+        var sky = Make.Root("Sky", typeof(SpriteRenderer), typeof(SkyTracker));
+        sky.transform.position = new Vector3(0f, 200f, 0f);
+        var people = Make.Root("PeopleShadows");
+        people.AddComponent<PeopleShadowController>().shadow = Game.Instance.gameCamera.GetComponent<ShadowEffect>();
+
+        foreach (var interior in interiors.GetComponentsInChildren<InteriorNPC>(true))
+            if (interior.interiorObject != null) interior.interiorObject.gameObject.AddComponent<ShadowsExcluder>();
+        foreach (var building in interiors.GetComponent<InteriorsManager>().fireBuildings)
+            building.gameObject.AddComponent<AutoOccluder>();
+
+        var info = Make.Root("SlotsInfo", typeof(Canvas));
+        info.AddComponent<InfoCanvas>().infoCanvas = info.GetComponent<Canvas>();
+        foreach (var slot in traffic.slots)
+        {
+            var label = Make.Child<SlotInfo>("SlotInfo", info.transform);
+            label.slot = slot;
+            label.text = Make.LegacyText("Text", label.transform);
+        }
+
+        var flying = Make.Root("FlyingText", typeof(Canvas));
+        flying.transform.position = start.position;
+        var text = flying.AddComponent<FlyingText>();
+        text.canvas = flying.GetComponent<Canvas>();
+        text.panel = Make.Child<Image>("Panel", flying.transform);
+        text.text = Make.Text("Text", text.panel.transform);
+        Make.Activate(false, shadows, sky, people, info, flying);
+    }
+
+    #endregion
 
     #region Pools
 
@@ -289,6 +334,8 @@ static class GameScene
         var car = go.AddComponent<Car>();
         go.AddComponent<TrafficCar>();
         go.AddComponent<RandomCarPaint>().colors = new[] { Color.red, Color.blue, Color.white, Color.gray };
+        // Half the red cars passing by honk their horn near the player.
+        go.AddComponent<GeneralLeeHorn>().chance = 50;
         car.ticket = Make.Child("ticket", go.transform, false, false);
 
         var w = Make.Child("Waypoints", go.transform, true, false).transform;

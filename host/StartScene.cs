@@ -25,6 +25,10 @@ static class StartScene
         main.AddComponent<HardwareFX>();
         game.trees = main.AddComponent<ExBTrees>();
         game.conversations = main.AddComponent<Conversations>();
+        // The sign-in service (a stand-in that never runs) and the achievements that the counters
+        // and flags make ready.
+        main.AddComponent<SteamManager>();
+        main.AddComponent<BCAchievements>();
 
         var cam = Make.Root("Main Camera");
         cam.tag = "MainCamera";
@@ -58,6 +62,7 @@ static class StartScene
         game.playerImage = Make.Child<RawImage>("PauseVideo", overlay.transform, false);
         game.beatCatVideo = new VideoClip("pause", 10.0);
 
+        var bars = BuildBars();
         var menus = BuildMenus();
         var player = BuildPlayer(game);
         var hud = BuildHud(game, player);
@@ -74,11 +79,26 @@ static class StartScene
 
         // The order the code needs: settings before everything, Game before the GUI helpers, the
         // menus and the player.
-        Make.Activate(true, settings, main, cam, overlay, menus, hud, briefing, player.gameObject, marker);
+        Make.Activate(true, settings, main, cam, overlay, bars, menus, hud, briefing, player.gameObject, marker);
         marker.SetActive(false);
 
         // The game's scenes register their pools and prefabs here (with their builders).
         Pools.Build();
+    }
+
+    // The bars that frame the picture on a screen of another shape: across the top and the bottom
+    // (as wide as the canvas) and down the sides (as high).
+    static GameObject BuildBars()
+    {
+        var root = new GameObject("Bars", typeof(RectTransform), typeof(Canvas));
+        root.SetActive(false);
+        var canvas = (RectTransform)root.transform;
+        canvas.sizeDelta = new Vector2(Screen.width, Screen.height);
+        foreach (string bar in new[] { "LetterboxTop", "LetterboxBottom" })
+            Make.Child<Image>(bar, canvas).gameObject.AddComponent<Letterbox>().canvasRectTransform = canvas;
+        foreach (string bar in new[] { "PillarboxLeft", "PillarboxRight" })
+            Make.Child<Image>(bar, canvas).gameObject.AddComponent<Pillarbox>().canvasRectTransform = canvas;
+        return root;
     }
 
     // The in-game menu with its windows: top menu, options, rewind time and the confirmation.
@@ -94,7 +114,8 @@ static class StartScene
         Make.Button("Options", top.transform, "Options", menus.OptionsBtnHandler);
         Make.Button("RestartDay", top.transform, "Restart Day", menus.RestartDayBtnHandler);
         Make.Button("MainMenu", top.transform, "Main Menu", menus.BackToMainMenu);
-        Make.Button("Exit", top.transform, "Exit", menus.ExitBtnHandler);
+        // Leaving the game is for the computer's version only.
+        Make.Button("Exit", top.transform, "Exit", menus.ExitBtnHandler).gameObject.AddComponent<PlatformSpecific>().standalone = true;
         menus.optionsMenu = BuildOptions(container.transform, menus);
 
         var rewind = menus.rewindTime = Make.Child("RewindTime", container.transform);
@@ -153,7 +174,7 @@ static class StartScene
     // menus. The camera's fixed mode hides it outside the game.
     static GameObject BuildHud(Game game, Player player)
     {
-        var hud = Make.Root("HUD", typeof(Canvas));
+        var hud = Make.Root("HUD", typeof(Canvas), typeof(GUIScaler));
         game.gameCanvases = new[] { hud };
 
         var clock = Make.Child("Clock", hud.transform);
@@ -196,6 +217,12 @@ static class StartScene
         Make.Button("ReportCar", b, "Report Car", player.ReportCarBtnHandler);
         Make.Button("ReportPerson", b, "Report Person", player.ReportPersonBtnHandler);
         player.radioSpeakerBelt = (RectTransform)Make.Child("RadioSpeaker", b).transform;
+        // These tools can't be used while the player is busy.
+        foreach (string tool in new[] { "Revolver", "Tow", "ReportCar", "ReportPerson" })
+        {
+            var button = b.Find(tool).GetComponent<Button>();
+            button.gameObject.AddComponent<BusyCheck>().button = button;
+        }
 
         notebook.title = Make.Text("Title", page.transform);
         string[] tabs = System.Enum.GetNames(typeof(Notebook.Tabs));
@@ -303,6 +330,7 @@ static class StartScene
         player.runIndicatorFill = Make.Child<Image>("Fill", player.runIndicator.transform);
         BuildCloseUps(player, hud);
         player.interiorShadow = Make.Child("InteriorShadow", hud, false);
+        player.interiorShadow.AddComponent<InteriorShadow>();
         player.meter = Make.Child("Meter", hud, false);
         // The meter's twelve faces, from expired to 90 minutes and more, with the minutes they show.
         var meterDisplay = player.meter.AddComponent<ParkingMeterDisplay>();

@@ -156,6 +156,7 @@ internal class BCAchievements : MonoBehaviour
 
     private void OnEnable()
     {
+        SetAchievementTypes();
     }
 
     /// <summary>
@@ -288,6 +289,7 @@ internal class BCAchievements : MonoBehaviour
 
     private void Update()
     {
+        CheckAvailableAchievements();
     }
 
     private void OnUserStatsReceived(UserStatsReceived_t pCallback)

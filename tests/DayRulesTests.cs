@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// The rules the day rests on: the clock's HHMM and seconds, the list of saved days, and the
-// debrief's counting of the day's stat changes.
+// The rules the day rests on: the clock's HHMM and seconds, the list of saved days, the
+// debrief's counting of the day's stat changes, and the achievements the counters make ready.
 public class DayRulesTests : HostTest
 {
     // A new engine world on the test's folder, with the game's two days and no launch settings.
@@ -181,5 +182,27 @@ public class DayRulesTests : HostTest
         Assert.True(animated.resumeButton.interactable);
         // The game's stats are left as the day made them.
         Assert.Equal((130, 4), (Globals.Money, Globals.Police));
+    }
+
+    // Whether the achievement of that name is marked ready (to be sent to the sign-in service).
+    static bool Ready(string name)
+    {
+        var all = (System.Array)typeof(BCAchievements).GetField("achievements", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        object achievement = all.Cast<object>().First(a => (string)a.GetType().GetField("name").GetValue(a) == name);
+        return (bool)achievement.GetType().GetField("isReadyToAchieve").GetValue(achievement);
+    }
+
+    [Fact]
+    public void AnAchievementIsReadyOnceItsCounterReachesItsThreshold()
+    {
+        // The start scene's achievements look at the arrests counted so far, each frame.
+        StartGame();
+        Globals.SetGlobalVariable("achv_arrest", 9);
+        Engine.Step();
+        Assert.False(Ready("achievement_robber_1"));
+        Globals.GlobalVariables["achv_arrest"]++;
+        Engine.Step();
+        Assert.True(Ready("achievement_robber_1"));
+        Assert.False(Ready("achievement_robber_2"));
     }
 }

@@ -55,6 +55,8 @@ public class PeopleJobsTests : HostTest
             Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(thief.transform.position.x - 20f, 10f, 0f));
             Run("tap " + Mathf.Clamp(p.x, 100f, 1820f) + " " + p.y, "wait 1");
         }
+        // He is caught at the car, once at work on it.
+        Assert.True(Until(() => Globals.GlobalVariables.ContainsKey("carthief"), 30));
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 10, "click Handcuffs"));
         Assert.Contains("\"You're under arrest!\"", host.ScreenText());
         ParkingSlot slot = TrafficManager.Instance.slots.Find(s => s.number == Globals.GlobalVariables["carthief"]);

@@ -51,6 +51,16 @@ static class GameScene
 
         Resources.RegisterPrefab("Gameplay/WantedIconGreen", Make.Root("WantedIconGreen", typeof(SpriteRenderer)));
         Resources.RegisterPrefab("Gameplay/WantedIconRed", Make.Root("WantedIconRed", typeof(SpriteRenderer)));
+        RegisterCutscenes();
+    }
+
+    // The cut scenes that "cutscene:" rewards name (CutsceneManager plays the clip of the prefab's
+    // VideoPlayer): day 2's flashback.
+    static void RegisterCutscenes()
+    {
+        var flashback = Make.Root("flashback", typeof(UnityEngine.Video.VideoPlayer));
+        flashback.GetComponent<UnityEngine.Video.VideoPlayer>().clip = new UnityEngine.Video.VideoClip("flashback", 5.0);
+        Resources.RegisterPrefab("Cutscenes/flashback", flashback);
     }
 
     static void Build()
@@ -344,6 +354,10 @@ static class GameScene
             Make.Child(seat, inside, true, false).transform.localPosition = new Vector3(x, -20f, 0f);
             x += 40f;
         }
+        // Two patrons at the counter, each seen half the time unless the diner is closed to them.
+        var patrons = Make.Child("Patrons", inside, true, false);
+        interior.patrons = patrons.AddComponent<Patrons>();
+        for (int i = 1; i <= 2; i++) Make.Child("patron" + i, patrons.transform, false, false).AddComponent<SpriteRenderer>();
         return root;
     }
 

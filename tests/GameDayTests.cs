@@ -229,12 +229,84 @@ public class GameDayTests : HostTest
         trigger.OnPointerDown(null);
         Skip(1400);
         Assert.Equal("4:00 ", Clock());
-        Skip(1420);
+        Skip(1430);
         Assert.Equal("3:40 ", Clock());
         Skip(1759);
         Assert.Equal("0:01 ", Clock());
         trigger.OnPointerUp(null);
         Run("wait 0.1");
         Assert.Equal("5:55 PM", Clock());
+    }
+
+    // The events without a body, as the player meets them. Day 1 from 12:29: the dispatcher's
+    // comment shuts the diner to patrons and notes it, a wait opens it again half an hour later, a
+    // coin toss gives the mafia or the gang a point, the ticket timer runs out, a quarter of an
+    // hour later the street closes (no garbage, parking or towing) and slot 1 is cleared, and
+    // half an hour later it opens again. Day 2 from 13:59: a coffee break skips half an hour, the
+    // dispatcher's call stops the clock and sends the player to the diner's door, another skip
+    // follows and a cut scene plays.
+    [Fact]
+    public void EventsWithoutABodyStartEndAndPayWhatThePlayerSees()
+    {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            StartOnTheStreetAt(1229);
+            var diner = InteriorsManager.Instance.GetInterior("diner");
+            Assert.True(Until(() => diner.isLockedForPatrons, 15));
+            Assert.True(Until(() => Globals.FlagIsSet("inspection_called"), 15));
+            Assert.Contains(Notebook.entries[Notebook.Tabs.Story], e => e.name == "n_01_inspection");
+            Run("wait 2");
+            Skip(1302);
+            Assert.True(Until(() => host.ScreenText().Contains("Write a ticket before the inspector leaves"), 5));
+            Assert.Equal(1, Globals.Mafia + Globals.Gang);
+            int stamina = Globals.Stamina;
+            Skip(1335);
+            Assert.False(diner.isLockedForPatrons);
+            Assert.Equal(stamina - 10, Globals.Stamina);
+            Assert.True(Until(() => !GarbageManager.IsActive, 20));
+            Assert.True(TrafficManager.Instance.IsParkingDisallowed);
+            Assert.False(TrafficManager.Instance.IsTowingAllowed);
+            Assert.True(TrafficManager.Instance.GetSlot(1).forceTicketsActivation);
+            Run("wait 2");
+            Skip(1430);
+            Assert.True(Until(() => GarbageManager.IsActive, 5));
+            Assert.False(TrafficManager.Instance.IsParkingDisallowed);
+
+            Start();
+            GameSettings.SkipSplash = true;
+            Run("wait 1");
+            GameSettings.SkipBriefing = true;
+            Globals.CurrentDay = 2;
+            Game.Instance.CurrentState = GameState.Briefing;
+            Run("wait 4");
+            Skip(1359);
+            Assert.True(Until(() => host.ScreenText().Contains("Half an hour for a coffee."), 5));
+            Assert.True(Until(() => Game.CurrentGameTime() >= 1430, 10));
+            Assert.True(Until(() => Game.Instance.TimePaused, 10));
+            Assert.True(Until(() => !Game.Instance.TimePaused, 15));
+            Assert.Contains(Notebook.entries[Notebook.Tabs.Notes], e => e.name == "n_02_coffee");
+            Assert.True(Until(() => Game.Instance.PC.transform.position == SpawnPointsPool.GetSpawn("diner").position, 15));
+            Skip(1445);
+            Assert.True(Until(() => CutsceneManager.IsActive, 20));
+            Assert.True(Game.CurrentGameTime() >= 1505);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        string[] lines = log.ToString().Split('\n');
+        Assert.DoesNotContain(lines, line => line.StartsWith("Exception:"));
+        foreach (string line in new[] {
+            "Starting story radio event: comment_01_inspection", "Removing NPC: radio npc for event: comment_01_inspection",
+            "Starting Wwise event: play_diner_bell", "Starting wait event: wait_01_inspection", "Random event: random_01_tip",
+            "Starting timer event: timer_01_ticket_rush", "[Timer NPC] Time out", "Starting RTC event: rtc_01_street_closed",
+            "RTC event failed: rtc_01_street_closed", "Starting clear parking event: clearparking_01_slot1",
+            "Starting skip time event: skip_02_coffee_break", "Event no longer active: skip_02_coffee_break",
+            "Starting Wwise event: play_radio_music", "Starting Wwise event: play_door_bell", "Starting skip time event: conversation_skip_time" })
+            Assert.Contains(lines, l => l.Contains(line));
+        Assert.Equal(3, lines.Count(l => l.Contains("[Wait NPC] Waiting is over")));
     }
 }

@@ -56,6 +56,7 @@ static class GameScene
     static void Build()
     {
         BuildPools();
+        AddWriter();
 
         // Prefabs that the managers copy with Instantiate sit, active, under this inactive holder,
         // so that they never wake and their copies do.
@@ -99,6 +100,7 @@ static class GameScene
         var level = Make.Root("Level", typeof(GameLevelController));
         var interiors = BuildInteriors();
         var props = Make.Root("Props", typeof(PropMaster));
+        BuildProps(props.transform);
         var garbage = BuildGarbage(trafficManager.dumpTruck, prefabs.transform);
 
         var puddles = Make.Root("Puddles");
@@ -164,6 +166,15 @@ static class GameScene
         var feet = Make.Child("Feet", person.transform, true, false);
         feet.AddComponent<BoxCollider2D>().size = new Vector2(12f, 4f);
         return person;
+    }
+
+    // The writer of day 2's story: a story NPC's person who pours petrol and burns on his flags.
+    static void AddWriter()
+    {
+        var writer = Person("m_writer");
+        writer.AddComponent<StoryNPC>().enabled = false;
+        writer.AddComponent<WriterNPC>();
+        PoolManager.Pools["People"].AddPrefab(writer);
     }
 
     static GameObject Marker(string name, bool story)
@@ -344,7 +355,52 @@ static class GameScene
             Make.Child(seat, inside, true, false).transform.localPosition = new Vector3(x, -20f, 0f);
             x += 40f;
         }
+        BuildFlats(root.transform);
         return root;
+    }
+
+    // The flats' door, whose intercom (InteriorsDB) rings the tenants before the inside opens, as
+    // the diner's; at its window above, an onlooker shows now and then.
+    static void BuildFlats(Transform interiors)
+    {
+        var door = Make.Child("flats", interiors, true, false);
+        door.transform.position = new Vector3(0f, DoorY + 10f, 0f);
+        door.AddComponent<BoxCollider2D>().size = new Vector2(30f, 40f);
+        var interior = door.AddComponent<InteriorNPC>();
+        var inside = Make.Child("Inside", door.transform, false, false).transform;
+        interior.interiorObject = inside;
+        float x = -40f;
+        foreach (string seat in new[] { "player", "middle", "actor" })
+        {
+            Make.Child(seat, inside, true, false).transform.localPosition = new Vector3(x, -20f, 0f);
+            x += 40f;
+        }
+        var window = Make.Child("Window", door.transform, true, false);
+        window.transform.localPosition = new Vector3(0f, 50f, 0f);
+        window.AddComponent<SpriteRenderer>();
+        window.AddComponent<Onlooker>().frequency = 3;
+    }
+
+    // The props under Props, named as their PropsDB rows: the road works' barrier that the story
+    // shows and hides (woken hidden by PropMaster), the notice board that the player reads, and
+    // the poster that is up from day 2.
+    static void BuildProps(Transform props)
+    {
+        var barrier = Make.Child("barrier", props, false, false);
+        barrier.transform.position = new Vector3(300f, -20f, 0f);
+        barrier.AddComponent<SpriteRenderer>();
+        barrier.AddComponent<StoryProp>();
+
+        var board = Make.Child("noticeboard", props, true, false);
+        board.transform.position = new Vector3(-150f, 65f, 0f);
+        board.AddComponent<SpriteRenderer>();
+        board.AddComponent<BoxCollider2D>().size = new Vector2(20f, 20f);
+        board.AddComponent<InteractiveProp>().conversationPrefix = "prop_noticeboard";
+
+        var poster = Make.Child("poster", props, true, false);
+        poster.transform.position = new Vector3(150f, DoorY + 20f, 0f);
+        poster.AddComponent<SpriteRenderer>();
+        poster.AddComponent<ConditionalProp>().enableCondition = "day>=2";
     }
 
     // The laundry's house, which a fire event may set alight: three windows above the door, each

@@ -4,7 +4,8 @@ using Xunit;
 
 // The people's jobs on day 1's street, played through the host: a story NPC walks in, is clicked,
 // talks and leaves; a shoplifter runs out of the diner, the player detains him and the squad car
-// takes him away.
+// takes him away; the flats' intercom lets the player in to a tenant; a bookie's envelope, taken,
+// counts a bribe; the notice board is read.
 public class PeopleJobsTests : HostTest
 {
     [Fact]
@@ -61,5 +62,44 @@ public class PeopleJobsTests : HostTest
         Assert.True(Until(() => thief.GetComponent<CarThiefNPC>() == null, 120));
         Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
         Assert.NotNull(slot.parkedCar);
+    }
+
+    [Fact]
+    public void TheFlatsIntercomRingsNobodyThenLetsThePlayerInToTheTenant()
+    {
+        StartOnTheStreet();
+        Run("click flats");
+        Assert.True(Until(() => host.ScreenText().Contains("[Bell2] \"Novak\""), 10));
+        Run("click Bell1", "wait 1");
+        Assert.False(Game.Instance.intercomGUI.blocker.activeSelf);
+
+        Run("click Bell2");
+        Assert.True(Until(() => host.ScreenText().Contains("\"It's the man in number five. He plays the trumpet day and night.\""), 15));
+        Assert.Equal(PlayerState.Interior, Game.Instance.PC.CurrentState);
+        Assert.DoesNotContain("[Bell2]", host.ScreenText());
+    }
+
+    [Fact]
+    public void TheBookiesEnvelopeTakenCountsABribe()
+    {
+        StartOnTheStreetAt(1030);
+        // He waits at the pizza place's door; the radio call of the morning ends.
+        Assert.True(Until(() => GameObject.Find("bookie") != null && GameObject.Find("bookie").GetComponent<StoryNPC>().IsClickable, 10));
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 15));
+        Run("click bookie");
+        Assert.True(Until(() => host.ScreenText().Contains("[Option1] \"Take it and look away.\""), 15));
+        Assert.Contains("[Option2] \"Put that away, sir.\"", host.ScreenText());
+
+        Run("click Option1", "wait 1");
+        Assert.Equal(1, Globals.Bribes);
+    }
+
+    [Fact]
+    public void TheNoticeBoardIsReadWhenClicked()
+    {
+        StartOnTheStreet();
+        Run("click noticeboard");
+        Assert.True(Until(() => host.ScreenText().Contains("\"A notice: lost cat, ginger, answers to Biscuit.\""), 10));
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 10));
     }
 }

@@ -46,12 +46,14 @@ public class PeopleJobsTests : HostTest
     public void ACarThiefCaughtAtTheCarIsTakenAwayAndTheCarStays()
     {
         StartOnTheStreetAt(1058);
-        Assert.True(Until(() => GameObject.Find("THIEF") != null, 15));
-        GameObject thief = GameObject.Find("THIEF");
+        // The car thief, not the diner's shoplifter (both are named THIEF).
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 15));
+        GameObject thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>().gameObject;
         Transform pc = Game.Instance.PC.transform;
 
-        // The player walks up the street to him (tapping near the screen's edge) and cuffs him.
-        for (int i = 0; i < 30 && Vector3.Distance(thief.transform.position, pc.position) >= 60; i++)
+        // The player walks up the street after him (tapping near the screen's edge) and cuffs him at
+        // the car.
+        for (int i = 0; i < 30 && (Vector3.Distance(thief.transform.position, pc.position) >= 60 || !Globals.GlobalVariables.ContainsKey("carthief")); i++)
         {
             Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(thief.transform.position.x - 20f, 10f, 0f));
             Run("tap " + Mathf.Clamp(p.x, 100f, 1820f) + " " + p.y, "wait 1");

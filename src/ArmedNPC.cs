@@ -131,7 +131,7 @@ public class ArmedNPC : StateKitLite<ArmedNPCState>
 		aimCooldown = 1f;
 
 		// Nearby people panic around the midpoint between gunman and player.
-		Game.Instance.people.Panic((transform.position - Game.Instance.PC.transform.position) * 0.5f, 500f);
+		Game.Instance.people.Panic((transform.position + Game.Instance.PC.transform.position) * 0.5f, 500f);
 	}
 
 	void Aim_Tick()

@@ -62,7 +62,7 @@ public class AttractedNPC : MonoBehaviour
 		autoAnimate.enabled				= true;
 		passingNPC.enabled				= true;
 		passingNPC.agent.maxSpeed		= passingNPC.actor.speed;
-		passingNPC.agent.SetDestination(passingNPC.despawn.transform.position);
+		passingNPC.agent.SetDestination(passingNPC.despawn.transform.position, passingNPC.DestinationCallback);
 		parent.RemoveAttractedNPC(this);
 		// Autoanimation and passer-by control are restored before the component removes itself.
 		Destroy(this);

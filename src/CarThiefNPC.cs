@@ -166,6 +166,8 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
 		parkedCarSlot.parkedCar.OpenCloseAnimation(0.5f);
 		parkedCarSlot.isDriverInside        = true;
 		parkedCarSlot.driver.CurrentState   = DriverNPCState.Done;
+		// The thief who got away with the car is counted as spawned, as he is counted as missed.
+		Globals.ThievesSpawned++;
         if (parkedCarSlot.trafficCar != null)
         {
             parkedCarSlot.trafficCar.RemovePassengers();

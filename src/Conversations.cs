@@ -9,8 +9,9 @@ using UnityEngine;
 /// <summary>
 /// Loads the day's conversations and plays them in speech bubbles from the "Bubbles" pool, one
 /// line at a time, each line up for Game.TextVisibleTime. Three things can play at once, each
-/// with its own bubble: a talk (the player with someone; a new talk replaces the running one), a
-/// chat (a passer-by's remark; one at a time) and a single line said by the player.
+/// with its own bubble: a talk (the player with someone; a new talk follows the running one, the
+/// same one again starts it over), a chat (a passer-by's remark; one at a time) and a single line
+/// said by the player.
 /// </summary>
 public class Conversations : MonoBehaviour
 {
@@ -84,6 +85,8 @@ public class Conversations : MonoBehaviour
     private Channel talk = new Channel();
     private Channel chat = new Channel();
     private Channel say = new Channel();
+    private string talkID;
+    private Queue<Action> followingTalks = new Queue<Action>();
     private Transform radioAnchor;
 
     void Awake()
@@ -205,9 +208,10 @@ public class Conversations : MonoBehaviour
     }
 
     /// <summary>
-    /// Plays a conversation between the speaker (the player's avatar) and the other object,
-    /// replacing a talk already running. In an interior (talker is an InteriorNPC with its
-    /// interior shown) the lines are said by whoever sits on the player, actor and middle nodes.
+    /// Plays a conversation between the speaker (the player's avatar) and the other object, after
+    /// the talk already running (or over again, if it is the same). In an interior (talker is an
+    /// InteriorNPC with its interior shown) the lines are said by whoever sits on the player, actor
+    /// and middle nodes.
     /// onEnd is called when the last line has been shown, not when the talk is stopped.
     /// </summary>
     public void Talk(GameObject speaker, GameObject other, string id, ITalkable talker = null, Action onEnd = null)
@@ -216,8 +220,13 @@ public class Conversations : MonoBehaviour
         if (lines == null) {
             return;
         }
+        if (talk.running && talkID != id) {
+            followingTalks.Enqueue(() => Talk(speaker, other, id, talker, onEnd));
+            return;
+        }
         Debug.Log("[Conversations] Talk: " + id);
-        TalkStop();
+        Stop(talk);
+        talkID = id;
         talk.running = true;
         talk.routine = StartCoroutine(PlayTalk(lines, speaker, other, talker as InteriorNPC, onEnd));
     }
@@ -232,6 +241,9 @@ public class Conversations : MonoBehaviour
         talk.running = false;
         if (onEnd != null) {
             onEnd();
+        }
+        if (!talk.running && followingTalks.Count > 0) {
+            followingTalks.Dequeue()();
         }
     }
 
@@ -329,6 +341,7 @@ public class Conversations : MonoBehaviour
 
     public void TalkStop()
     {
+        followingTalks.Clear();
         Stop(talk);
     }
 

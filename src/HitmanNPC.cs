@@ -107,9 +107,9 @@ public class HitmanNPC : StateKitLite<HitmanNPCStates>
             animator.Play("DrawLeft");
         }
 
-        // Nearby people panic away from the scene, using half the offset between hunter and player
+        // Nearby people panic away from the scene, around the midpoint between hunter and player
         // with a radius of 500.
-        Game.Instance.people.Panic((transform.position - Game.Instance.PC.transform.position) * 0.5f, 500f);
+        Game.Instance.people.Panic((transform.position + Game.Instance.PC.transform.position) * 0.5f, 500f);
 
         // Two seconds after the kill the hunter switches to fleeing.
         Invoke("FleeNow", 2);

@@ -215,6 +215,7 @@ public class Player : StateKitLite<PlayerState>
     {
         slotMenu.SetActive(false);
         ParkingSlotMenu.EnableButtons();
+        Belt.Instance.CheckElementAvailability();
         carTicketMenu.SetActive(false);
         slotMenuTransform = slotMenu.transform.GetChild(0).GetComponent<RectTransform>();
     }
@@ -2826,13 +2827,13 @@ public class Player : StateKitLite<PlayerState>
     Vector3 bulletTargetPos;
 
     /// <summary>
-    /// Only works during an active robbery. It creates the six-round gun once and keeps it for
-    /// later shootouts. The robbery component is looked up once, and nearby people are made to
-    /// panic.
+    /// Only works during an active robbery, and not again while aiming, shooting or reloading. It
+    /// creates the six-round gun once and keeps it for later shootouts. The robbery component is
+    /// looked up once, and nearby people are made to panic.
     /// </summary>
     public void GetRevolver()
     {
-        if (!Robbery.IsActive) return;
+        if (!Robbery.IsActive || CurrentState >= PlayerState.Aim && CurrentState <= PlayerState.Reload) return;
         if (gun == null)
         {
             gun = gameObject.AddComponent<Gun>();
@@ -2844,7 +2845,7 @@ public class Player : StateKitLite<PlayerState>
         }
         robbery.EnterShootout();
         conversations.Say(Strings.GetCodeString("M_FREEZE"));
-        Game.Instance.people.Panic((transform.position - robbery.transform.position) * 0.5f);
+        Game.Instance.people.Panic((transform.position + robbery.CurrentRobber.transform.position) * 0.5f);
         ChangeState(PlayerState.Aim);
     }
 
@@ -2912,7 +2913,7 @@ public class Player : StateKitLite<PlayerState>
             PlayAnimation(Animations.ShootRight);
         }
         gun.Shoot(bulletTargetPos, aimLeft, ShootCallback);
-        Game.Instance.people.Panic((transform.position - robbery.transform.position) * 0.5f);
+        Game.Instance.people.Panic((transform.position + robbery.CurrentRobber.transform.position) * 0.5f);
     }
 
     /// <summary>
@@ -2986,7 +2987,7 @@ public class Player : StateKitLite<PlayerState>
     /// </summary>
     void Terminated_Enter()
     {
-        Game.Instance.people.Panic(transform.position * 0.5f);
+        Game.Instance.people.Panic(transform.position);
         Globals.GameOverReason = "go_terminated";
         Invoke("PlayDead", 1f);
     }

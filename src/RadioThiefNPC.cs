@@ -209,6 +209,7 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable {
     {
         agent.enabled = true;
         agent.maxSpeed = maxActorSpeed;
+        destination = null;
 
         // The direction check runs right away and then every second; the chaser starts one second
         // later.
@@ -241,9 +242,8 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable {
 
     public void TryChangeFleeDirection()
     {
-        // With event despawns, a despawn is picked only once, while destination is null. In Flee,
-        // destination still holds the car passenger spawn from Appear, so this branch returns
-        // early unless it was cleared elsewhere.
+        // With event despawns, a despawn is picked only once, while destination is null (Flee_Enter
+        // clears the car's passenger spawn from Appear).
         if (attachedEvent.despawns.Count > 0) {
             if (destination != null) {
                 return;

@@ -110,6 +110,7 @@ public class ShoplifterNPC : StateKitLite<ShoplifterNPCState>, IArrestable {
 
         // With no usable shop the machine goes to None, and no chaser or arrestable is created.
         if(spawn != null) {
+            transform.position = spawn.position;
             currentState = ShoplifterNPCState.Attack;
         } else {
             currentState = ShoplifterNPCState.None;

@@ -120,12 +120,13 @@ public class TrafficManager : MonoBehaviour
 
 	/// <summary>
 	/// A free, unreserved slot takes a new car every arrivalInterval seconds, unless the lane is
-	/// stopped or parking is disallowed.
+	/// stopped or parking is disallowed. The timer runs at the time of day's traffic times the
+	/// share of it that parks (TimeOfDay): 1.4 at eight, a car every 11 seconds; 0.09 at noon.
 	/// </summary>
 	void Update()
 	{
 		if (IsParkingLaneStopped || IsParkingDisallowed) return;
-		arrivalTimer -= Time.deltaTime;
+		arrivalTimer -= Time.deltaTime * TimeOfDay.GetCarSpawnFrequency() * TimeOfDay.GetParkingCarSpawnFrequency();
 		if (arrivalTimer > 0f) return;
 		arrivalTimer = arrivalInterval;
 

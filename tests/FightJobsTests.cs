@@ -18,9 +18,9 @@ public class FightJobsTests : HostTest
         Robbery robbery = Game.Instance.storyManager.GetComponent<Robbery>();
         int police = Globals.Police;
 
-        // The player draws on the nearer robber and fires when the sight's pointer crosses its
-        // centre; the other robber gets away in the car.
-        Run("click Revolver");
+        // The player draws on the nearer robber (pressing again changes nothing) and fires when the
+        // sight's pointer crosses its centre; the other robber gets away in the car.
+        Run("click Revolver", "click Revolver");
         Assert.Equal(PlayerState.Aim, Game.Instance.PC.CurrentState);
         RobberNPC robber = robbery.CurrentRobber;
         for (int i = 0; i < 300 && robber.CurrentState == RobberNPCState.Shootout; i++)

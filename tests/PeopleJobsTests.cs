@@ -26,13 +26,14 @@ public class PeopleJobsTests : HostTest
     public void AShoplifterCaughtWithTheHandcuffsIsTakenAwayByTheSquadCar()
     {
         StartOnTheStreetAt(855);
-        // The radio call of the morning ends; the player walks up the street towards the diner.
+        // The radio call of the morning ends; the call comes at nine, the player standing still.
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 15));
+        Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch to the beat officer. A shoplifter just ran out of the diner.\""), 7));
+
+        // The player walks up the street towards the diner; the thief runs past him, and he presses
+        // the handcuffs as he comes near.
         Vector3 point = Camera.main.WorldToScreenPoint(new Vector3(-150f, 30f, 0f));
         Run("tap " + point.x + " " + point.y);
-        Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch to the beat officer. A shoplifter just ran out of the diner.\""), 15));
-
-        // He runs past the player, who presses the handcuffs as he comes near.
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 15, "click Handcuffs"));
         Assert.Contains("\"You're under arrest!\"", host.ScreenText());
         Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch, send a squad car. I've got one in custody.\""), 5));

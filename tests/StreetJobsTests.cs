@@ -97,6 +97,14 @@ public class StreetJobsTests : HostTest
     }
 
     [Fact]
+    public void TheTicketBookOnTheBeltWritesATicketForTheChosenCar()
+    {
+        StartOnTheStreet();
+        Run("click TicketBook", "wait 1", "click Slot4", "wait 4");
+        Assert.Contains("\"TZW-935\"", Screen());
+    }
+
+    [Fact]
     public void ADriverComesBackToDisputeTheTicket()
     {
         StartOnTheStreet();
@@ -154,7 +162,8 @@ public class StreetJobsTests : HostTest
     {
         StartOnTheStreet();
         Run("click ReportCar", "wait 1", "click Slot3", "wait 1");
-        Assert.Contains("[Conversations] Talk: m_report_car", log.ToString());
+        Assert.Contains("\"Dispatch, I'm reporting a car.\"", Screen());
         Assert.True(Slot(3).parkedCar.isReported);
+        Assert.True(Until(() => Screen().Contains("\"Dispatch, I need a tow truck.\""), 10));
     }
 }

@@ -63,4 +63,17 @@ public class PeopleJobsTests : HostTest
         Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
         Assert.NotNull(slot.parkedCar);
     }
+
+    [Fact]
+    public void ACarThiefLeftAloneStealsTheCarAndIsCountedAsSpawnedAndMissed()
+    {
+        // The player is far down the street, so the thief takes the car; none of the day's thieves
+        // is caught.
+        StartOnTheStreetAt(1058);
+        Game.Instance.PC.transform.position = new Vector3(-800f, -60f, 0f);
+        Assert.True(Until(() => GameObject.Find("THIEF") != null, 15));
+        CarThiefNPC thief = GameObject.Find("THIEF").GetComponent<CarThiefNPC>();
+        Assert.True(Until(() => thief == null, 60));
+        Assert.Equal(Globals.ThievesSpawned, Globals.ThievesMissed);
+    }
 }

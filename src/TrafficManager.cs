@@ -120,13 +120,13 @@ public class TrafficManager : MonoBehaviour
 
 	/// <summary>
 	/// A free, unreserved slot takes a new car every arrivalInterval seconds, unless the lane is
-	/// stopped or parking is disallowed. The timer runs at the time of day's traffic times the
-	/// share of it that parks (TimeOfDay): 1.4 at eight, a car every 11 seconds; 0.09 at noon.
+	/// stopped or parking is disallowed. The timer runs as fast as the time of day has cars come to
+	/// park (TimeOfDay): 1 at eight, 0.3 at one, so a car every 50 seconds.
 	/// </summary>
 	void Update()
 	{
 		if (IsParkingLaneStopped || IsParkingDisallowed) return;
-		arrivalTimer -= Time.deltaTime * TimeOfDay.GetCarSpawnFrequency() * TimeOfDay.GetParkingCarSpawnFrequency();
+		arrivalTimer -= Time.deltaTime * TimeOfDay.GetParkingCarSpawnFrequency();
 		if (arrivalTimer > 0f) return;
 		arrivalTimer = arrivalInterval;
 

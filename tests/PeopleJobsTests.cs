@@ -45,7 +45,9 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void ACarThiefCaughtAtTheCarIsTakenAwayAndTheCarStays()
     {
+        // The shoplifter of nine, started by the skip, runs off first.
         StartOnTheStreetAt(1058);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<ShoplifterNPC>() == null, 60));
         Assert.True(Until(() => GameObject.Find("THIEF") != null, 15));
         GameObject thief = GameObject.Find("THIEF");
         Transform pc = Game.Instance.PC.transform;

@@ -27,13 +27,14 @@ public class PeopleJobsTests : HostTest
     public void AShoplifterCaughtWithTheHandcuffsIsTakenAwayByTheSquadCar()
     {
         StartOnTheStreetAt(855);
-        // The radio call of the morning ends; the player walks up the street towards the diner.
+        // The radio call of the morning ends; the call comes at nine, the player standing still.
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 15));
+        Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch to the beat officer. A shoplifter just ran out of the diner.\""), 7));
+
+        // The player walks up the street towards the diner; the thief runs past him, and he presses
+        // the handcuffs as he comes near.
         Vector3 point = Camera.main.WorldToScreenPoint(new Vector3(-150f, 30f, 0f));
         Run("tap " + point.x + " " + point.y);
-        Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch to the beat officer. A shoplifter just ran out of the diner.\""), 15));
-
-        // He runs past the player, who presses the handcuffs as he comes near.
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 15, "click Handcuffs"));
         Assert.Contains("\"You're under arrest!\"", host.ScreenText());
         Assert.True(Until(() => host.ScreenText().Contains("\"Dispatch, send a squad car. I've got one in custody.\""), 5));
@@ -45,7 +46,9 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void ACarThiefCaughtAtTheCarIsTakenAwayAndTheCarStays()
     {
+        // The shoplifter of nine, started by the skip, runs off first.
         StartOnTheStreetAt(1058);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<ShoplifterNPC>() == null, 60));
         // The car thief, not the diner's shoplifter (both are named THIEF).
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 15));
         GameObject thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>().gameObject;
@@ -105,5 +108,18 @@ public class PeopleJobsTests : HostTest
         Run("click noticeboard");
         Assert.True(Until(() => host.ScreenText().Contains("\"A notice: lost cat, ginger, answers to Biscuit.\""), 10));
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 10));
+    }
+
+    [Fact]
+    public void ACarThiefLeftAloneStealsTheCarAndIsCountedAsSpawnedAndMissed()
+    {
+        // The player is far down the street, so the thief takes the car; none of the day's thieves
+        // is caught.
+        StartOnTheStreetAt(1058);
+        Game.Instance.PC.transform.position = new Vector3(-800f, -60f, 0f);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 15));
+        CarThiefNPC thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>();
+        Assert.True(Until(() => thief == null, 60));
+        Assert.Equal(Globals.ThievesSpawned, Globals.ThievesMissed);
     }
 }

@@ -237,6 +237,16 @@ public class Conversations : MonoBehaviour
             Bubble.Placement placement;
             Transform target = Speaker(lines[i].actor, speaker, other, interior, out placement);
             yield return PlayLine(talk, lines[i], target, placement);
+            // The line's showactor: and hideactor: rewards show or hide a speaker, its goto: reward
+            // carries the talk on with that conversation.
+            ShowActor(Globals.ActorToShow, true, speaker, other, interior);
+            ShowActor(Globals.ActorToHide, false, speaker, other, interior);
+            string next = Globals.GoTo;
+            Globals.ActorToShow = Globals.ActorToHide = Globals.GoTo = null;
+            if (CheckConversation(next)) {
+                lines = Find(next);
+                i = -1;
+            }
         }
         talk.running = false;
         if (onEnd != null) {
@@ -244,6 +254,18 @@ public class Conversations : MonoBehaviour
         }
         if (!talk.running && followingTalks.Count > 0) {
             followingTalks.Dequeue()();
+        }
+    }
+
+    private void ShowActor(string actor, bool visible, GameObject speaker, GameObject other, InteriorNPC interior)
+    {
+        if (string.IsNullOrEmpty(actor) || actor.ToLower() == PLAYER) {
+            return;
+        }
+        Bubble.Placement placement;
+        SpriteRenderer body = Speaker(actor.ToLower(), speaker, other, interior, out placement).GetComponent<SpriteRenderer>();
+        if (body != null) {
+            body.enabled = visible;
         }
     }
 

@@ -5,7 +5,7 @@ using Xunit;
 // The people's jobs on day 1's street, played through the host: a story NPC walks in, is clicked,
 // talks and leaves; a shoplifter runs out of the diner, the player detains him and the squad car
 // takes him away; the flats' intercom lets the player in to a tenant; a bookie's envelope, taken,
-// counts a bribe; the notice board is read.
+// counts a bribe; the notice board is read; the diner's cook goes to the back and comes back.
 public class PeopleJobsTests : HostTest
 {
     [Fact]
@@ -99,6 +99,20 @@ public class PeopleJobsTests : HostTest
 
         Run("click Option1", "wait 1");
         Assert.Equal(1, Globals.Bribes);
+    }
+
+    [Fact]
+    public void TheDinersTalkGoesOnWithThePieWhileTheCookGoesToTheBackAndReturns()
+    {
+        StartOnTheStreet();
+        Run("click diner");
+        Assert.True(Until(() => host.ScreenText().Contains("\"Where did he go?\""), 30));
+        InteriorNPC diner = InteriorsManager.Instance.GetInterior("diner");
+        SpriteRenderer cook = diner.Actors[diner.actorNode.transform].GetComponent<SpriteRenderer>();
+        Assert.Equal("cook", cook.name);
+        Assert.False(cook.enabled);
+        Assert.True(Until(() => host.ScreenText().Contains("\"Here you are, wrapped up.\""), 10));
+        Assert.True(cook.enabled);
     }
 
     [Fact]

@@ -116,9 +116,11 @@ static class GameScene
         // The stats' changes float up over the player.
         var emitter = Make.Root("TextEmitter", typeof(TextEmitter));
 
+        var storyPieces = BuildStoryPieces();
+
         // Spawn points and traffic before those who look them up in Awake (interiors, story).
         Make.Activate(false, walkmesh, start, spawns, people, traffic, crowd, radio, story, level,
-            interiors, props, garbage, puddles, miniGames, intercom, markers, emitter);
+            interiors, props, garbage, puddles, miniGames, intercom, markers, emitter, storyPieces);
     }
 
     #region Pools
@@ -127,10 +129,8 @@ static class GameScene
     {
         var people = PoolManager.Pools.Create("People");
         foreach (string model in PersonModels) people.AddPrefab(Person(model));
-        // The story NPCs' model: a person whose StoryNPC the story manager switches on.
-        var story = Person("f_story");
-        story.AddComponent<StoryNPC>().enabled = false;
-        people.AddPrefab(story);
+        // The story NPCs' model (any person can be a story actor).
+        people.AddPrefab(Person("f_story"));
 
         var markers = PoolManager.Pools.Create("Markers");
         markers.AddPrefab(Marker("marker_npc", false));
@@ -138,7 +138,7 @@ static class GameScene
         markers.AddPrefab(Make.Root("offscreen_left", typeof(SpriteRenderer)));
         markers.AddPrefab(Make.Root("offscreen_right", typeof(SpriteRenderer)));
 
-        PoolManager.Pools.Create("StoryItems");
+        PoolManager.Pools.Create("StoryItems").AddPrefab(StoryItem("wallet"));
         PoolManager.Pools.Create("StoryFX");
 
         var timers = PoolManager.Pools.Create("Timers");
@@ -161,6 +161,8 @@ static class GameScene
         person.GetComponent<BoxCollider2D>().size = new Vector2(12f, 30f);
         // A gunman's animations are named after his controller (ArmedNPC).
         person.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = model };
+        // Its StoryNPC, which the story manager switches on when a story actor uses the person.
+        person.AddComponent<StoryNPC>().enabled = false;
         var feet = Make.Child("Feet", person.transform, true, false);
         feet.AddComponent<BoxCollider2D>().size = new Vector2(12f, 4f);
         return person;
@@ -190,6 +192,7 @@ static class GameScene
         }
         var doors = Make.Child("RandomSpawns", root.transform, true, false);
         foreach (var door in Doors) Point(door.name, doors.transform, new Vector2(door.x, DoorY), "RandomSpawn");
+        StoryPoints(root.transform);
         return root;
     }
 
@@ -407,6 +410,49 @@ static class GameScene
         trunk.legalItem = Make.Child("LegalItem", trunk.transform, false);
         Make.Text("Text", trunk.legalItem.transform, "Nothing illegal.");
         return trunk;
+    }
+
+    #endregion
+
+    #region Story pieces
+
+    // The points the story events look up by tag: the walls a tagger paints (each with its hidden
+    // painting), the preacher's corners, the place an attraction draws people to and the place a
+    // story item lies.
+    static void StoryPoints(Transform root)
+    {
+        foreach (var wall in new[] { ("diner_graffiti", -360f), ("wall_east", 420f) })
+            Point("Painting", Point(wall.Item1, root, new Vector2(wall.Item2, DoorY), "GraffitiSpawn").transform, new Vector2(wall.Item2, DoorY))
+                .AddComponent<SpriteRenderer>().enabled = false;
+        Point("corner_west", root, new Vector2(-600f, 40f), "PreacherSpawn");
+        Point("corner_east", root, new Vector2(100f, 40f), "PreacherSpawn");
+        Point("square", root, new Vector2(-100f, 30f), "AttractionSpawn");
+        Point("bench", root, new Vector2(-450f, 0f), "StoryItemSpawn");
+    }
+
+    // A thing a find event leaves on the street for the player to pick up.
+    static GameObject StoryItem(string name)
+    {
+        var item = Make.Root(name, typeof(SpriteRenderer), typeof(BoxCollider2D));
+        item.GetComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(8, 8) { name = name }, new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f), 1f);
+        item.GetComponent<BoxCollider2D>().size = new Vector2(10f, 10f);
+        item.AddComponent<StoryItem>();
+        return item;
+    }
+
+    // The partner's voice in the squad car, a story NPC without a body that car events switch on,
+    // beside the car; and the alley's mouth, a zone that trigger events wait for the player in.
+    static GameObject BuildStoryPieces()
+    {
+        var root = Make.Root("StoryPieces");
+        var car = Point("CarTalk", root.transform, new Vector2(780f, -40f), "CarTalk");
+        car.AddComponent<StoryNPC>().enabled = false;
+        car.GetComponent<BoxCollider2D>().enabled = false;
+        var alley = Point("alley", root.transform, new Vector2(760f, 60f));
+        var zone = alley.AddComponent<BoxCollider2D>();
+        zone.size = new Vector2(40f, 30f);
+        zone.isTrigger = true;
+        return root;
     }
 
     #endregion

@@ -982,14 +982,12 @@ public class StoryManager : MonoBehaviour
           }
           else if (npc.AttachedEvent.type == Story.EventTypes.Car)
           {
-            // Car events give the squad car back to traffic and then pay rewards.
+            // Car events give the squad car back to traffic (MarkDone paid their rewards).
             trafficManager.ReleaseSquadCar();
             // clean up the traffic manager stuff here...
-            Globals.Rewards(npc.AttachedEvent.rewards);
           }
           else if(npc.AttachedEvent.type == Story.EventTypes.Trigger)
           {
-            Globals.Rewards(npc.AttachedEvent.rewards);
             Destroy(npc.gameObject);
           }
           // Despawn anything else, if it exists

@@ -225,6 +225,8 @@ public class WantedNPC : StateKitLite<WantedNPCStates> {
 			Globals.Rewards(attachedEvent.penalties);
 		}
 		People.DisposePerson(gameObject);
+		// Only this component goes, so a passer-by who reuses the body pays nothing again.
+		Destroy(this);
 	}
 
 	/// <summary>

@@ -62,4 +62,40 @@ public class PeopleJobsTests : HostTest
         Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
         Assert.NotNull(slot.parkedCar);
     }
+
+    [Fact]
+    public void AStrangerComesUpToThePlayerAndLeadsHimToTheLaundry()
+    {
+        // At 16:20 a man comes out of the diner and up to the player; when they have talked he
+        // stays, and at 16:25 he leads the player to the laundry.
+        StartOnTheStreetAt(1619);
+        Assert.True(Until(() => host.ScreenText().Contains("\"Officer! Someone smashed a shop window by the laundry. Come, I'll show you.\""), 60));
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<GuideNPC>() != null, 30));
+        int people = Globals.People;
+        Assert.True(Until(() => Globals.People == people + 2, 60));
+        Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
+        Assert.True(Vector3.Distance(Game.Instance.PC.transform.position, SpawnPointsPool.GetSpawn("laundry").position) < 30f);
+    }
+
+    [Fact]
+    public void ATaggerCaughtAtTheWallIsTakenAwayByTheSquadCar()
+    {
+        // At 16:45 a tagger goes to paint a wall; the player runs up to him and cuffs him.
+        StartOnTheStreetAt(1644);
+        Assert.True(Until(() => Globals.FlagIsSet("tagger_evening"), 10));
+        TaggerNPC tagger = UnityEngine.Object.FindObjectOfType<TaggerNPC>();
+        Assert.True(Until(() => tagger.isDetectable, 60));
+        Transform pc = Game.Instance.PC.transform;
+        for (int i = 0; i < 30 && Vector3.Distance(tagger.transform.position, pc.position) >= 40; i++)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(tagger.transform.position);
+            string tap = "tap " + Mathf.Clamp(p.x, 100f, 1820f) + " " + p.y;
+            Run(tap, "wait 0.1", tap, "wait 0.5");
+        }
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 10, "click Handcuffs"));
+        int police = Globals.Police;
+        Assert.True(Until(() => Globals.FlagIsSet("tagger_evening_over"), 120));
+        Assert.Equal(police + 5, Globals.Police);
+        Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
+    }
 }

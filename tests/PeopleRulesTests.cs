@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using BehaviorDesigner.Runtime;
 using PathologicalGames;
 using SWS;
@@ -150,5 +152,65 @@ public class PeopleRulesTests : HostTest
 
         gun.Reload();
         Assert.True(gun.HasAmmo());
+    }
+
+    // A story event of the type, put among the street's pending events (it starts at once).
+    static Story.Event Pending(Story.EventTypes type, string actor, string action = "")
+    {
+        var e = new Story.Event { type = type, name = "test_" + type.ToString().ToLower(), actor = actor, action = action, marker = "marker_npc",
+            spawns = new List<string> { "left_1" }, goals = new List<string>(), despawns = new List<string> { "left_2" },
+            conversations = new List<string> { "c_01_neighbour" }, aux = new List<int>(), conditionsStart = new List<string>(),
+            conditionsActivate = new List<string>(), conditionsLeave = new List<string>(), conditionsFail = new List<string>(),
+            rewards = new List<string>(), penalties = new List<string>(), done = new List<string>() };
+        var events = (List<Story.Event>)typeof(StoryManager).GetField("events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.Instance.storyManager);
+        events.Add(e);
+        return e;
+    }
+
+    [Fact]
+    public void ATriggerPaysItsRewardsOnceWhenThePlayerStandsInItsZone()
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.Trigger, "alley");
+        e.rewards.Add("money:5");
+        int money = Globals.Money;
+        Game.Instance.PC.transform.position = new Vector3(760f, 60f, 0f);
+        Assert.True(Until(() => Globals.FlagIsSet(e.name) && GameObject.Find("trigger npc") == null, 10));
+        Run("wait 1");
+        Assert.Equal(money + 5, Globals.Money);
+    }
+
+    [Fact]
+    public void AStoryNPCThatFailedBeforeItsCallIsNeverReadyToTalkAndPaysOnce()
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.NPC, "stranger", "npc_spawn_wait_leave");
+        e.conditionsFail.Add("flag:test_scared");
+        e.conditionsActivate.Add("flag:test_call");
+        e.penalties.Add("money:-3");
+        e.despawns[0] = "right_2";
+        int money = Globals.Money;
+        Globals.SetFlag("test_scared");
+        Assert.True(Until(() => Globals.Money == money - 3, 5));
+        StoryNPC npc = GameObject.Find("stranger").GetComponent<StoryNPC>();
+        Globals.SetFlag("test_call");
+        Run("wait 2");
+        Assert.False(npc.IsClickable);
+        Assert.Equal(money - 3, Globals.Money);
+    }
+
+    [Fact]
+    public void AWantedManPaysHisDoneListOnceThoughAPasserByReusesHisBody()
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.Wanted, "suspect");
+        e.aux.AddRange(new[] { 0, 0, 80 });
+        e.done.Add("money:3");
+        int money = Globals.Money;
+        Assert.True(Until(() => Globals.Money == money + 3, 30));
+        GameObject body = Game.Instance.people.GetPerson(Game.Instance.people.GetActor("suspect"));
+        People.DisposePerson(body);
+        Run("wait 1");
+        Assert.Equal(money + 3, Globals.Money);
     }
 }

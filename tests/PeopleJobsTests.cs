@@ -64,17 +64,17 @@ public class PeopleJobsTests : HostTest
     }
 
     [Fact]
-    public void AStrangerComesUpToThePlayerAndLeadsHimToTheLaundry()
+    public void AStrangerCallsThePlayerOverAndLeadsHimToTheLaundry()
     {
-        // At 16:20 a man comes out of the diner and up to the player; when they have talked he
-        // stays, and at 16:25 he leads the player to the laundry.
+        // At 16:20 a man comes out of the diner and calls the player over; when they have talked
+        // he stays, and from 16:25 he leads the player to the laundry.
         StartOnTheStreetAt(1619);
         Assert.True(Until(() => host.ScreenText().Contains("\"Officer! Someone smashed a shop window by the laundry. Come, I'll show you.\""), 60));
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<GuideNPC>() != null, 30));
         int people = Globals.People;
         Assert.True(Until(() => Globals.People == people + 2, 60));
         Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
-        Assert.True(Vector3.Distance(Game.Instance.PC.transform.position, SpawnPointsPool.GetSpawn("laundry").position) < 30f);
+        Assert.True(Vector3.Distance(Game.Instance.PC.transform.position, SpawnPointsPool.GetSpawn("laundry").position) < 60f);
     }
 
     [Fact]

@@ -66,9 +66,9 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void AStrangerCallsThePlayerOverAndLeadsHimToTheLaundry()
     {
-        // At 16:20 a man comes out of the diner and calls the player over; when they have talked
-        // he stays, and from 16:25 he leads the player to the laundry.
-        StartOnTheStreetAt(1619);
+        // At 16:40 a man comes out of the diner and calls the player over; when they have talked
+        // he stays, and from 16:45 he leads the player to the laundry.
+        StartOnTheStreetAt(1639);
         Assert.True(Until(() => host.ScreenText().Contains("\"Officer! Someone smashed a shop window by the laundry. Come, I'll show you.\""), 60));
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<GuideNPC>() != null, 30));
         int people = Globals.People;
@@ -80,8 +80,8 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void ATaggerCaughtAtTheWallIsTakenAwayByTheSquadCar()
     {
-        // At 16:45 a tagger goes to paint a wall; the player runs up to him and cuffs him.
-        StartOnTheStreetAt(1644);
+        // At 16:15 a tagger goes to paint a wall; the player runs up to him and cuffs him.
+        StartOnTheStreetAt(1614);
         Assert.True(Until(() => Globals.FlagIsSet("tagger_evening"), 10));
         TaggerNPC tagger = UnityEngine.Object.FindObjectOfType<TaggerNPC>();
         Assert.True(Until(() => tagger.isDetectable, 60));

@@ -181,6 +181,19 @@ public class PeopleRulesTests : HostTest
     }
 
     [Fact]
+    public void ACarTalkPaysItsRewardsOnceAndLetsTheSquadCarGo()
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.Car, "");
+        e.rewards.Add("money:5");
+        int money = Globals.Money;
+        Assert.True(Until(() => Globals.Money == money + 5, 60));
+        Assert.True(Until(() => TrafficManager.Instance.squadCar.CurrentState != TrafficCarState.Parked, 10));
+        Run("wait 1");
+        Assert.Equal(money + 5, Globals.Money);
+    }
+
+    [Fact]
     public void AStoryNPCThatFailedBeforeItsCallIsNeverReadyToTalkAndPaysOnce()
     {
         StartOnTheStreet();

@@ -229,7 +229,7 @@ public class GameDayTests : HostTest
         trigger.OnPointerDown(null);
         Skip(1400);
         Assert.Equal("4:00 ", Clock());
-        Skip(1430);
+        Skip(1420);
         Assert.Equal("3:40 ", Clock());
         Skip(1759);
         Assert.Equal("0:01 ", Clock());

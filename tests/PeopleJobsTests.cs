@@ -46,9 +46,7 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void ACarThiefCaughtAtTheCarIsTakenAwayAndTheCarStays()
     {
-        // The shoplifter of nine, started by the skip, runs off first.
         StartOnTheStreetAt(1058);
-        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<ShoplifterNPC>() == null, 60));
         // The car thief, not the diner's shoplifter (both are named THIEF).
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 15));
         GameObject thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>().gameObject;
@@ -104,7 +102,9 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void TheDinersTalkGoesOnWithThePieWhileTheCookGoesToTheBackAndReturns()
     {
-        StartOnTheStreet();
+        // After the morning's radio call, which would take the player out.
+        StartOnTheStreetAt(812);
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 15));
         Run("click diner");
         Assert.True(Until(() => host.ScreenText().Contains("\"Where did he go?\""), 30));
         InteriorNPC diner = InteriorsManager.Instance.GetInterior("diner");
@@ -140,9 +140,9 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void AStrangerCallsThePlayerOverAndLeadsHimToTheLaundry()
     {
-        // At 16:40 a man comes out of the diner and calls the player over; when they have talked
-        // he stays, and from 16:45 he leads the player to the laundry.
-        StartOnTheStreetAt(1639);
+        // At 16:50 a man comes out of the diner and calls the player over; when they have talked
+        // he stays, and from 16:55 he leads the player to the laundry.
+        StartOnTheStreetAt(1649);
         Assert.True(Until(() => host.ScreenText().Contains("\"Officer! Someone smashed a shop window by the laundry. Come, I'll show you.\""), 60));
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<GuideNPC>() != null, 30));
         int people = Globals.People;

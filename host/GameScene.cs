@@ -423,7 +423,7 @@ static class GameScene
     }
 
     // The flats' door, whose intercom (InteriorsDB) rings the tenants before the inside opens, as
-    // the diner's; at its window above, an onlooker shows now and then.
+    // the diner's; at its window above, an onlooker shows now and then, snapped to whole units.
     static void BuildFlats(Transform interiors)
     {
         var door = Make.Child("flats", interiors, true, false);
@@ -442,6 +442,7 @@ static class GameScene
         window.transform.localPosition = new Vector3(0f, 50f, 0f);
         window.AddComponent<SpriteRenderer>();
         window.AddComponent<Onlooker>().frequency = 3;
+        window.AddComponent<AutoSnap>();
     }
 
     // The props under Props, named as their PropsDB rows: the road works' barrier that the story

@@ -402,47 +402,37 @@ static class GameScene
     {
         var root = Make.Root("Interiors");
         root.AddComponent<InteriorsManager>().fireBuildings = new List<FireBuilding> { FireBuilding() };
-        var door = Make.Child("diner", root.transform, true, false);
-        door.transform.position = new Vector3(-300f, DoorY + 10f, 0f);
-        door.AddComponent<BoxCollider2D>().size = new Vector2(30f, 40f);
-        var interior = door.AddComponent<InteriorNPC>();
-        var inside = Make.Child("Inside", door.transform, false, false).transform;
-        interior.interiorObject = inside;
-        float x = -40f;
-        foreach (string seat in new[] { "player", "middle", "actor" })
-        {
-            Make.Child(seat, inside, true, false).transform.localPosition = new Vector3(x, -20f, 0f);
-            x += 40f;
-        }
+        var diner = Interior("diner", -300f, root.transform);
         // Two patrons at the counter, each seen half the time unless the diner is closed to them.
-        var patrons = Make.Child("Patrons", inside, true, false);
-        interior.patrons = patrons.AddComponent<Patrons>();
+        var patrons = Make.Child("Patrons", diner.interiorObject, true, false);
+        diner.patrons = patrons.AddComponent<Patrons>();
         for (int i = 1; i <= 2; i++) Make.Child("patron" + i, patrons.transform, false, false).AddComponent<SpriteRenderer>();
-        BuildFlats(root.transform);
-        return root;
-    }
 
-    // The flats' door, whose intercom (InteriorsDB) rings the tenants before the inside opens, as
-    // the diner's; at its window above, an onlooker shows now and then, snapped to whole units.
-    static void BuildFlats(Transform interiors)
-    {
-        var door = Make.Child("flats", interiors, true, false);
-        door.transform.position = new Vector3(0f, DoorY + 10f, 0f);
-        door.AddComponent<BoxCollider2D>().size = new Vector2(30f, 40f);
-        var interior = door.AddComponent<InteriorNPC>();
-        var inside = Make.Child("Inside", door.transform, false, false).transform;
-        interior.interiorObject = inside;
-        float x = -40f;
-        foreach (string seat in new[] { "player", "middle", "actor" })
-        {
-            Make.Child(seat, inside, true, false).transform.localPosition = new Vector3(x, -20f, 0f);
-            x += 40f;
-        }
-        var window = Make.Child("Window", door.transform, true, false);
+        // The flats, whose intercom (InteriorsDB) rings the tenants before the inside opens; at
+        // its window above, an onlooker shows now and then, snapped to whole units.
+        var window = Make.Child("Window", Interior("flats", 0f, root.transform).transform, true, false);
         window.transform.localPosition = new Vector3(0f, 50f, 0f);
         window.AddComponent<SpriteRenderer>();
         window.AddComponent<Onlooker>().frequency = 3;
         window.AddComponent<AutoSnap>();
+        return root;
+    }
+
+    static InteriorNPC Interior(string name, float x, Transform interiors)
+    {
+        var door = Make.Child(name, interiors, true, false);
+        door.transform.position = new Vector3(x, DoorY + 10f, 0f);
+        door.AddComponent<BoxCollider2D>().size = new Vector2(30f, 40f);
+        var interior = door.AddComponent<InteriorNPC>();
+        var inside = Make.Child("Inside", door.transform, false, false).transform;
+        interior.interiorObject = inside;
+        float seatX = -40f;
+        foreach (string seat in new[] { "player", "middle", "actor" })
+        {
+            Make.Child(seat, inside, true, false).transform.localPosition = new Vector3(seatX, -20f, 0f);
+            seatX += 40f;
+        }
+        return interior;
     }
 
     // The props under Props, named as their PropsDB rows: the road works' barrier that the story

@@ -292,6 +292,7 @@ public class GameDayTests : HostTest
             Skip(1445);
             Assert.True(Until(() => CutsceneManager.IsActive, 20));
             Assert.True(Game.CurrentGameTime() >= 1505);
+            Assert.True(Until(() => !CutsceneManager.IsActive, 10));
         }
         finally
         {

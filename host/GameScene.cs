@@ -524,7 +524,7 @@ static class GameScene
     #region Story pieces
 
     // The points the story events look up by tag: the walls a tagger paints (each with its hidden
-    // painting), the preacher's corners, the place an attraction draws people to and the place a
+    // painting), the preacher's corner, the place an attraction draws people to and the place a
     // story item lies.
     static void StoryPoints(Transform root)
     {
@@ -532,7 +532,6 @@ static class GameScene
             Point("Painting", Point(wall.Item1, root, new Vector2(wall.Item2, DoorY), "GraffitiSpawn").transform, new Vector2(wall.Item2, DoorY))
                 .AddComponent<SpriteRenderer>().enabled = false;
         Point("corner_west", root, new Vector2(-600f, 40f), "PreacherSpawn");
-        Point("corner_east", root, new Vector2(100f, 40f), "PreacherSpawn");
         Point("square", root, new Vector2(-100f, 30f), "AttractionSpawn");
         Point("bench", root, new Vector2(-450f, 0f), "StoryItemSpawn");
     }

@@ -94,6 +94,8 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
 		// The return path is walked to its last waypoint, the car; the leave and flee trees walk
 		// back to waypoint 0.
 		tree.GetVariable("destination").SetValue(path.waypoints[path.waypoints.Length - 1].position);
+		// A pooled body comes back with its tree switched off.
+		tree.enabled							= true;
 		tree.EnableBehavior();
 		
 		currentState 							= CarThiefNPCStates.Hunt;
@@ -417,6 +419,8 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
 
 	void WaitForPoliceman_Enter()
 	{
+		// Cuffed while still waiting for a car: the search stops.
+		StopAllCoroutines();
 		ChaserBackToCar(); 
 		agent.Stop();
 		SetHandcuffsIcon(false);
@@ -480,7 +484,7 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
 		// The chaser is returned before the component is destroyed, so the car owner gets its
 		// driver logic back.
 		ChaserBackToCar();
-		parkedCarSlot.parkedCar.isThiefTarget = false;
+		if (parkedCarSlot != null) parkedCarSlot.parkedCar.isThiefTarget = false;
 		chaser                              = null;
 		Destroy(this);
 	}

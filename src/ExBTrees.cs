@@ -314,13 +314,15 @@ public class ExBTrees : MonoBehaviour
 
     /// <summary>
     /// Once its activate conditions hold the NPC gets ready (clickable, or coming to the player
-    /// when auto-activated; with "auto:range" at once), and waits until its conversation is done.
-    /// An NPC that failed before (MarkDone from its fail conditions) goes straight on.
+    /// when auto-activated, once the player can talk; with "auto:range" at once), and waits until
+    /// its conversation is done. An NPC that failed before (MarkDone from its fail conditions) goes
+    /// straight on.
     /// </summary>
     private static Task Ready()
     {
         return new Sequence(
-            WaitFor("WaitActivate", npc => npc.ContinueAction || (npc.ConditionsActivate != null && npc.ConditionsActivate.Count > 0 && npc.ConditionsActivate[0] == "auto:range") || Globals.CheckConditions(npc.ConditionsActivate)),
+            WaitFor("WaitActivate", npc => npc.ContinueAction || ((npc.ConditionsActivate != null && npc.ConditionsActivate.Count > 0 && npc.ConditionsActivate[0] == "auto:range") || Globals.CheckConditions(npc.ConditionsActivate))
+                && (!npc.AutoActivate || Game.Instance.PC.CanTalk)),
             Call("GetReady", npc => { if (!npc.ContinueAction) npc.GetReady(); }),
             WaitFor("WaitTalk", npc => npc.ContinueAction));
     }

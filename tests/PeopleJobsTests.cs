@@ -43,13 +43,25 @@ public class PeopleJobsTests : HostTest
         Assert.Equal((1, 0), (Globals.ThievesSpawned, Globals.ThievesMissed));
     }
 
+    // The shoplifter runs off at nine with a thief's body; at 11:00 the car thief comes in that body.
+    CarThiefNPC CarThiefInTheShopliftersBody()
+    {
+        StartOnTheStreetAt(855);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<ShoplifterNPC>() != null, 15));
+        GameObject body = UnityEngine.Object.FindObjectOfType<ShoplifterNPC>().gameObject;
+        Assert.True(Until(() => !body.activeSelf, 120));
+        Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(1058));
+        // The car thief, not the diner's shoplifter (both are named THIEF).
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 15));
+        CarThiefNPC thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>();
+        Assert.Same(body, thief.gameObject);
+        return thief;
+    }
+
     [Fact]
     public void ACarThiefCaughtAtTheCarIsTakenAwayAndTheCarStays()
     {
-        StartOnTheStreetAt(1058);
-        // The car thief, not the diner's shoplifter (both are named THIEF).
-        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 15));
-        GameObject thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>().gameObject;
+        GameObject thief = CarThiefInTheShopliftersBody().gameObject;
         Transform pc = Game.Instance.PC.transform;
 
         // The player walks up the street after him (tapping near the screen's edge) and cuffs him at
@@ -129,10 +141,8 @@ public class PeopleJobsTests : HostTest
     {
         // The player is far down the street, so the thief takes the car; none of the day's thieves
         // is caught.
-        StartOnTheStreetAt(1058);
+        CarThiefNPC thief = CarThiefInTheShopliftersBody();
         Game.Instance.PC.transform.position = new Vector3(-800f, -60f, 0f);
-        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 15));
-        CarThiefNPC thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>();
         Assert.True(Until(() => thief == null, 60));
         Assert.Equal(Globals.ThievesSpawned, Globals.ThievesMissed);
     }
@@ -140,9 +150,16 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void AStrangerCallsThePlayerOverAndLeadsHimToTheLaundry()
     {
-        // At 16:50 a man comes out of the diner and calls the player over; when they have talked
-        // he stays, and from 16:55 he leads the player to the laundry.
-        StartOnTheStreetAt(1649);
+        // At 16:50 a man comes out of the diner and calls the player over, once the player has left
+        // the flats' intercom; when they have talked he stays, and from 16:55 he leads the player
+        // to the laundry.
+        StartOnTheStreetAt(1640);
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 15));
+        Run("click flats");
+        Assert.True(Until(() => GameObject.Find("stranger") != null, 15));
+        Run("wait 3");
+        Assert.Equal(PlayerState.Intercom, Game.Instance.PC.CurrentState);
+        Run("click CloseIntercom");
         Assert.True(Until(() => host.ScreenText().Contains("\"Officer! Someone smashed a shop window by the laundry. Come, I'll show you.\""), 60));
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<GuideNPC>() != null, 30));
         int people = Globals.People;
@@ -168,8 +185,32 @@ public class PeopleJobsTests : HostTest
         }
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 10, "click Handcuffs"));
         int police = Globals.Police;
-        Assert.True(Until(() => Globals.FlagIsSet("tagger_evening_over"), 120));
+        // The stranger, out at 16:50, calls the player only once the squad car has the tagger.
+        Assert.True(Until(() => Game.Instance.PC.CurrentState != PlayerState.WaitForPoliceman, 120));
+        Assert.True(Globals.FlagIsSet("tagger_evening_over"));
         Assert.Equal(police + 5, Globals.Police);
-        Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
+    }
+
+    [Fact]
+    public void ThePreacherPreachesAtHisCornerBeforeNoonUntilThePlayerComesUp()
+    {
+        // Day 2 from eleven: he walks in from the left to his corner.
+        Start();
+        GameSettings.SkipSplash = true;
+        Run("wait 1");
+        GameSettings.SkipBriefing = true;
+        Globals.CurrentDay = 2;
+        Game.Instance.CurrentState = GameState.Briefing;
+        Run("wait 4");
+        Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(1059));
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<PreacherNPC>() != null, 15));
+        Transform preacher = UnityEngine.Object.FindObjectOfType<PreacherNPC>().transform;
+        Vector3 corner = SpawnPointsPool.GetPreacherSpawn("corner_west").position;
+        Assert.True(Until(() => Vector3.Distance(preacher.position, corner) < 1f, 50));
+
+        int people = Globals.People;
+        Vector3 p = Camera.main.WorldToScreenPoint(corner + new Vector3(20f, 0f, 0f));
+        Assert.True(Until(() => Globals.People == people + 2, 30, "tap " + Mathf.Clamp(p.x, 100f, 1820f) + " " + p.y));
+        Assert.True(Game.CurrentGameTime() < 1200);
     }
 }

@@ -168,6 +168,28 @@ public class PeopleRulesTests : HostTest
     }
 
     [Fact]
+    public void ACarThiefCuffedWhileHeWaitsForACarIsTakenAwayAndFreesThePlayer()
+    {
+        StartOnTheStreet();
+        // No parked car is free, so he waits at his door; the handcuffs work while a thief is on the
+        // run, as he is said to be here.
+        var cars = TrafficManager.Instance.slots.Where(s => s.IsFull).Select(s => s.parkedCar).ToList();
+        cars.ForEach(car => car.isThiefTarget = true);
+        Pending(Story.EventTypes.CarThief, "");
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 5));
+        CarThiefNPC thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>();
+        Game.Instance.storyManager.AddActiveArrestable(thief.gameObject);
+        Game.Instance.PC.transform.position = thief.transform.position + new Vector3(20f, 0f, 0f);
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.WaitForPoliceman, 10, "click Handcuffs"));
+
+        // A car is free now; the squad car takes him all the same.
+        cars.ForEach(car => car.isThiefTarget = false);
+        Assert.True(Until(() => thief == null, 120));
+        Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
+        Assert.DoesNotContain(cars, car => car.isThiefTarget);
+    }
+
+    [Fact]
     public void ATriggerPaysItsRewardsOnceWhenThePlayerStandsInItsZone()
     {
         StartOnTheStreet();

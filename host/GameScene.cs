@@ -287,6 +287,9 @@ static class GameScene
         foreach (float x in new[] { -400f, 0f, 400f })
             traffic.middleSlots.Add(Point("MiddleSlot", root.transform, new Vector2(x, MiddleY)));
         traffic.carModels.AddRange(CarModels);
+        // The dispute talks of the cars that come to park (day 000's conversations).
+        traffic.disputeValid.Add("c_dispute_valid");
+        traffic.disputeInvalid.Add("c_dispute_invalid");
 
         string[] streets = { "12 Main St", "14 Main St", "20 Main St", "26 Main St", "30 Main St", "34 Main St" };
         for (int i = 0; i < 6; i++)

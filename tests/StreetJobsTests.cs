@@ -108,9 +108,15 @@ public class StreetJobsTests : HostTest
     public void ADriverComesBackToDisputeTheTicket()
     {
         StartOnTheStreet();
-        Slot(4).parkedCar.info.disputeChance = 100;
-        Run("click Slot4", "wait 4", "click Ticket", "wait 1", "click Parking", "wait 2", "click IssueTicket", "wait 1");
+        // A car comes to park in slot 5, the one left free (it has no meter), and its driver goes;
+        // the player walks right to see it.
+        Run("tap 1800 600");
+        Assert.True(Until(() => Slot(5).IsFull && !Slot(5).isDriverInside, 60));
+        Slot(5).parkedCar.info.disputeChance = 100;
+        Run("click Slot5", "wait 4", "click Ticket", "wait 1", "click Parking", "wait 2", "click IssueTicket", "wait 1");
         Assert.Contains("\"Hey, that's my car! I was gone five minutes!\"", Screen());
+        Assert.True(Until(() => Slot(5).IsFree, 40));
+        Assert.Equal(1, Globals.TicketsValid);
     }
 
     [Fact]

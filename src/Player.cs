@@ -1245,6 +1245,9 @@ public class Player : StateKitLite<PlayerState>
     {
         if (intercom != null)
         {
+            // A bell still being answered is cut off: its pending start and its talk.
+            intercom.CancelInvoke("StartConversation");
+            if (intercom.conversing) conversations.TalkStop();
             intercom.conversing = false;
             intercom.Unblock();
             intercom.Hide();

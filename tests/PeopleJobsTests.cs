@@ -172,4 +172,14 @@ public class PeopleJobsTests : HostTest
         Assert.Equal(police + 5, Globals.Police);
         Assert.Equal(PlayerState.Idle, Game.Instance.PC.CurrentState);
     }
+
+    [Fact]
+    public void RestartingTheDayWhileABellIsAnsweredLeavesNoTalkRunning()
+    {
+        StartOnTheStreet();
+        Run("click flats");
+        Assert.True(Until(() => host.ScreenText().Contains("[Bell2] \"Novak\""), 10));
+        Run("click Bell2", "wait 2", "key Escape", "click RestartDay", "click Yes", "wait 20");
+        Assert.False(Globals.FlagIsSet("m_enter"));
+    }
 }

@@ -213,4 +213,14 @@ public class PeopleJobsTests : HostTest
         Assert.True(Until(() => Globals.People == people + 2, 30, "tap " + Mathf.Clamp(p.x, 100f, 1820f) + " " + p.y));
         Assert.True(Game.CurrentGameTime() < 1200);
     }
+
+    [Fact]
+    public void RestartingTheDayWhileABellIsAnsweredLeavesNoTalkRunning()
+    {
+        StartOnTheStreet();
+        Run("click flats");
+        Assert.True(Until(() => host.ScreenText().Contains("[Bell2] \"Novak\""), 10));
+        Run("click Bell2", "wait 2", "key Escape", "click RestartDay", "click Yes", "wait 20");
+        Assert.False(Globals.FlagIsSet("m_enter"));
+    }
 }

@@ -239,7 +239,8 @@ static class StartScene
         var stats = notebook.tabs[(int)Notebook.Tabs.Stats].transform;
         notebook.statsText = Make.Text("Stats", stats);
         notebook.sliders = new Slider[8];
-        for (int i = 0; i < 8; i++) notebook.sliders[i] = Make.Child<Slider>("Standing" + i, stats);
+        // Each shows a standing's size, 0 to 100 (Notebook.DisplayStats).
+        for (int i = 0; i < 8; i++) (notebook.sliders[i] = Make.Child<Slider>("Standing" + i, stats)).maxValue = 100f;
         notebook.standingsTexts = new TMPro.TextMeshProUGUI[4];
         notebook.factionAndValue = new TMPro.TextMeshProUGUI[4];
         for (int i = 0; i < 4; i++)

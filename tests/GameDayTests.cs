@@ -165,6 +165,18 @@ public class GameDayTests : HostTest
         ClearGlobals();
     }
 
+    // The notebook's stats page: a standing's bar shows its size, from 0 to 100.
+    [Fact]
+    public void TheNotebooksStatsPageShowsEachStandingOnItsBar()
+    {
+        StartOnTheStreet();
+        Globals.Police = -17;
+        Run("click NotebookButton", "click TabStats");
+        string screen = host.ScreenText();
+        Assert.Contains("\"Police -17\"", screen);
+        Assert.Contains("[Standing4] 17", screen);
+    }
+
     [Fact]
     public void ConditionsHoldOnlyWhenAllOfThemHold()
     {

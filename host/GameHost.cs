@@ -61,7 +61,8 @@ public class GameHost
     static float Number(string word) { return float.Parse(word, CultureInfo.InvariantCulture); }
 
     // A button or toggle is pressed as a click on it (it checks that it is active and interactable);
-    // any other object of that name is clicked with the mouse at its collider.
+    // any other object of that name is clicked with the mouse where a click reaches its collider,
+    // one that takes a click first (a door's spawn point at its foot bears its name too).
     static void Click(string name)
     {
         var controls = UnityEngine.Object.FindObjectsOfType<Selectable>().Where(s => s.name == name && (s is Button || s is Toggle)).ToList();
@@ -71,9 +72,10 @@ public class GameHost
         else if (control is Toggle toggle) toggle.OnPointerClick(null);
         else
         {
-            var collider = UnityEngine.Object.FindObjectsOfType<Collider2D>().FirstOrDefault(c => c.name == name && c.enabled);
-            if (collider == null) { Console.WriteLine("Nothing to click named " + name); return; }
-            Input.mousePosition = Camera.main.WorldToScreenPoint(collider.bounds.center);
+            Vector3? point = UnityEngine.Object.FindObjectsOfType<Collider2D>().Where(c => c.name == name && c.enabled)
+                .OrderBy(c => c.GetComponent<IClickable>() == null).Select(TapPoint).FirstOrDefault(p => p != null);
+            if (point == null) { Console.WriteLine("Nothing to click named " + name); return; }
+            Input.mousePosition = point.Value;
             Input.PressMouseButton(0);
         }
     }
@@ -122,17 +124,30 @@ public class GameHost
         return true;
     }
 
-    // A point of the world on the screen, as "X Y" (null when off the screen).
-    static string ScreenPoint(Vector3 world)
+    // The screen point at which a click reaches the collider: the one nearest its centre, of a grid
+    // 3 pixels apart, where it is the topmost collider (the mouse, as the player's clicks, takes that
+    // first); null when others cover it all.
+    static Vector3? TapPoint(Collider2D collider)
     {
-        Vector3 p = Camera.main.WorldToScreenPoint(world);
-        if (p.x < 0f || p.x > Screen.width || p.y < 0f || p.y > Screen.height) return null;
+        Camera camera = Camera.main;
+        Vector3 centre = camera.WorldToScreenPoint(collider.bounds.center), half = camera.WorldToScreenPoint(collider.bounds.max) - centre;
+        int w = Mathf.FloorToInt(half.x / 3f), h = Mathf.FloorToInt(half.y / 3f);
+        var points = from i in Enumerable.Range(-w, 2 * w + 1) from j in Enumerable.Range(-h, 2 * h + 1) orderby i * i + j * j
+                     select (Vector3?)new Vector3(Mathf.RoundToInt(centre.x) + 3 * i, Mathf.RoundToInt(centre.y) + 3 * j, 0f);
+        return points.FirstOrDefault(p => Physics2D.OverlapPoint(camera.ScreenToWorldPoint(p.Value)) == collider);
+    }
+
+    // A point of the screen, as "X Y" (null when none or off the screen).
+    static string ScreenPoint(Vector3? point)
+    {
+        if (point is not Vector3 p || p.x < 0f || p.x > Screen.width || p.y < 0f || p.y > Screen.height) return null;
         return Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y);
     }
 
     // What the player sees: the scene, the texts, the controls with whether they can be used, and
-    // in the world each person, car (its parking slot), door and prop that takes a click, by its
-    // name, at its screen point; while aiming, the cross sight and its pointer.
+    // in the world each person and vehicle, and each parking slot, door and prop that takes a click,
+    // by its name, at the screen point where a click reaches it (a collider's TapPoint, else its
+    // position); while aiming, the cross sight and its pointer.
     public string ScreenText()
     {
         var screen = new StringBuilder();
@@ -148,11 +163,18 @@ public class GameHost
                 + state + (CanPress(control) ? "" : " (can't be pressed)"));
         }
         if (Camera.main == null) return screen.ToString();
-        foreach (var c in UnityEngine.Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && c.GetComponent<IClickable>() is IClickable { IsClickable: true })
-            .OrderBy(c => c.bounds.center.x))
-            if (ScreenPoint(c.bounds.center) is string point) screen.AppendLine("  <" + c.name + "> at " + point);
+        var things = UnityEngine.Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && c.GetComponent<IClickable>() is IClickable { IsClickable: true })
+            .Select(c => c.gameObject).Concat(UnityEngine.Object.FindObjectsOfType<Actor>().Select(a => a.gameObject))
+            .Concat(UnityEngine.Object.FindObjectsOfType<Car>().Select(c => c.gameObject)).Distinct();
+        foreach (var go in things.OrderBy(go => go.transform.position.x))
+        {
+            var collider = go.GetComponents<Collider2D>().FirstOrDefault(c => c.enabled);
+            if (ScreenPoint(collider != null ? TapPoint(collider) : Camera.main.WorldToScreenPoint(go.transform.position)) is string point)
+                screen.AppendLine("  <" + go.name + "> at " + point);
+        }
         foreach (var sight in UnityEngine.Object.FindObjectsOfType<CrossSight>())
-            screen.AppendLine("  <sight> at " + ScreenPoint(sight.transform.position) + ", pointer at " + ScreenPoint(sight.pointer.position));
+            screen.AppendLine("  <sight> at " + ScreenPoint(Camera.main.WorldToScreenPoint(sight.transform.position))
+                + ", pointer at " + ScreenPoint(Camera.main.WorldToScreenPoint(sight.pointer.position)));
         return screen.ToString();
     }
 }

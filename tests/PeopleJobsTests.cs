@@ -102,8 +102,10 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void TheDinersTalkGoesOnWithThePieWhileTheCookGoesToTheBackAndReturns()
     {
-        // After the morning's radio call, which would take the player out.
-        StartOnTheStreetAt(812);
+        // After the morning's radio call, which would take the player out; the neighbour waits
+        // at the door, over its middle.
+        StartOnTheStreetAt(830);
+        Assert.True(Until(() => GameObject.Find("neighbour")?.GetComponent<StoryNPC>().IsClickable == true, 60));
         Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 15));
         Run("click diner");
         Assert.True(Until(() => host.ScreenText().Contains("\"Where did he go?\""), 30));

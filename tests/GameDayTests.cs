@@ -287,13 +287,7 @@ public class GameDayTests : HostTest
             Assert.True(Until(() => GarbageManager.IsActive, 5));
             Assert.False(TrafficManager.Instance.IsParkingDisallowed);
 
-            Start();
-            GameSettings.SkipSplash = true;
-            Run("wait 1");
-            GameSettings.SkipBriefing = true;
-            Globals.CurrentDay = 2;
-            Game.Instance.CurrentState = GameState.Briefing;
-            Run("wait 4");
+            StartOnTheStreet(day: 2);
             Skip(1359);
             Assert.True(Until(() => host.ScreenText().Contains("Half an hour for a coffee."), 5));
             Assert.True(Until(() => Game.CurrentGameTime() >= 1430, 10));

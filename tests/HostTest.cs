@@ -29,14 +29,16 @@ public abstract class HostTest : IDisposable
         foreach (string command in commands) host.Execute(command);
     }
 
-    // A new game straight onto the street of day 1 at eight: no splash, intro or briefing.
-    protected void StartOnTheStreet(string settle = "wait 4")
+    // A new game straight onto the street of day 1 at eight (or of a later day, as its save goes
+    // on): no splash, intro or briefing.
+    protected void StartOnTheStreet(string settle = "wait 4", int day = 1)
     {
         Start();
         GameSettings.SkipSplash = true;
         Run("wait 1");
         GameSettings.SkipBriefing = true;
-        Game.IsNewGame = true;
+        if (day == 1) Game.IsNewGame = true;
+        else Globals.CurrentDay = day;
         Game.Instance.CurrentState = GameState.Briefing;
         Run(settle);
     }

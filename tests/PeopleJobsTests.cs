@@ -197,13 +197,7 @@ public class PeopleJobsTests : HostTest
     public void ThePreacherPreachesAtHisCornerBeforeNoonUntilThePlayerComesUp()
     {
         // Day 2 from eleven: he walks in from the left to his corner.
-        Start();
-        GameSettings.SkipSplash = true;
-        Run("wait 1");
-        GameSettings.SkipBriefing = true;
-        Globals.CurrentDay = 2;
-        Game.Instance.CurrentState = GameState.Briefing;
-        Run("wait 4");
+        StartOnTheStreet(day: 2);
         Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(1059));
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<PreacherNPC>() != null, 15));
         Transform preacher = UnityEngine.Object.FindObjectOfType<PreacherNPC>().transform;

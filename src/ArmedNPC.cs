@@ -239,13 +239,13 @@ public class ArmedNPC : StateKitLite<ArmedNPCState>
 	{
 		if (sight.StopSightAndGetResult())
 		{
-			// A sight hit is returned in world space from the sight's own transform; a miss is
-			// converted from this object's transform instead.
+			// The point the sight stopped at is returned in world space from the sight's own
+			// transform, hit or miss.
 			pos = sight.transform.TransformPoint(sight.lastHitPos);
 			return true;
 		}
 
-		pos = transform.TransformPoint(sight.lastHitPos);
+		pos = sight.transform.TransformPoint(sight.lastHitPos);
 		return false;
 	}
 

@@ -56,11 +56,11 @@ public class HitmanNPC : StateKitLite<HitmanNPCStates>
     }
     void Seek_Tick()
     {
-        // A busy player sends the hunter back to waiting; the distance check below still runs in
-        // the same tick.
+        // A busy player sends the hunter back to waiting, with nothing more this tick.
         if (!Game.Instance.PC.NotBusy)
         {
             currentState = HitmanNPCStates.Wait;
+            return;
         }
 
         Vector3 playerPosition = Game.Instance.PC.AvatarTransform.position;
@@ -129,7 +129,7 @@ public class HitmanNPC : StateKitLite<HitmanNPCStates>
         Transform left = SpawnPointsPool.GetSpawn("left");
         Transform right = SpawnPointsPool.GetSpawn("right");
         // Flees to the farther of the two side spawns, at 30% more speed than before.
-        if (Vector3.Distance(_transform.position, left.position) > Vector3.Distance(_transform.position, right.position))
+        if (Vector3.Distance(_transform.position, left.position) < Vector3.Distance(_transform.position, right.position))
         {
             Debug.Log("[Story Manager] Hitman NPC fleeing right");
             agent.maxSpeed *= 1.3f;

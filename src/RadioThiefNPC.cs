@@ -173,7 +173,7 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable {
             currentState = RadioThiefNPCStates.Leave;
         }
 
-        if (parkedCarSlot.trafficCar.CurrentState != TrafficCarState.Parked) {
+        if (parkedCarSlot.trafficCar == null || parkedCarSlot.trafficCar.CurrentState != TrafficCarState.Parked) {
             currentState = RadioThiefNPCStates.Leave;
         }
 
@@ -216,9 +216,9 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable {
         InvokeRepeating("TryChangeFleeDirection", 0.0f, 1.0f);
         Invoke("StartChaser", 1.0f);
 
-        SetHandcuffsIconState(HandcuffsIcon.HandcuffsType.Red);
-
         ArrestableSpawned();
+
+        SetHandcuffsIconState(HandcuffsIcon.HandcuffsType.Red);
     }
 
     private void Flee_Tick()
@@ -320,10 +320,12 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable {
 
     private void ChaserBackToCar()
     {
-        // Stops the flee-direction updates even when there is no chaser to send back.
+        // Stops the flee-direction updates even when there is no chaser to send back; if no chaser
+        // has started yet, the pending StartChaser call is cancelled too.
         CancelInvoke("TryChangeFleeDirection");
         
         if (chaser == null) {
+            CancelInvoke("StartChaser");
             return;
         }
         

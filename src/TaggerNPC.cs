@@ -247,8 +247,8 @@ public class TaggerNPC : Prime31.StateKitLite.StateKitLite<TaggerNPCState>, IArr
         InvokeRepeating("TryChangeFleeDirection", 0, 1);
         isDetectable = true;
 
-        SetHandcuffsIconState(HandcuffsIcon.HandcuffsType.Red);
         ArrestableSpawned();
+        SetHandcuffsIconState(HandcuffsIcon.HandcuffsType.Red);
 
         // The chaser appears one second after the flight starts, within 50 units of the tagger.
         Invoke("StartChaser", 1);
@@ -275,6 +275,8 @@ public class TaggerNPC : Prime31.StateKitLite.StateKitLite<TaggerNPCState>, IArr
 
         if (chaser == null)
         {
+            // No chaser has started yet: the pending one is not started at all.
+            CancelInvoke("StartChaser");
             return;
         }
 
@@ -372,9 +374,9 @@ public class TaggerNPC : Prime31.StateKitLite.StateKitLite<TaggerNPCState>, IArr
 
     private void NotifyPublic()
     {
-        // cooldown still holds what Paint_Tick left, usually slightly negative, so speech starts
-        // only if it is exactly zero; the else branch clamps only positive values.
-        if (cooldown == 0)
+        // cooldown still holds what Paint_Tick left, usually slightly negative: at or below zero
+        // the chaser may speak; a positive one counts down to zero.
+        if (cooldown <= 0)
         {
 			if (chaser != null
                 && Game.Instance.conversations.CanChat)

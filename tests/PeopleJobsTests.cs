@@ -194,6 +194,25 @@ public class PeopleJobsTests : HostTest
     }
 
     [Fact]
+    public void ATaggerCuffedAsHeStartsToRunHasRedHandcuffsAndNoChaserAfterHim()
+    {
+        // The player comes up to the painting tagger: he runs, his handcuffs red, and is cuffed
+        // within the second, before anyone gives chase.
+        StartOnTheStreetAt(1614);
+        Assert.True(Until(() => Globals.FlagIsSet("tagger_evening"), 10));
+        TaggerNPC tagger = UnityEngine.Object.FindObjectOfType<TaggerNPC>();
+        Assert.True(Until(() => tagger.isDetectable, 60));
+        Game.Instance.PC.transform.position = tagger.transform.position + new Vector3(100f, 0f, 0f);
+        for (int i = 0; i < 40 && tagger.GetComponentInChildren<HandcuffsIcon>() == null; i++) Run("wait 0");
+        Assert.True(tagger.GetComponentInChildren<HandcuffsIcon>().red.activeSelf);
+        Game.Instance.PC.transform.position = tagger.transform.position;
+        for (int i = 0; i < 25 && Game.Instance.PC.CurrentState != PlayerState.WaitForPoliceman; i++) Run("click Handcuffs");
+        Assert.Equal(PlayerState.WaitForPoliceman, Game.Instance.PC.CurrentState);
+        Run("wait 1");
+        Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<Actor>(), a => a.name == "m_chaser" && Vector3.Distance(a.transform.position, tagger.transform.position) < 100f);
+    }
+
+    [Fact]
     public void ThePreacherPreachesAtHisCornerBeforeNoonUntilThePlayerComesUp()
     {
         // Day 2 from eleven: he walks in from the left to his corner.

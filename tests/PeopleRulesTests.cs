@@ -190,6 +190,57 @@ public class PeopleRulesTests : HostTest
     }
 
     [Fact]
+    public void ARadioThiefSeenAtTheCarRunsWithRedHandcuffsToTheEventsExit()
+    {
+        // At work on the car, he sees the player come near and runs, his handcuffs red, to the
+        // event's despawn, where he is gone.
+        StartOnTheStreet();
+        Pending(Story.EventTypes.RadioThief, "");
+        Assert.True(Until(() => Globals.FlagIsSet("m_radiothief"), 60));
+        RadioThiefNPC thief = UnityEngine.Object.FindObjectOfType<RadioThiefNPC>();
+        Game.Instance.PC.transform.position = thief.transform.position + new Vector3(100f, 0f, 0f);
+        Run("wait 0.5");
+        Assert.True(thief.GetComponentInChildren<HandcuffsIcon>().red.activeSelf);
+        Assert.True(Until(() => thief == null, 60));
+    }
+
+    [Fact]
+    public void ARadioThiefWhoseCarHasGoneWalksOff()
+    {
+        // The car he makes for is taken off the street; he gives up on it and walks off.
+        StartOnTheStreet();
+        Pending(Story.EventTypes.RadioThief, "");
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<RadioThiefNPC>() != null, 5));
+        ParkingSlot slot = TrafficManager.Instance.slots.Find(s => s.IsFull && s.parkedCar.isThiefTarget);
+        TrafficManager.Instance.RemoveCar(slot.trafficCar);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<RadioThiefNPC>() == null, 90));
+    }
+
+    [Fact]
+    public void AHitmanStandsWhileThePlayerIsBusyThenShootsHimAndRunsToTheFartherSide()
+    {
+        // He walks in from a side; once the player, walking up to the flats, is at their intercom,
+        // he stops where he is.
+        StartOnTheStreet();
+        Pending(Story.EventTypes.Hitman, "");
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<HitmanNPC>() != null, 5));
+        Transform hitman = UnityEngine.Object.FindObjectOfType<HitmanNPC>().transform;
+        float side = Math.Sign(hitman.position.x);
+        Run("click flats");
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Intercom, 20));
+        Vector3 stopped = hitman.position;
+        Run("wait 2");
+        Assert.Equal(stopped, hitman.position);
+
+        // Free again and next to him, the player is shot; he runs off past him to the other side.
+        Run("click CloseIntercom");
+        Game.Instance.PC.transform.position = hitman.position - new Vector3(40f * side, 0f, 0f);
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Dead, 5));
+        Run("wait 4");
+        Assert.True((hitman.position.x - Game.Instance.PC.transform.position.x) * side < -50f);
+    }
+
+    [Fact]
     public void ATriggerPaysItsRewardsOnceWhenThePlayerStandsInItsZone()
     {
         StartOnTheStreet();

@@ -65,13 +65,11 @@ public class Attraction : MonoBehaviour
 
         foreach (Collider2D collider in colliders)
         {
-            // The parent is read before the Feet name check, so every collider in range must have
-            // a parent.
-            GameObject colliderGI = (collider.transform.parent).gameObject;
             if (collider.transform.name != "Feet")
             {
                 continue;
             }
+            GameObject colliderGI = (collider.transform.parent).gameObject;
             // Objects named the same as this attraction are skipped.
             if (this.gameObject.name == colliderGI.name)
             {

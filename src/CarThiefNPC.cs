@@ -147,7 +147,7 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
 			currentState 						= CarThiefNPCStates.PrepareToLeave;
 		}
 
-        if (parkedCarSlot.trafficCar.CurrentState != TrafficCarState.Parked)
+        if (parkedCarSlot.trafficCar == null || parkedCarSlot.trafficCar.CurrentState != TrafficCarState.Parked)
         {
             currentState                        = CarThiefNPCStates.PrepareToLeave;
         }
@@ -303,11 +303,11 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
 
 			float distanceToPC = Game.Instance.PC.GetDistanceToPC(transform.position);
 
-			// Far from the player the thief may turn toward the player's side only once; nearby it
-			// always runs away from the player, with no limit.
+			// Far from the player the thief may turn away from the player's side only once; nearby
+			// it always runs away from the player, with no limit.
 			if (distanceToPC > CHANGE_DIR_RANGE && !isDirChanged)
 			{
-				if (transform.position.x > Game.Instance.PC.transform.position.x)
+				if (transform.position.x < Game.Instance.PC.transform.position.x)
 				{
 					if (fleeDir == -1)
 					{

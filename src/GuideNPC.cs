@@ -21,10 +21,13 @@ public class GuideNPC : MonoBehaviour
             Game.Instance.conversations.TalkStop();
         }
 
-        // Rewards are granted before the person is disposed, so they are applied even though this
-        // component is destroyed right after.
+        // Rewards (for a guide that got there) are granted before the person is disposed, so they
+        // are applied even though this component is destroyed right after.
         enabled = false;
-        Globals.Rewards(AttachedEvent.rewards);
+        if (isReached)
+        {
+            Globals.Rewards(AttachedEvent.rewards);
+        }
         Globals.Rewards(AttachedEvent.done);
 
         People.DisposePerson(gameObject);
@@ -32,7 +35,7 @@ public class GuideNPC : MonoBehaviour
 
         // Destroy only takes effect at the end of the frame, so the fields read here are still
         // valid.
-        if (enterInterior)
+        if (enterInterior && isReached)
         {
             Game.Instance.PC.Other = other;
             Game.Instance.PC.ChangeState(PlayerState.Interior);

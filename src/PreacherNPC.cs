@@ -88,15 +88,13 @@ public class PreacherNPC : StateKitLite<PreacherNPCStates>
 
 	void Stay_Tick()
 	{
-		// This can set Leave and then still be overwritten by Walk in the same tick once
-		// stayDuration has run out.
+		// The player coming near sends him off; otherwise he walks on once stayDuration has run out.
 		if (distanceToGoAway > 0 && 
 		    Game.Instance.PC.GetDistanceToPC(transform.position) < distanceToGoAway) {
 			Globals.Rewards(attachedEvent.rewards);
 		    currentState = PreacherNPCStates.Leave;
 		}
-
-		if (stayDuration > 0)
+		else if (stayDuration > 0)
 			stayDuration -= Time.deltaTime;
 		else
 			currentState = PreacherNPCStates.Walk;

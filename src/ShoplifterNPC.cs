@@ -105,7 +105,7 @@ public class ShoplifterNPC : StateKitLite<ShoplifterNPCState>, IArrestable {
             spawn = SpawnPointsPool.GetSpawn(spawnName);
         } else {
             spawn = SpawnPointsPool.GetRandomShopAroundPosition(Game.Instance.PC.transform.position, 0f, 150f);
-            spawnName = spawn.name;
+            spawnName = spawn ? spawn.name : null;
         }
 
         // With no usable shop the machine goes to None, and no chaser or arrestable is created.
@@ -187,8 +187,8 @@ public class ShoplifterNPC : StateKitLite<ShoplifterNPCState>, IArrestable {
 
     /// <summary>
     /// With despawns in the event the destination is chosen once and kept. Otherwise the thief runs
-    /// away from the player while within CHANGE_DIR_RANGE. Past that range it switches to running
-    /// toward the player's side once, and isDirChanged then locks the direction.
+    /// away from the player while within CHANGE_DIR_RANGE. Past that range it keeps running away
+    /// from the player's side, and isDirChanged is set once it had to turn there.
     /// </summary>
     public void TryChangeFleeDirection() {
         //Fleeing
@@ -215,10 +215,10 @@ public class ShoplifterNPC : StateKitLite<ShoplifterNPCState>, IArrestable {
             if(chaserPassingNPC)
                 chaserPassingNPC.ChangeDestination(transform.position, 1.0f, true);
             float dist = Game.Instance.PC.GetDistanceToPC(transform.position);
-            // Once past the range, a thief to the right of the player gets the left exit. This
-            // turns the flight back across the player once.
+            // Once past the range, a thief to the left of the player keeps the left exit, away
+            // from the player.
             if(dist > CHANGE_DIR_RANGE && !isDirChanged) {
-                if(transform.position.x > Game.Instance.PC.transform.position.x) {
+                if(transform.position.x < Game.Instance.PC.transform.position.x) {
                     if(fleeDir == -1)
                         return;
                     SetFleeDirection(-1);

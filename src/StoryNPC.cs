@@ -271,15 +271,14 @@ public class StoryNPC : InterfaceBase, ITalkable, IClickable, ISelectable
     {
         Globals.ClearActive(AttachedEvent.name);
 
-        // The branches are the reverse of MarkDone: fail conditions met while idling give rewards,
-        // otherwise penalties.
+        // As in MarkDone: fail conditions met while idling give penalties, otherwise rewards.
         if (Globals.CheckFailConditions(ConditionsFail))
         {
-            Globals.Rewards(AttachedEvent.rewards);
+            Globals.Penalties(AttachedEvent.penalties);
         }
         else
         {
-            Globals.Penalties(AttachedEvent.penalties);
+            Globals.Rewards(AttachedEvent.rewards);
         }
     }
 

@@ -190,6 +190,18 @@ public class PeopleRulesTests : HostTest
     }
 
     [Fact]
+    public void ACarThiefWhoseCarLeavesTheStreetBeforeHeIsAtItGoesAway()
+    {
+        StartOnTheStreet();
+        Pending(Story.EventTypes.CarThief, "");
+        Game.Instance.PC.transform.position = new Vector3(-800f, -60f, 0f);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<CarThiefNPC>() != null, 5));
+        CarThiefNPC thief = UnityEngine.Object.FindObjectOfType<CarThiefNPC>();
+        TrafficManager.Instance.RemoveCar(TrafficManager.Instance.slots.Find(s => s.IsFull && s.parkedCar.isThiefTarget).trafficCar);
+        Assert.True(Until(() => thief == null, 60));
+    }
+
+    [Fact]
     public void ATriggerPaysItsRewardsOnceWhenThePlayerStandsInItsZone()
     {
         StartOnTheStreet();
@@ -235,6 +247,25 @@ public class PeopleRulesTests : HostTest
     }
 
     [Fact]
+    public void AnIdleStoryNPCThatFailedPaysItsPenaltiesWhenHeLeaves()
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.NPC, "stranger", "npc_goto_idle_leave");
+        e.goals.Add("left_1");
+        e.conditionsLeave.Add("flag:test_leave");
+        e.conditionsFail.Add("flag:test_fail");
+        e.rewards.Add("money:5");
+        e.penalties.Add("money:-3");
+        int money = Globals.Money;
+        Assert.True(Until(() => GameObject.Find("stranger") != null, 5));
+        Run("wait 1");
+        Globals.SetFlag("test_fail");
+        Globals.SetFlag("test_leave");
+        Run("wait 2");
+        Assert.Equal(money - 3, Globals.Money);
+    }
+
+    [Fact]
     public void AWantedManPaysHisDoneListOnceThoughAPasserByReusesHisBody()
     {
         StartOnTheStreet();
@@ -247,5 +278,20 @@ public class PeopleRulesTests : HostTest
         People.DisposePerson(body);
         Run("wait 1");
         Assert.Equal(money + 3, Globals.Money);
+    }
+
+    [Fact]
+    public void AnAttractionDrawsThePassersByWhoComeLaterThoughACrateStandsNearIt()
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.Attraction, "");
+        e.spawns[0] = "square";
+        e.aux.AddRange(new[] { 0, 2000, 100, 60, 60 });
+        e.conditionsLeave.Add("flag:test_over");
+        // A prop of its own, with no parent, in the attraction's range.
+        new GameObject("crate").AddComponent<BoxCollider2D>();
+        Run("wait 1");
+        int first = UnityEngine.Object.FindObjectsOfType<AttractedNPC>().Length;
+        Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<AttractedNPC>().Length > first, 20));
     }
 }

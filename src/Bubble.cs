@@ -159,6 +159,7 @@ public class Bubble : MonoBehaviour
 				{
 					// Parse finally
 					ShowTail(tailBottom);
+					attempted = Placement.Bottom;
 					break;
 				}
 				
@@ -181,8 +182,8 @@ public class Bubble : MonoBehaviour
 				// Do checks
 				if (attempted == Placement.BottomLeft)
 				{
-					leftEdge = (int)fPosition.x;
-					rightEdge = (int) (fPosition.x + bubbleSize + blSize.x);
+					leftEdge = (int)(fPosition.x - bubbleSize/2);
+					rightEdge = (int) (fPosition.x + bubbleSize/2 + blSize.x);
 					
 					if (rightEdge > rightBoundary)
 						attempted = Placement.Bottom;
@@ -190,8 +191,8 @@ public class Bubble : MonoBehaviour
 						break;
 					
 				} else if (attempted == Placement.BottomRight) {
-					leftEdge = (int)(fPosition.x - bubbleSize - brSize.x);
-					rightEdge = (int)fPosition.x;
+					leftEdge = (int)(fPosition.x - bubbleSize/2 - brSize.x);
+					rightEdge = (int)(fPosition.x + bubbleSize/2);
 					
 					if (leftEdge < leftBoundary)
 						attempted = Placement.Bottom;

@@ -80,10 +80,9 @@ public class CustomCursor : MonoBehaviour
 			case Cursors.Enter:
 				Cursor.SetCursor(getinTexture, new Vector2(15,15), CursorMode.Auto);
 				break;
-			// Arrest uses the get-in texture and hotspot. None, and any value without a case,
-			// leave the current cursor unchanged.
+			// None, and any value without a case, leave the current cursor unchanged.
 			case Cursors.Arrest:
-				Cursor.SetCursor(getinTexture, new Vector2(15,15), CursorMode.Auto);
+				Cursor.SetCursor(arrestTexture, new Vector2(15,15), CursorMode.Auto);
 				break;
 		}
 	}

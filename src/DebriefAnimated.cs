@@ -74,9 +74,6 @@ public class DebriefAnimated : MonoBehaviour {
 
   // Use this for initialization
   void Start() {
-    // The People text is set before peopleStats is read from the day-start values, so it reflects
-    // the field's default of zero until the animation updates it.
-    statsUI[StatsChange.StatChangeType.People].statText.text = GetPeopleStandingsText();
     comments = debriefScript.debriefComments;
 
     daySummaryText.text = string.Format(Strings.GetCodeString("M_DEBRIEF_SUMMARY"), Globals.CurrentDay);
@@ -116,6 +113,7 @@ public class DebriefAnimated : MonoBehaviour {
     }
 
     peopleStats = startStats[StatsChange.StatChangeType.People];
+    statsUI[StatsChange.StatChangeType.People].statText.text = GetPeopleStandingsText();
     StartCoroutine(AnimationCor());
   }
 
@@ -325,12 +323,12 @@ public class DebriefAnimated : MonoBehaviour {
       // Sums waitPerWord once for each space found in the comment text.
       for (int j = 0; j < comments[i].text.Length; ++j)
       {
-        if (comments[i].text[j].Equals(" "))
+        if (comments[i].text[j] == ' ')
           waitTimePerComment += waitPerWord;
       }
 
       if (!quickMode)
-        yield return new WaitForSeconds(Mathf.Max(1f, waitPerWord));
+        yield return new WaitForSeconds(Mathf.Max(1f, waitTimePerComment));
 
       // Create comment.
       GameObject go = PoolManager.Pools["Debrief"].Spawn("Comment").gameObject;
@@ -375,8 +373,7 @@ public class DebriefAnimated : MonoBehaviour {
 
       // Move stats to final values.
       t = 0;
-      // Holds the tweened values for this comment only; the pass after the loop reads the People
-      // entry from here.
+      // Holds the tweened values for this comment only.
       Dictionary<StatsChange.StatChangeType, float> statValues = new Dictionary<StatsChange.StatChangeType, float>();
       while (t <= 1.0f)
       {
@@ -432,9 +429,7 @@ public class DebriefAnimated : MonoBehaviour {
         {
           if (type == StatsChange.StatChangeType.People)
           {
-            // Uses the last tweened value rather than commentFinalValues, so with t past 1 this is
-            // an extrapolation and can overshoot until the clamp applies.
-            peopleStats = Mathf.Clamp(Mathf.RoundToInt(statValues[type]), -100, 100);
+            peopleStats = Mathf.Clamp(commentFinalValues[type], -100, 100);
             statsUI[type].statText.text = GetPeopleStandingsText();
           }
           else if (type == StatsChange.StatChangeType.Money)

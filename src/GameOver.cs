@@ -102,9 +102,8 @@ public class GameOver : StateKitLite<GameOverStates> {
         }
 
         if (Globals.EndDay != Game.EndDayReasons.DemoEnd) {
-            // This lookup uses the raw reason but the reads below use the lower-cased one, so a
-            // reason is only found when it is already lower case.
-            if (entries.ContainsKey(Globals.GameOverReason)) {
+            // Entries are keyed by lower-cased name, so a reason is found in any case.
+            if (entries.ContainsKey(Globals.GameOverReason.ToLower())) {
                 string reason = Globals.GameOverReason.ToLower();
                 Analytics.CustomEvent("Game Over", new Dictionary<string, object>() {{"Reason", reason}});
                 

@@ -15,7 +15,7 @@ public class MainMenu : StateKitLite<MainMenuStates>
     /// <summary>
     /// Stored when a button is pressed and acted on only in Finish_Enter, after the fade to black.
     /// </summary>
-    private enum FinishActions { NewGame, ContinueGame, RewindDay, Credits, Quit }
+    private enum FinishActions { NewGame, ContinueGame, RewindDay, LoadGame, Credits, Quit }
     private FinishActions finishAction;
 
     //components
@@ -228,16 +228,13 @@ public class MainMenu : StateKitLite<MainMenuStates>
         mainMenu.SetActive(true);
     }
 
-    /// <summary>
-    /// Sets no finishAction, so Finish_Enter runs whichever action was stored last; with none
-    /// stored yet the field's default, NewGame, applies.
-    /// </summary>
     public void DayBtnHandler(int day)
     {
         //set day to load
         Game.Instance.dayToLoad = day;
         //set load game flag
         Game.IsLoadGame = true;
+        finishAction = FinishActions.LoadGame;
         //start loading game
         currentState = MainMenuStates.WaitForFadeOut;
     }
@@ -417,6 +414,9 @@ public class MainMenu : StateKitLite<MainMenuStates>
                 break;
             case FinishActions.RewindDay:
                 Game.IsRewindDay = true;
+                Game.Instance.CurrentState = GameState.Briefing;
+                break;
+            case FinishActions.LoadGame:
                 Game.Instance.CurrentState = GameState.Briefing;
                 break;
             case FinishActions.Quit:

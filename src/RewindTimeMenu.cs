@@ -120,7 +120,7 @@ public class RewindTimeMenu : MonoBehaviour
 		}
 		else
         {
-			DayCounterText.text = "0" + day;
+			DayCounterText.text = (day < 100 ? "0" : string.Empty) + day;
 		}
 
 		// Stats

@@ -103,6 +103,10 @@ public class SplashScreens : StateKitLite<SplashStates>
         fader = Game.Instance.screenFader;
         fader.Clear();
 
+        // Reset before the state is set so the static flag from a previous run does not linger;
+        // Done_Enter sets it back to true.
+        Done = false;
+
         if (GameSettings.SkipSplash)
         {
             currentState = SplashStates.Done;
@@ -111,10 +115,6 @@ public class SplashScreens : StateKitLite<SplashStates>
         {
             currentState = SplashStates.Alienware;
         }
-
-        // Reset after the state is set so the static flag from a previous run does not linger;
-        // Done_Enter sets it back to true.
-        Done = false;
     }
 
     void Alienware_Enter()

@@ -158,6 +158,7 @@ public class DayRulesTests : HostTest
         var comment = new DebriefComment { text = "Quiet day." };
         comment.statChanges[StatsChange.StatChangeType.Money] = -50;
         comment.statChanges[StatsChange.StatChangeType.Police] = 6;
+        comment.statChanges[StatsChange.StatChangeType.People] = -55;
         Debrief.Instance.debriefComments.Add(comment);
         Engine.Step();
 
@@ -178,6 +179,7 @@ public class DayRulesTests : HostTest
         Assert.EndsWith("Money: $80", Stat(StatsChange.StatChangeType.Money));
         Assert.EndsWith("Police: 10", Stat(StatsChange.StatChangeType.Police));
         Assert.Equal("Mafia: 0", Stat(StatsChange.StatChangeType.Mafia));
+        Assert.Equal("People dislike you", Stat(StatsChange.StatChangeType.People));
         Assert.Equal("Quiet day.", animated.panelStats.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
         Assert.True(animated.resumeButton.interactable);
         // The game's stats are left as the day made them.

@@ -188,6 +188,17 @@ public class DayTests : HostTest
         Assert.Equal(new[] { 1 }, Saves());
     }
 
+    // The main menu's load menu: a day's button (by its index) loads that day.
+    [Fact]
+    public void ADayPickedInTheLoadMenuIsLoaded()
+    {
+        StartAtMenu((1, 10), (2, 20));
+        MainMenu.Instance.DayBtnHandler(0);
+        Run("wait 1.5");
+        Assert.StartsWith("scene precinct", Screen());
+        Assert.Equal((1, 10), (Globals.CurrentDay, Globals.Money));
+    }
+
     [Fact]
     public void EscapePausesTheDayItsMenuResumesOpensTheOptionsAndQuitsToTheMainMenu()
     {

@@ -165,6 +165,17 @@ public class GameDayTests : HostTest
         ClearGlobals();
     }
 
+    // A game-over reward's reason finds its newspaper whatever its case.
+    [Fact]
+    public void AGameOverRewardNamesItsNewspaperInAnyCase()
+    {
+        StartOnTheStreet();
+        Rewards("gameover:Go_Killed");
+        Run("wait 8");
+        Assert.StartsWith("scene gameover", host.ScreenText());
+        Assert.Contains("\"Officer shot dead\"", host.ScreenText());
+    }
+
     // The notebook's stats page: a standing's bar shows its size, from 0 to 100.
     [Fact]
     public void TheNotebooksStatsPageShowsEachStandingOnItsBar()

@@ -53,6 +53,16 @@ public class StartTests : HostTest
         Assert.Contains("[Windowed] on", screen);
     }
 
+    // Settings without conversation speeds still open the whole options screen.
+    [Fact]
+    public void OptionsOpenWithoutConversationSpeeds()
+    {
+        StartAtMenu();
+        GameSettings.ConversationSpeed = null;
+        Run("click Options");
+        Assert.Contains("\"Volume\"", host.ScreenText());
+    }
+
     [Fact]
     public void OptionsBackWithChangesAsksAndRestoresTheOldValues()
     {

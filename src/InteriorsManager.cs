@@ -193,8 +193,7 @@ public class InteriorsManager : MonoBehaviour {
                     InteriorEvent e = new InteriorEvent();
                     if (string.IsNullOrEmpty(evt.NAME)) {
                         // Unnamed events get "interior:firstconversation", e.g. "bar:talk_01".
-                        // This throws when CONVERSATIONS is empty.
-                        e.name = evt.INTERIOR.ToLower() + ":" + evt.CONVERSATIONS[0].ToLower();
+                        e.name = evt.INTERIOR.ToLower() + ":" + evt.CONVERSATIONS.FirstOrDefault()?.ToLower();
                     }
                     else {
                         e.name = evt.NAME.ToLower();
@@ -211,8 +210,7 @@ public class InteriorsManager : MonoBehaviour {
                     e.conversations = evt.CONVERSATIONS;
                     if (e.conversations.Count == 0) {
                         Debug.LogError("[Interiors Manager] Conversation missing for event: " + e.name);
-                        // Stops the whole remaining file, not just this row.
-                        break;
+                        continue;
                     }
                     e.priority = evt.PRIORITY;
                     e.conditions = Globals.CleanData(evt.CONDITIONS);

@@ -351,14 +351,13 @@ public class SpawnPointsPool : MonoBehaviour
             }
         }
 
-        // Rows in SpawnsDB with no matching scene object pass this check, and then the
-        // randomPoints lookup throws KeyNotFoundException.
-        if (spawnWeights.ContainsKey(spawnKey))
+        // A SpawnsDB row with no matching scene object is drawn like any other; it has no point.
+        if (randomPoints.ContainsKey(spawnKey))
         {
             return randomPoints[spawnKey].transform;
         }
 
-        Debug.LogError("[Spawn Target Pool] Missing weight for: " + spawnKey);
+        Debug.LogError("[Spawn Target Pool] Missing spawn point for: " + spawnKey);
         return null;
     }
 

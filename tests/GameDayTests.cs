@@ -223,6 +223,26 @@ public class GameDayTests : HostTest
         Assert.InRange(picks.GetValueOrDefault("laundry"), 900, 1100);
     }
 
+    // A SpawnsDB row without a door in the street gives no door when drawn; the others give theirs.
+    [Fact]
+    public void AShopWithoutADoorInTheStreetGivesNoDoorWhenDrawn()
+    {
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Beat Cop Data", "SpawnsDB.json");
+        string data = File.ReadAllText(file);
+        File.WriteAllText(file, """[{"NAME":"diner","RANDOM":1},{"NAME":"donut","RANDOM":1}]""");
+        try
+        {
+            StartOnTheStreet();
+            var picks = Enumerable.Range(0, 100).Select(_ => SpawnPointsPool.GetRandomSpawn()?.name).ToList();
+            Assert.Contains(null, picks);
+            Assert.Contains("diner", picks);
+        }
+        finally
+        {
+            File.WriteAllText(file, data);
+        }
+    }
+
     [Fact]
     public void TheClockShowsTheTimeInFiveMinuteStepsAndTheTimeLeftWhileHeld()
     {

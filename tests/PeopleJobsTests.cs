@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -127,6 +128,28 @@ public class PeopleJobsTests : HostTest
         Assert.False(cook.enabled);
         Assert.True(Until(() => host.ScreenText().Contains("\"Here you are, wrapped up.\""), 10));
         Assert.True(cook.enabled);
+    }
+
+    // Day 0's interiors: an unnamed row without a conversation is dropped alone, and the diner's
+    // row after it, of a higher priority, is the diner's event.
+    [Fact]
+    public void AnInteriorRowWithoutAConversationIsDroppedAloneAndTheNextRowLoads()
+    {
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Beat Cop Data Day 000", "Interiors000.json");
+        string data = File.ReadAllText(file);
+        File.WriteAllText(file, """
+            [{"NAME":"","INTERIOR":"diner","START_TIME":800,"END_TIME":1800,"CONDITIONS":[],"CONVERSATIONS":[],"REWARDS":[]},
+            {"NAME":"diner_day0","INTERIOR":"diner","START_TIME":800,"END_TIME":1800,"PRIORITY":1,"CONDITIONS":[],"CONVERSATIONS":["diner_01"],"REWARDS":[]}]
+            """);
+        try
+        {
+            StartOnTheStreet();
+            Assert.Equal("diner_day0", InteriorsManager.Instance.GetInterior("diner").attachedEvent?.name);
+        }
+        finally
+        {
+            File.WriteAllText(file, data);
+        }
     }
 
     [Fact]

@@ -387,8 +387,7 @@ public class InteriorNPC : InterfaceBase, IClickable, ITalkable
 
     void OnMouseEnter()
     {
-        // The highlight also shows whenever the game is not paused, even without an event.
-        if ((IsClickable && Game.Instance.PC.NotBusy) || !Game.IsPaused)
+        if (IsClickable && Game.Instance.PC.NotBusy && !Game.IsPaused)
         {
             if (doorHighlight != null)
             {

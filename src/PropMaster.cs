@@ -50,9 +50,8 @@ public class PropMaster : MonoBehaviour
 			if(!data.ContainsKey(name))
 				data[name] = new List<PropData>();
 
-			// A row with a missing show or hide list has no Count to read, so it fails here
-			// instead of being skipped.
-			if(entry.showConditions.Count == 0 || entry.hideConditions.Count == 0)
+			// A row with a missing or empty show or hide list is skipped.
+			if((entry.showConditions?.Count ?? 0) == 0 || (entry.hideConditions?.Count ?? 0) == 0)
 			{
 				Debug.LogError("[Prop Master] Both show and hide conditions need to set for:" + name);
 				continue;

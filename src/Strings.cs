@@ -158,7 +158,7 @@ public class Strings : MonoBehaviour
     /// </summary>
     public static void UpdateDatabase(string id, string value)
     {
-        string key = id.ToLower();
+        string key = id?.ToLower();
 
         if(!loaded || string.IsNullOrEmpty(id))
             return;
@@ -181,9 +181,7 @@ public class Strings : MonoBehaviour
         if(!loaded || CurrentLanguage == Languages.Development)
             return development;
         
-        // The key is lowered before the null check, so a null id throws here rather than reaching
-        // the red-text branch.
-        string key = id.ToLower();
+        string key = id?.ToLower();
 
         if (string.IsNullOrEmpty(id))
         {
@@ -272,8 +270,8 @@ public class Strings : MonoBehaviour
             strings[Languages.Italian][key] = str.IT;
             strings[Languages.German][key] = str.DE_DE;
             strings[Languages.Spanish][key] = str.ES_ES;
-            // Font and size tags are prepended only for these scripts; a null cell still gets the
-            // tag, so GetString treats it as present and not as missing.
+            // Font and size tags are prepended only for these scripts; an empty cell is kept empty
+            // below, so GetString treats it as missing.
             strings[Languages.Russian][key] = "<font=russian>" + str.RU;
 
             strings[Languages.Korean][key] = "<font=ko><size=12>" + str.KO;
@@ -331,6 +329,11 @@ public class Strings : MonoBehaviour
              {
                  strings[Languages.Japanese][key] = "<font=ja>" + str.JA;
              }
+
+            if (string.IsNullOrEmpty(str.RU)) strings[Languages.Russian][key] = str.RU;
+            if (string.IsNullOrEmpty(str.KO)) strings[Languages.Korean][key] = str.KO;
+            if (string.IsNullOrEmpty(str.ZH_CN)) strings[Languages.SimplfiedChinese][key] = str.ZH_CN;
+            if (string.IsNullOrEmpty(str.JA)) strings[Languages.Japanese][key] = str.JA;
              
             // Traditional Chinese gets no font tag, unlike Simplified.
             strings[Languages.TraditionalChinese][key] = str.ZH_TW;

@@ -175,7 +175,7 @@ public class Player : StateKitLite<PlayerState>
     /// <summary>
     /// Every scene load either spawns the player at the StartPoint and resets tracking and menus,
     /// or parks the player at the origin as Inactive when the scene has no start point.
-    /// InvokeRepeating is added again on every playable load, so the calls to Track can pile up.
+    /// Track's repeat is cancelled before it starts again, so one runs however many loads come.
     /// </summary>
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
@@ -193,6 +193,7 @@ public class Player : StateKitLite<PlayerState>
             InitMenus();
             Globals.ActualGame = true;
             Globals.ResetTracking();
+            CancelInvoke("Track");
             InvokeRepeating("Track", 1f, 1f);
             ChangeState(PlayerState.Initialize);
         }
@@ -808,11 +809,12 @@ public class Player : StateKitLite<PlayerState>
         // which way the return path heads.
         var leftPairChecked = pathmanager.currentPoint > 3;
         var car = lastParkingSlot.parkedCar;
-        if (car.tiresReturnPath != null) Destroy(car.tiresReturnPath);
+        if (car.tiresReturnPath != null) Destroy(car.tiresReturnPath.gameObject);
         // Any earlier return path is destroyed first, so repeated skips do not leave stray paths
-        // under the car.
-        car.tiresReturnPath = CreateTiresReturnPath(car.tiresPath, pathmanager.currentPoint, leftPairChecked);
-        // The state is assigned directly instead of through ChangeState, and CheckTires_Exit then
+        // under the car. The way back follows the path of the check being skipped.
+        var checkPath = CurrentState == PlayerState.CheckLights ? car.lightsPath : car.tiresPath;
+        car.tiresReturnPath = CreateTiresReturnPath(checkPath, pathmanager.currentPoint, leftPairChecked);
+        // The state is assigned directly instead of through ChangeState, and the check's Exit then
         // skips ParkedCarTaskExit because of this flag. That keeps the agent disabled and the
         // sorting active for the return walk.
         _stayInParkedTask = true;
@@ -821,10 +823,10 @@ public class Player : StateKitLite<PlayerState>
 
     /// <summary>
     /// Builds a new waypoint path from the player's current position back to the start, used when
-    /// the tire check is skipped. If the left pair has already been checked, the path continues
-    /// forward past the current point. Otherwise it walks back through the points already visited,
-    /// in reverse. Waypoints are copied into fresh GameObjects under the car's Waypoints child, so
-    /// the original tiresPath is left untouched.
+    /// the tires or lights check is skipped. If the left pair has already been checked, the path
+    /// continues forward past the current point. Otherwise it walks back through the points already
+    /// visited, in reverse. Waypoints are copied into fresh GameObjects under the car's Waypoints
+    /// child, so the check's own path is left untouched.
     /// </summary>
     private PathManager CreateTiresReturnPath(PathManager tiresPath, int currentPoint, bool leftPairChecked)
     {
@@ -1089,15 +1091,13 @@ public class Player : StateKitLite<PlayerState>
     }
 
     /// <summary>
-    /// The timer uses fixedDeltaTime inside Update, so it counts fixed steps rather than real time.
-    /// With a 0.02-second fixed step at 60 frames per second, the 60-second limit lasts about 50
-    /// seconds.
+    /// The timer counts each frame's time, so the 60-second limit lasts 60 seconds at any frame rate.
     /// </summary>
     void FillOutTicket_Tick()
     {
         if (ticketCooldownValue > 0)
         {
-            ticketCooldownValue -= Time.fixedDeltaTime;
+            ticketCooldownValue -= Time.deltaTime;
             ticket.UpdateProgressBar(ticketCooldownValue, maxTicketCooldownValue);
         }
         else
@@ -1145,9 +1145,6 @@ public class Player : StateKitLite<PlayerState>
         else
         {
             disputeTopic = Globals.RandomElement(lastParkingSlot.parkedCar.info.disputeInvalid);
-            // For invalid topics the talk is started here and then again below when the topic
-            // exists. Any change to this branch should take the double start into account.
-            conversations.Talk(Game.Instance.PC.AvatarTransform.gameObject, Other, disputeTopic);
         }
 
         PlayAnimation(Animations.Idle);

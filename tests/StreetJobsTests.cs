@@ -75,6 +75,19 @@ public class StreetJobsTests : HostTest
     }
 
     [Fact]
+    public void ASkippedLightsCheckWalksBackAlongTheLights()
+    {
+        StartOnTheStreet();
+        Car car = Slot(4).parkedCar;
+        Run("click Slot4", "wait 4", "click Lights");
+        Assert.True(Until(() => Screen().Contains("\"Front lights: broken\""), 10, "wait 0.2"));
+        Run("click Skip");
+        var back = car.tiresReturnPath.waypoints.Skip(1).Select(w => w.position);
+        Assert.Equal(Enumerable.Reverse(car.lightsPath.waypoints).Select(w => w.position), back);
+        Assert.True(Until(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 10));
+    }
+
+    [Fact]
     public void ASearchOpensTheTrunk()
     {
         StartOnTheStreet();
@@ -94,6 +107,17 @@ public class StreetJobsTests : HostTest
         Assert.Contains("\"TZW-935\"", Screen());
         Run("click Parking", "click IssueTicket", "wait 12");
         Assert.Equal(1, Globals.TicketsIssued);
+    }
+
+    [Fact]
+    public void AnUnwrittenTicketIsGivenUpAfterAMinute()
+    {
+        StartOnTheStreet();
+        Slot(4).parkedCar.info.disputeChance = 0;
+        Run("click Slot4", "wait 4", "click Ticket", "wait 57");
+        Assert.Contains("\"TZW-935\"", Screen());
+        Run("wait 4");
+        Assert.DoesNotContain("\"TZW-935\"", Screen());
     }
 
     [Fact]

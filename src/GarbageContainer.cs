@@ -77,8 +77,8 @@ public class GarbageContainer : MonoBehaviour
     {
         for (int i = 0; i < value; i++)
         {
-            // CanBeDecreased also passes when the counter is above zero with no bag visible; in
-            // that case the loop below never finds a visible bag.
+            // CanBeDecreased also passes when the counter is above zero with no bag visible, as in
+            // an inactive bin, so the loop below looks for a bag shown by ShowBag, visible or not.
             if (!CanBeDecreased())
             {
                 break;
@@ -88,7 +88,7 @@ public class GarbageContainer : MonoBehaviour
             do
             {
                 currentBag = bags[Random.Range(0, bags.Count)];
-            } while (!currentBag.activeInHierarchy);
+            } while (!currentBag.activeSelf);
 
             currentBag.SetActive(false);
             shownBagsAmount--;

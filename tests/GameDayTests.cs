@@ -250,6 +250,21 @@ public class GameDayTests : HostTest
         Assert.Equal("5:55 PM", Clock());
     }
 
+    // The bags put out at nine fill the bins and call the garbage truck, which empties them, one
+    // bin switched off meanwhile.
+    [Fact]
+    public void TheGarbageTruckEmptiesTheBinsEvenOneSwitchedOff()
+    {
+        StartOnTheStreetAt(901);
+        GarbageContainer bin = GarbageManager.Instance.containers[0];
+        Assert.True(Until(() => bin.shownBagsAmount == 1, 5));
+        bin.gameObject.SetActive(false);
+        Assert.True(Until(() => GarbageManager.Instance.dumptruckCalled, 5));
+        Assert.True(Until(() => !GarbageManager.Instance.dumptruckCalled, 60));
+        bin.gameObject.SetActive(true);
+        Assert.DoesNotContain(bin.GetComponentsInChildren<SpriteRenderer>(), bag => bag.gameObject.activeSelf);
+    }
+
     // The events without a body, as the player meets them. Day 1 from 12:29: the dispatcher's
     // comment shuts the diner to patrons and notes it, a wait opens it again half an hour later, a
     // coin toss gives the mafia or the gang a point, the ticket timer runs out, a quarter of an

@@ -318,6 +318,7 @@ public class Game : MonoBehaviour {
 
 	void OnDestroy() {
 		Globals.RewardsHandlers -= HandleSlotMenuRewards;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnSceneLoaded;
 	}
 
 	void HandleSlotMenuRewards(List<string> arguments) {

@@ -27,7 +27,6 @@ public class GeneralLeeHorn : MonoBehaviour {
 	void OnSpawned() {
 		color = 0;
 		enabled = true;
-		lastTime = Time.time;
 		// Disables itself unless Globals.Random() is at most chance, which is clamped to 0..100.
 		if (Globals.Random() > chance) {
 			enabled = false;

@@ -13,9 +13,8 @@ public class PuddleManager : MonoBehaviour {
     puddle.transform.SetParent(transform);
     puddle.transform.localScale = Vector3.one;
     var p = puddle.GetComponent<Puddle>();
-    // The fixedDuration and fixedShowTime parameters go unused; every puddle gets a show time of
-    // 10, a stay of 60 and a hide time of 30.
-    p.Init(10, 60, 30);
+    // Every puddle gets a hide time of 30.
+    p.Init(fixedShowTime, fixedDuration, 30);
 
     puddle.transform.position = position;
   }

@@ -60,6 +60,11 @@ public class ShadowEffect : MonoBehaviour
             DestroyImmediate(_camera.gameObject);
             _camera = null;
         }
+        if (_bgCamera)
+        {
+            DestroyImmediate(_bgCamera.gameObject);
+            _bgCamera = null;
+        }
         if (_skewCamera)
         {
             DestroyImmediate(_skewCamera.gameObject);
@@ -305,6 +310,9 @@ public class ShadowEffect : MonoBehaviour
             RenderTexture.ReleaseTemporary(renderTexture);
             RenderTexture.ReleaseTemporary(skewTexture);
             RenderTexture.ReleaseTemporary(shadowTexture);
+            // Dropped once released, so a later frame with no casters hands the composite none of
+            // them.
+            renderTexture = skewTexture = shadowTexture = null;
         }
     }
 

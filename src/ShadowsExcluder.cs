@@ -19,6 +19,7 @@ public class ShadowsExcluder : MonoBehaviour
 
     void OnDisable()
     {
+        CancelInvoke("DoExclude");
         Game.Instance.gameCamera.RemoveShadowOccluder(gameObject);
     }
 }

@@ -328,14 +328,15 @@ public class ExBTrees : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits for the leave conditions, then idling is over and the NPC is done.
+    /// Waits for the leave conditions, then idling is over and the NPC is done (one that failed
+    /// before has been paid by MarkDone).
     /// </summary>
     private static Task Idle()
     {
         return new Sequence(
             WaitFor("WaitLeave", npc => Globals.CheckConditions(npc.ConditionsLeave)),
             Call("IdleDone", npc => {
-                npc.IdleDone();
+                if (!npc.ContinueAction) npc.IdleDone();
                 npc.ContinueAction = true;
             }));
     }

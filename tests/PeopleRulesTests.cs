@@ -297,8 +297,11 @@ public class PeopleRulesTests : HostTest
         Assert.Equal(money - 3, Globals.Money);
     }
 
-    [Fact]
-    public void AnIdleStoryNPCThatFailedPaysItsPenaltiesWhenHeLeaves()
+    // Failed as he is told to leave, or failed first and told to leave later: his penalties, once.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AnIdleStoryNPCThatFailedPaysItsPenaltiesWhenHeLeaves(bool failedBefore)
     {
         StartOnTheStreet();
         Story.Event e = Pending(Story.EventTypes.NPC, "stranger", "npc_goto_idle_leave");
@@ -311,6 +314,7 @@ public class PeopleRulesTests : HostTest
         Assert.True(Until(() => GameObject.Find("stranger") != null, 5));
         Run("wait 1");
         Globals.SetFlag("test_fail");
+        if (failedBefore) Run("wait 1");
         Globals.SetFlag("test_leave");
         Run("wait 2");
         Assert.Equal(money - 3, Globals.Money);

@@ -73,13 +73,15 @@ public static class Globals
         get { return GameVariables["stamina"]; }
         set 
         { 
+            // Stamina is stored clamped to -10..10; a change that only pushes past it does not log
+            // or notify.
+            value = Mathf.Clamp(value, -10, 10);
             if(GameVariables["stamina"] != value)
             {
                 Debug.LogFormat("[Globals] STAMINA: {0} ({1:+#;-#})", value, value - GameVariables["stamina"]);
                 Notebook.StatsUpdated();
             }
-            // Stamina is stored clamped to -10..10.
-            GameVariables["stamina"] = Mathf.Clamp(value, -10, 10); 
+            GameVariables["stamina"] = value; 
         }
     }
 
@@ -1024,9 +1026,9 @@ public static class Globals
             }
             else if(condition.StartsWith("lua_condition_"))
             {
-                // The call assumes PrecompileConditions already stored this name. A name with no
-                // entry in luaConditions throws KeyNotFoundException.
-                luaResult = lua.Call(luaConditions[condition], emptyArgs);
+                // PrecompileConditions stored this name, unless its Lua failed to compile or to run:
+                // such a condition does not hold.
+                luaResult = luaConditions.TryGetValue(condition, out DynValue function) ? lua.Call(function, emptyArgs) : DynValue.False;
                 result &= luaResult.Boolean;
             }
             else if (condition.StartsWith("trigger:"))
@@ -2453,7 +2455,7 @@ end
             Debug.LogError("[Globals] Condition Lua error in: " + condition);
         }
         // On a Lua error the generated name is still returned, but nothing is stored in
-        // luaConditions under it.
+        // luaConditions under it, so CheckConditions takes it as false.
         return result;
     }
 

@@ -242,9 +242,9 @@ public class Story : MonoBehaviour
                         bool discard = false;
                         Story.Event datum = new Story.Event();
 
-                        // TYPE is required: a row without it throws here. An unknown type is only
-                        // logged, and the event keeps the default type NPC, so it then gets the
-                        // NPC checks below.
+                        // TYPE is required: a row without it throws here. An unknown type is logged
+                        // and the event is discarded (it keeps the default type NPC for the checks
+                        // below, which log anything else wrong with it).
                         string eventType = storyEvent.TYPE.ToLower();
                         if (eventKeywords.ContainsKey(eventType))
                         {
@@ -253,6 +253,7 @@ public class Story : MonoBehaviour
                         else
                         {
                             Debug.LogWarning("[Story] Invalid event type: " + eventType);
+                            discard = true;
                         }
 
                         // The day is the loop index, so everyday events land under key 0 and the
@@ -286,30 +287,29 @@ public class Story : MonoBehaviour
                             datum.marker = String.Format("marker_{0}", storyEvent.MARKER.ToLower());
                         }
 
-                        datum.conversations = storyEvent.CONVERSATIONS;
+                        // A row without a conversations list gets an empty one.
+                        datum.conversations = storyEvent.CONVERSATIONS ?? new List<string>();
 
                         // name is required for a unique reference for the conditions
                         datum.name = storyEvent.NAME;
                         // A missing (null) NAME skips this block and stays null; only an empty
-                        // string gets a generated name. The typed branches read conversations[0]
-                        // without checking the list, so a Chat, Radio, Comment or Trigger event
-                        // with no conversations throws here instead of being discarded further
-                        // down.
+                        // string gets a generated name. A Chat, Radio, Comment or Trigger event
+                        // with no conversations falls through to "unnamed".
                         if (datum.name == String.Empty)
                         {
-                            if (datum.type == EventTypes.Chat)
+                            if (datum.type == EventTypes.Chat && datum.conversations.Count > 0)
                             {
                                 datum.name = "chat." + datum.conversations[0];
                             }
-                            else if (datum.type == EventTypes.Radio)
+                            else if (datum.type == EventTypes.Radio && datum.conversations.Count > 0)
                             {
                                 datum.name = "radio." + datum.conversations[0];
                             }
-                            else if (datum.type == EventTypes.Comment)
+                            else if (datum.type == EventTypes.Comment && datum.conversations.Count > 0)
                             {
                                 datum.name = "comment." + datum.conversations[0];
                             }
-                            else if (datum.type == EventTypes.Trigger)
+                            else if (datum.type == EventTypes.Trigger && datum.conversations.Count > 0)
                             {
                                 datum.name = "trigger." + datum.conversations[0];
                             }
@@ -344,8 +344,7 @@ public class Story : MonoBehaviour
                             case EventTypes.Chat:
                             case EventTypes.Timer:
                             case EventTypes.Wwise:
-                                // These types need a non-empty first conversation. A null list
-                                // throws here rather than being caught.
+                                // These types need a non-empty first conversation.
                                 if (datum.conversations.Count == 0 || String.IsNullOrEmpty(datum.conversations[0]))
                                 {
                                     Debug.LogErrorFormat("[Story] Missing conversations for event: {0} @{1}:{2} ", datum.name, datum.day, datum.time);

@@ -204,6 +204,8 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
     public void GetReady()
     {
         Debug.Log("[Story Item] GetReady + " + AttachedEvent.name);
+        // A reused item was switched off when it left or failed.
+        enabled = true;
         ConditionsActivate = AttachedEvent.conditionsActivate;
         // Squared so it can be compared with sqrMagnitude without a square root: 25 gives 625.
         findDistanceSqrt = findDistance * findDistance;
@@ -326,6 +328,8 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
 
         box.enabled = false;
         IsClickable = false;
+        // Update stops checking, so the item leaves or fails once while it waits to despawn.
+        enabled = false;
 
         StartCoroutine(WaitAndDespawn());
     }
@@ -346,6 +350,8 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
 
         box.enabled = false;
         IsClickable = false;
+        // Update stops checking, so the item leaves or fails once while it waits to despawn.
+        enabled = false;
 
         StartCoroutine(WaitAndDespawn());
     }
@@ -392,7 +398,7 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
         string conversation = null;
 
         // With more than one conversation, the same one is never picked twice in a row. An empty
-        // list throws at index 0.
+        // list gives null, so the item is marked done at once.
         if(AttachedEvent.conversations.Count > 1) {
             while(true) {
                 int i = UnityEngine.Random.Range(0, AttachedEvent.conversations.Count);
@@ -402,7 +408,7 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
                     break;
                 }
             }
-        } else {
+        } else if(AttachedEvent.conversations.Count == 1) {
             conversation = AttachedEvent.conversations[0];
         }
 

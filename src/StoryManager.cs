@@ -192,8 +192,8 @@ public class StoryManager : MonoBehaviour
     StoryNPC npc;
     BehaviorTree tree = null;
     // Default speed from the actor definition. The fresh-spawn branch reads it again from the same
-    // definition.
-    float speed = people.GetActor(_event.actor).speed;
+    // definition, and reports a missing one.
+    float speed = people.GetActor(_event.actor)?.speed ?? 0f;
     string action = _event.action;
 
     // Determine the tree to use

@@ -98,6 +98,39 @@ public class GameDayTests : HostTest
         Assert.Equal(20, Globals.Money);
     }
 
+    // A day's story file read as the street reads it (here day 99's, the third of the days list).
+    List<Story.Event> LoadStory(string rows)
+    {
+        string dir = Directory.GetDirectories(Path.Combine(AppContext.BaseDirectory, "Resources"), "* Day 001")[0];
+        dir = dir.Substring(0, dir.Length - 3) + "099";
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "StoryEvents099.json"), rows);
+        (List<int> days, int day) = (GameSettings.Days, Globals.CurrentDay);
+        try
+        {
+            GameSettings.Days = new List<int> { 1, 2, 99 };
+            Globals.CurrentDay = 3;
+            return new GameObject("Story").AddComponent<Story>().GetStories();
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+            (GameSettings.Days, Globals.CurrentDay) = (days, day);
+        }
+    }
+
+    [Fact]
+    public void AnIdleNPCRowWithoutConversationsLoadsWithTheRowsAfterIt()
+    {
+        Start();
+        Engine.Step();
+        const string lists = "\"SPAWNS\":[],\"GOALS\":[],\"DESPAWNS\":[],\"AUX\":[],\"CONDITIONS_START\":[],\"CONDITIONS_ACTIVATE\":[],"
+            + "\"CONDITIONS_LEAVE\":[],\"CONDITIONS_FAIL\":[],\"REWARDS\":[],\"PENALTIES\":[],\"DONE\":[]";
+        List<Story.Event> events = LoadStory("[{\"TYPE\":\"npc\",\"TIME\":900,\"NAME\":\"idler\",\"ACTOR\":\"baker\",\"ACTION\":\"npc_goto_idle_leave\",\"MARKER\":\"\","
+            + lists + "},{\"TYPE\":\"rewards\",\"TIME\":900,\"NAME\":\"paid\",\"ACTOR\":\"\",\"ACTION\":\"\",\"MARKER\":\"\",\"CONVERSATIONS\":[]," + lists + "}]");
+        Assert.Equal(new[] { "idler", "paid" }, events.Select(e => e.name));
+    }
+
     [Theory]
     [InlineData(0, -5)]
     [InlineData(1, 5)]
@@ -207,6 +240,7 @@ public class GameDayTests : HostTest
         Assert.False(Conditions("police>=-4"));
         Assert.True(Conditions("lua:globals.debt == 3 and flags.met_baker"));
         Assert.False(Conditions("lua:globals.debt > 3"));
+        Assert.False(Conditions("lua:globals.debt >"));
         Assert.True(Globals.CheckFailConditions(new List<string> { "money>=20" }));
         ClearGlobals();
     }

@@ -235,6 +235,55 @@ public class PeopleRulesTests : HostTest
     }
 
     [Fact]
+    public void AStoryNPCWithoutAnActorIsDroppedAndTheNextEventStarts()
+    {
+        StartOnTheStreet();
+        Pending(Story.EventTypes.Rewards, "").rewards.Add("money:5");
+        Pending(Story.EventTypes.NPC, "nobody", "npc_spawn_wait_leave");
+        int money = Globals.Money;
+        Assert.True(Until(() => Globals.Money == money + 5, 5));
+    }
+
+    // The wallet of a find event on the bench, with a leave or fail effect and a wait before it goes.
+    StoryItem Wallet(Story.Event e)
+    {
+        e.spawns[0] = "bench";
+        Assert.True(Until(() => GameObject.Find("wallet") != null, 5));
+        StoryItem item = GameObject.Find("wallet").GetComponent<StoryItem>();
+        PoolManager.Pools["StoryFX"].AddPrefab(new GameObject("puff"));
+        item.effectOnLeave = item.effectOnFail = "puff";
+        item.despawnWaitTime = 1f;
+        return item;
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AWalletLeftOrFailedShowsItsEffectOnceAndGoes(bool fail)
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.Find, "wallet");
+        (fail ? e.conditionsFail : e.conditionsLeave).Add("flag:test_gone");
+        StoryItem item = Wallet(e);
+        Globals.SetFlag("test_gone");
+        Run("wait 2");
+        Assert.Single(PoolManager.Pools["StoryFX"]);
+        Assert.False(item.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AWalletWithoutAConversationIsFoundAndPays()
+    {
+        StartOnTheStreet();
+        Story.Event e = Pending(Story.EventTypes.Find, "wallet");
+        e.conversations.Clear();
+        e.rewards.Add("money:5");
+        Game.Instance.PC.transform.position = Wallet(e).transform.position + new Vector3(40f, 0f, 0f);
+        int money = Globals.Money;
+        Assert.True(Until(() => Globals.Money == money + 5, 10, "click wallet"));
+    }
+
+    [Fact]
     public void AWantedManPaysHisDoneListOnceThoughAPasserByReusesHisBody()
     {
         StartOnTheStreet();

@@ -272,20 +272,13 @@ public class GameDayTests : HostTest
     [Fact]
     public void AShopWithoutADoorInTheStreetGivesNoDoorWhenDrawn()
     {
-        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Beat Cop Data", "SpawnsDB.json");
-        string data = File.ReadAllText(file);
-        File.WriteAllText(file, """[{"NAME":"diner","RANDOM":1},{"NAME":"donut","RANDOM":1}]""");
-        try
+        WithDataFile(Path.Combine("Beat Cop Data", "SpawnsDB.json"), """[{"NAME":"diner","RANDOM":1},{"NAME":"donut","RANDOM":1}]""", () =>
         {
             StartOnTheStreet();
             var picks = Enumerable.Range(0, 100).Select(_ => SpawnPointsPool.GetRandomSpawn()?.name).ToList();
             Assert.Contains(null, picks);
             Assert.Contains("diner", picks);
-        }
-        finally
-        {
-            File.WriteAllText(file, data);
-        }
+        });
     }
 
     [Fact]

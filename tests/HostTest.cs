@@ -58,6 +58,23 @@ public abstract class HostTest : IDisposable
         return condition();
     }
 
+    // Runs the test with a data file of the build's Resources (its path there) holding the rows
+    // given, then puts the file's own rows back.
+    protected void WithDataFile(string path, string rows, Action test)
+    {
+        string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
+        string data = File.ReadAllText(file);
+        File.WriteAllText(file, rows);
+        try
+        {
+            test();
+        }
+        finally
+        {
+            File.WriteAllText(file, data);
+        }
+    }
+
     public virtual void Dispose()
     {
         GameSettings.SkipSplash = GameSettings.SkipBriefing = false;

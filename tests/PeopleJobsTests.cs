@@ -135,21 +135,14 @@ public class PeopleJobsTests : HostTest
     [Fact]
     public void AnInteriorRowWithoutAConversationIsDroppedAloneAndTheNextRowLoads()
     {
-        string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Beat Cop Data Day 000", "Interiors000.json");
-        string data = File.ReadAllText(file);
-        File.WriteAllText(file, """
+        WithDataFile(Path.Combine("Beat Cop Data Day 000", "Interiors000.json"), """
             [{"NAME":"","INTERIOR":"diner","START_TIME":800,"END_TIME":1800,"CONDITIONS":[],"CONVERSATIONS":[],"REWARDS":[]},
             {"NAME":"diner_day0","INTERIOR":"diner","START_TIME":800,"END_TIME":1800,"PRIORITY":1,"CONDITIONS":[],"CONVERSATIONS":["diner_01"],"REWARDS":[]}]
-            """);
-        try
+            """, () =>
         {
             StartOnTheStreet();
             Assert.Equal("diner_day0", InteriorsManager.Instance.GetInterior("diner").attachedEvent?.name);
-        }
-        finally
-        {
-            File.WriteAllText(file, data);
-        }
+        });
     }
 
     [Fact]

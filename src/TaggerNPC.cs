@@ -5,7 +5,7 @@ using Prime31.StateKitLite;
 using Random = UnityEngine.Random;
 using UnityEngine;
 
-public class TaggerNPC : Prime31.StateKitLite.StateKitLite<TaggerNPCState>, IArrestable
+public class TaggerNPC : StateKitLite<TaggerNPCState>, IArrestable
 {
     [HideInInspector] public bool isDetectable = false;
     public PolyNavAgent agent { get; private set; }
@@ -181,7 +181,7 @@ public class TaggerNPC : Prime31.StateKitLite.StateKitLite<TaggerNPCState>, IArr
         destinationPos = destinationSpawn.transform.position;
         agent.maxSpeed = UnityEngine.Random.Range(minSpeed, maxSpeed);
 		// An invalid destination is only logged; the tagger stays in FindWall.
-		if (!agent.SetDestination((Vector2)destinationPos, FindWallCallback))
+		if (!agent.SetDestination(destinationPos, FindWallCallback))
         {
             Debug.LogWarning("[TaggerNPC] Destination is invalid");
         }
@@ -309,7 +309,7 @@ public class TaggerNPC : Prime31.StateKitLite.StateKitLite<TaggerNPCState>, IArr
 			if (chaserPassingNPC)
             {
                 // The chaser is aimed at the tagger's current position, refreshed every second.
-                chaserPassingNPC.ChangeDestination(base.transform.position, 1f, true);
+                chaserPassingNPC.ChangeDestination(transform.position, 1f, true);
             }
 
             float distance = Game.Instance.PC.GetDistanceToPC(transform.position);

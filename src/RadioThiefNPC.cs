@@ -119,7 +119,7 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable {
 
         // The slot arrives asynchronously; the thief stays at the spawn until the callback sets a
         // destination.
-        StartCoroutine(CarManager.Instance.GetNearestSlotWithParkedCar(transform.position, new System.Action<ParkingSlot>(GetNearestSlotWithParkedCarCallback)));
+        StartCoroutine(CarManager.Instance.GetNearestSlotWithParkedCar(transform.position, GetNearestSlotWithParkedCarCallback));
     }
 
     private void GetNearestSlotWithParkedCarCallback(ParkingSlot slot)
@@ -385,11 +385,9 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable {
 
     private void GoToPoliceCar_Tick()
     {
-        TaskStatus status = tree.ExecutionStatus;
-
         // Any tree status other than Running, success or failure alike, ends the arrest and frees
         // the player.
-        if (status != TaskStatus.Running) {
+        if (tree.ExecutionStatus != TaskStatus.Running) {
             currentState = RadioThiefNPCStates.Done;
             Game.Instance.PC.ChangeState(PlayerState.Idle);
         }

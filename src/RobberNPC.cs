@@ -115,9 +115,7 @@ public class RobberNPC : StateKitLite<RobberNPCState>
 
     private void Leave_Tick()
     {
-        TaskStatus status = tree.ExecutionStatus;
-
-        if (status != TaskStatus.Running) {
+        if (tree.ExecutionStatus != TaskStatus.Running) {
             currentState = RobberNPCState.Hide;
         }
     }
@@ -199,9 +197,7 @@ public class RobberNPC : StateKitLite<RobberNPCState>
 
     private void EnterCar_Tick()
     {
-        TaskStatus status = tree.ExecutionStatus;
-
-        if (status != TaskStatus.Running) {
+        if (tree.ExecutionStatus != TaskStatus.Running) {
             robbery.isRobberInside = true;
             robbery.VisibleRobbers.Remove(this);
 

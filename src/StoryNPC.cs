@@ -415,9 +415,7 @@ public class StoryNPC : InterfaceBase, ITalkable, IClickable, ISelectable
 		// triggers; the flag stops rewards being granted again.
 		if (AttachedEvent.type == Story.EventTypes.Trigger && !triggerReached)
         {
-            var t = AttachedEvent.actor;
-            
-            if (System.Array.IndexOf(Game.Instance.PC.activeTriggers, t) >= 0)
+            if (System.Array.IndexOf(Game.Instance.PC.activeTriggers, AttachedEvent.actor) >= 0)
             {
                 triggerReached = true;
                 Globals.SetDailyFlag(AttachedEvent.name);

@@ -78,7 +78,7 @@ public class InteriorNPC : InterfaceBase, IClickable, ITalkable
     {
         get
         {
-            return !(attachedEvent == null);
+            return attachedEvent != null;
         }
     }
     #endregion

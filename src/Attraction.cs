@@ -69,7 +69,7 @@ public class Attraction : MonoBehaviour
             {
                 continue;
             }
-            GameObject colliderGI = (collider.transform.parent).gameObject;
+            GameObject colliderGI = collider.transform.parent.gameObject;
             // Objects named the same as this attraction are skipped.
             if (this.gameObject.name == colliderGI.name)
             {

@@ -114,8 +114,8 @@ public class Bubble : MonoBehaviour
 		sPosition = Camera.main.WorldToScreenPoint(wposition);
 		// Screen coordinates are divided by the display scale so they match the bubble's
 		// anchored-position units.
-		sPosition.x = Mathf.RoundToInt((float)sPosition.x / displayScale);
-		sPosition.y = Mathf.RoundToInt((float)sPosition.y / displayScale);
+		sPosition.x = Mathf.RoundToInt(sPosition.x / displayScale);
+		sPosition.y = Mathf.RoundToInt(sPosition.y / displayScale);
 		fPosition = new Vector2(sPosition.x, sPosition.y);
 		
 		// Cache width of text

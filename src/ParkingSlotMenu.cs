@@ -69,7 +69,7 @@ public class ParkingSlotMenu : MonoBehaviour
 	{
 		// Clamped at 0 so a negative ratio leaves the bar empty; a zero max gives infinity or NaN,
 		// so callers pass a positive max.
-		searchBtnCooldownBar.fillAmount = Mathf.Max(0, (float)currentVal / (float)maxVal);
+		searchBtnCooldownBar.fillAmount = Mathf.Max(0, currentVal / maxVal);
 	}
 
 	public void ShowSearchBtnBar()

@@ -53,7 +53,7 @@ public class Notebook : MonoBehaviour {
 
     /// <summary>
     /// There is no Stats key, so entries[Tabs.Stats] would throw. Callers loop over allTabs or use
-    /// openTab != 2.
+    /// openTab != (int) Tabs.Stats.
     /// </summary>
     public static Dictionary<Tabs, List<Entry>> entries = new Dictionary<Tabs, List<Entry>>
     {
@@ -246,7 +246,7 @@ public class Notebook : MonoBehaviour {
 
     public static void StatsUpdated()
     {
-        if (Instance.gameObject.activeInHierarchy && openTab == 2)
+        if (Instance.gameObject.activeInHierarchy && openTab == (int) Tabs.Stats)
         {
             Instance.DisplayStats();
         }
@@ -304,7 +304,7 @@ public class Notebook : MonoBehaviour {
     {
         if (Instance.gameObject.activeInHierarchy)
         {
-            if (openTab == 2)
+            if (openTab == (int) Tabs.Stats)
             {
                 Instance.DisplayStats();
             }

@@ -347,10 +347,7 @@ public class OptionsMenu : MonoBehaviour {
 		currentLanguageIndex = Mathf.Clamp(index, 0, GameSettings.Languages.Count - 1);
 
 		currentLanguageValue = GameSettings.Languages.Values.ElementAt(currentLanguageIndex);
-		var tempKey = GameSettings.Languages.Keys.ElementAt(currentLanguageIndex);
-		
-
-		languageText.text = tempKey;
+		languageText.text = GameSettings.Languages.Keys.ElementAt(currentLanguageIndex);
 	}
 
 	void UpdateConversationText(int index)

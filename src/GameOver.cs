@@ -107,7 +107,7 @@ public class GameOver : StateKitLite<GameOverStates> {
                 string reason = Globals.GameOverReason.ToLower();
                 Analytics.CustomEvent("Game Over", new Dictionary<string, object>() {{"Reason", reason}});
                 
-                this.gameOver.text = entries[reason].gameOver ? Strings.GetCodeString("M_GAME_OVER") : Strings.GetCodeString("M_THE_END"); ;
+                this.gameOver.text = entries[reason].gameOver ? Strings.GetCodeString("M_GAME_OVER") : Strings.GetCodeString("M_THE_END");
                 this.headline1.text = Strings.GetString(entries[reason].h1StringId, entries[reason].headline1);
                 LayoutRebuilder.MarkLayoutForRebuild(headline1.rectTransform);
                 this.headline2.text = Strings.GetString(entries[reason].h2StringId, entries[reason].headline2);

@@ -148,14 +148,14 @@ public class GameSettings : MonoBehaviour
         // Copies each SettingsData property onto the static property of the same name by
         // reflection. Every property added to SettingsData needs a matching public static property
         // on GameSettings with the same type, or SetValue throws.
-        PropertyInfo[] pp = settings[platform].GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
+        PropertyInfo[] properties = settings[platform].GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
         // Looks the class up by its unqualified name, so this relies on GameSettings staying
         // outside any namespace.
-        Type mmm = Type.GetType("GameSettings");
+        Type settingsType = Type.GetType("GameSettings");
 
-        foreach (PropertyInfo p in pp) {
+        foreach (PropertyInfo p in properties) {
             var val = p.GetValue(settings[platform], null);
-            PropertyInfo currentProperty = mmm.GetProperty(p.Name);
+            PropertyInfo currentProperty = settingsType.GetProperty(p.Name);
             currentProperty.SetValue(null, val, null);
         }
 

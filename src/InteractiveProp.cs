@@ -59,11 +59,10 @@ public class InteractiveProp : InterfaceBase, IClickable, ISelectable
 	public Vector3 GetDestination(PolyNav2D walkmesh)
 	{
 		Vector3 start = transform.position;
-		Vector3 mouse = Game.PlayerTransform.position;
+		Vector3 player = Game.PlayerTransform.position;
 		Vector3 destination = start;
-		// The side is picked from the player's position relative to the prop, even though the
-		// variable is named mouse.
-		int[] sequence = mouse.x >= start.x ? approachRightSequence : approachLeftSequence;
+		// The side is picked from the player's position relative to the prop.
+		int[] sequence = player.x >= start.x ? approachRightSequence : approachLeftSequence;
 		for (int i = 0; i < sequence.Length; i++)
 		{
 			Vector3 vector = approachVectors[sequence[i]];

@@ -118,7 +118,7 @@ public class InteriorsManager : MonoBehaviour {
             // Keyed by the GameObject name as-is, while event data uses lower-cased names; these
             // only match if object names are lower case.
             interiors[go.name] = interior;
-            GameObject spawnPoint = GameObject.Find("SpawnPoints/RandomSpawns/" + interior.gameObject.name);
+            GameObject spawnPoint = GameObject.Find(RANDOM_SPAWNS_PATH + interior.gameObject.name);
             if (spawnPoint != null) {
                 spawnPoint.isStatic = true;
                 spawnPoint.AddComponent<InteriorSpawnPoint>().interior = interior;

@@ -567,12 +567,12 @@ public class StoryManager : MonoBehaviour
     Debug.Log("[Story Manager] Starting radio thief event: " + _event.name);
 
     // Determine the model to use
-    int tagger = UnityEngine.Random.Range(1, 5);
-    People.ActorDefinition definition = people.GetActor("m_thief" + tagger);
+    int thief = UnityEngine.Random.Range(1, 5);
+    People.ActorDefinition definition = people.GetActor("m_thief" + thief);
     GameObject result = people.GetPerson(definition);
     RadioThiefNPC npc = result.AddComponent<RadioThiefNPC>();
     npc.enabled = true;
-    npc.thiefNum = tagger;
+    npc.thiefNum = thief;
     _event.component = npc;
     npc.Init(_event, definition);
     Globals.SetDailyFlag(_event.name);
@@ -619,13 +619,13 @@ public class StoryManager : MonoBehaviour
     Debug.Log("[Story Manager] Starting car thief event: " + _event.name);
 
     // Determine the model to use
-    int tagger = UnityEngine.Random.Range(1, 5);
-    People.ActorDefinition definition = people.GetActor("m_thief" + tagger);
+    int thief = UnityEngine.Random.Range(1, 5);
+    People.ActorDefinition definition = people.GetActor("m_thief" + thief);
     GameObject result = people.GetPerson(definition);
     result.name = "THIEF";
     CarThiefNPC npc = result.AddComponent<CarThiefNPC>();
     npc.enabled = true;
-    npc.thiefNum = tagger;
+    npc.thiefNum = thief;
     _event.component = npc;
     npc.Init(_event, definition);
     Globals.SetDailyFlag(_event.name);

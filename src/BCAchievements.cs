@@ -208,77 +208,77 @@ internal class BCAchievements : MonoBehaviour
     /// </summary>
     private bool IsMechanicalAchievReady(Type type)
     {
-        int diff;
+        int count;
 
         if (type == Type.achievement_ticket_1)
         {
             // Example: achv_ticket at 120 meets tiers 1 and 2 but not 3.
-            diff = Globals.GetGlobals("achv_ticket");
-            if (diff >= ticketThresholds[0])
+            count = Globals.GetGlobals("achv_ticket");
+            if (count >= ticketThresholds[0])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_ticket_2)
         {
-            diff = Globals.GetGlobals("achv_ticket");
-            if (diff >= ticketThresholds[1])
+            count = Globals.GetGlobals("achv_ticket");
+            if (count >= ticketThresholds[1])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_ticket_3)
         {
-            diff = Globals.GetGlobals("achv_ticket");
-            if (diff >= ticketThresholds[2])
+            count = Globals.GetGlobals("achv_ticket");
+            if (count >= ticketThresholds[2])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_bribe_1)
         {
-            diff = Globals.GetGlobals("achv_bribe");
-            if (diff >= bribeThresholds[0])
+            count = Globals.GetGlobals("achv_bribe");
+            if (count >= bribeThresholds[0])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_bribe_2)
         {
-            diff = Globals.GetGlobals("achv_bribe");
-            if (diff >= bribeThresholds[1])
+            count = Globals.GetGlobals("achv_bribe");
+            if (count >= bribeThresholds[1])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_bribe_3)
         {
-            diff = Globals.GetGlobals("achv_bribe");
-            if (diff >= bribeThresholds[2])
+            count = Globals.GetGlobals("achv_bribe");
+            if (count >= bribeThresholds[2])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_robber_1)
         {
-            diff = Globals.GetGlobals("achv_arrest");
-            if (diff >= arrestThresholds[0])
+            count = Globals.GetGlobals("achv_arrest");
+            if (count >= arrestThresholds[0])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_robber_2)
         {
-            diff = Globals.GetGlobals("achv_arrest");
-            if (diff >= arrestThresholds[1])
+            count = Globals.GetGlobals("achv_arrest");
+            if (count >= arrestThresholds[1])
             {
                 return true;
             }
         }
         else if (type == Type.achievement_robber_3)
         {
-            diff = Globals.GetGlobals("achv_arrest");
-            if (diff >= arrestThresholds[2])
+            count = Globals.GetGlobals("achv_arrest");
+            if (count >= arrestThresholds[2])
             {
                 return true;
             }

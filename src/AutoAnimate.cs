@@ -46,14 +46,14 @@ public class AutoAnimate : MonoBehaviour
 	{
 		stateNameHashes 			= new int[stateAmount];
 
-		int noteCount = 0;
+		int index = 0;
 
 		foreach(Animations key in Enum.GetValues(typeof(Animations)))
 		{
 			// Hashes come from enum names, so Animator state names must spell the same, for
 			// example "WalkLeft".
-			stateNameHashes[noteCount] = Animator.StringToHash(key.ToString());
-			noteCount++;
+			stateNameHashes[index] = Animator.StringToHash(key.ToString());
+			index++;
 		}
 
 		mvc 						= GetComponent<MoveVector>();
@@ -66,14 +66,14 @@ public class AutoAnimate : MonoBehaviour
 		// get the current state
 		currentAnim 				= animator.GetCurrentAnimatorStateInfo(0).shortNameHash;
 		// convert stateNum to the hash value for which we want to check
-		int trial 					= stateNameHashes[stateNum];
+		int targetHash 				= stateNameHashes[stateNum];
 
 		// check if the new hash is different from the old hash and play the new hash if true
-		if (trial != currentAnim)
+		if (targetHash != currentAnim)
 		{
 			// Play only when the state changes; calling Play every frame would restart the
 			// animation.
-			animator.Play(trial);
+			animator.Play(targetHash);
 		}
 	}
 

@@ -79,7 +79,7 @@ public class AutoAnimate : MonoBehaviour
 
 	private void OnSpawned()
 	{
-		animator.Play(stateNameHashes[4]); // 4 idle
+		animator.Play(stateNameHashes[(int)Animations.Idle]);
 	}
 
 	Vector3 GetVector (float angle)
@@ -123,15 +123,15 @@ public class AutoAnimate : MonoBehaviour
 
 			// Heading sectors in degrees: left beyond ±135, front -135..-45, right -45..45, back
 			// 45..135.
-			if (dampedHeading < -135) { UpdateState(0);}
-			else if (dampedHeading < -45) UpdateState(2);
-			else if (dampedHeading < 45) UpdateState(1);
-			else if (dampedHeading < 135) UpdateState(3);
-			else UpdateState(0);
+			if (dampedHeading < -135) { UpdateState((int)Animations.WalkLeft);}
+			else if (dampedHeading < -45) UpdateState((int)Animations.WalkFront);
+			else if (dampedHeading < 45) UpdateState((int)Animations.WalkRight);
+			else if (dampedHeading < 135) UpdateState((int)Animations.WalkBack);
+			else UpdateState((int)Animations.WalkLeft);
 		}
 		else
 		{
-			UpdateState(4); // 4 idle
+			UpdateState((int)Animations.Idle);
 			// Resetting the smoothed heading at rest makes the next move start from its true
 			// direction.
 			_dampedHeading.Zero();

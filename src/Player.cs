@@ -1326,17 +1326,15 @@ public class Player : StateKitLite<PlayerState>
             //calculate the new player avatar position: it should be above npc sprite
             if (avatarSpriteRenderer != null && actorCollider != null)
             {
-                // The names are crossed: actorBounds holds the avatar sprite's bounds and
-                // avatarBounds holds the NPC collider's bounds. The y offset is the collider
-                // height minus the sprite height.
-                Bounds actorBounds = avatarSpriteRenderer.sprite.bounds;
-                Bounds avatarBounds = actorCollider.bounds;
-                newPosition = new Vector3(1f, avatarBounds.size.y - actorBounds.size.y, 0f);
+                // The y offset is the NPC collider's height minus the avatar sprite's height.
+                Bounds avatarBounds = avatarSpriteRenderer.sprite.bounds;
+                Bounds actorBounds = actorCollider.bounds;
+                newPosition = new Vector3(1f, actorBounds.size.y - avatarBounds.size.y, 0f);
             }
             else if (avatarSpriteRenderer != null)
             {
-                Bounds actorBounds = avatarSpriteRenderer.sprite.bounds;
-                newPosition = new Vector3(1f, -actorBounds.size.y, 0f);
+                Bounds avatarBounds = avatarSpriteRenderer.sprite.bounds;
+                newPosition = new Vector3(1f, -avatarBounds.size.y, 0f);
             }
             else
             {

@@ -804,16 +804,16 @@ public class Player : StateKitLite<PlayerState>
         isSkipChecked = true;
         skipBtn.SetActive(false);
 
-        var pathmanager = GetComponent<SWS.splineMove>();
+        var mover = GetComponent<SWS.splineMove>();
         // Waypoint indices above 3 mean the first pair of tires has been passed. That decides
         // which way the return path heads.
-        var leftPairChecked = pathmanager.currentPoint > 3;
+        var leftPairChecked = mover.currentPoint > 3;
         var car = lastParkingSlot.parkedCar;
         if (car.tiresReturnPath != null) Destroy(car.tiresReturnPath.gameObject);
         // Any earlier return path is destroyed first, so repeated skips do not leave stray paths
         // under the car. The way back follows the path of the check being skipped.
         var checkPath = CurrentState == PlayerState.CheckLights ? car.lightsPath : car.tiresPath;
-        car.tiresReturnPath = CreateTiresReturnPath(checkPath, pathmanager.currentPoint, leftPairChecked);
+        car.tiresReturnPath = CreateTiresReturnPath(checkPath, mover.currentPoint, leftPairChecked);
         // The state is assigned directly instead of through ChangeState, and the check's Exit then
         // skips ParkedCarTaskExit because of this flag. That keeps the agent disabled and the
         // sorting active for the return walk.

@@ -2572,7 +2572,7 @@ public class Player : StateKitLite<PlayerState>
     /// </summary>
     public bool SlotInUse(ParkingSlot slot)
     {
-        var define = CurrentState == PlayerState.CheckLights ||
+        var atParkedCarTask = CurrentState == PlayerState.CheckLights ||
                 CurrentState == PlayerState.CheckTires ||
                 CurrentState == PlayerState.CheckPlates ||
                 CurrentState == PlayerState.SearchCar ||
@@ -2581,7 +2581,7 @@ public class Player : StateKitLite<PlayerState>
                 CurrentState == PlayerState.ShowSlotMenu ||
                 CurrentState == PlayerState.Dispute ||
                 CurrentState == PlayerState.FillOutTicket;
-        if (define && lastParkingSlot != null)
+        if (atParkedCarTask && lastParkingSlot != null)
         {
             return lastParkingSlot == slot;
         }

@@ -150,8 +150,7 @@ public class Game : MonoBehaviour {
 		int hours = time / 100;
 		int min = time % 100;
 		// The result can pass 1800, because the sum isn't clamped to the working day.
-		int calc_time = CorrectMilitaryTime(Game.CurrentGameTime() + (hours * 100) + min);
-		return calc_time;
+		return CorrectMilitaryTime(Game.CurrentGameTime() + (hours * 100) + min);
 	}
 
 	public static int SubtractTime(int time) {
@@ -173,8 +172,7 @@ public class Game : MonoBehaviour {
 		int minutes = time%100%60;
 		hours += (time%100)/60;
 		float factor = DaysHandler.GetDayTime() / 600f;
-		float sec = ((hours * 60) + minutes) * factor;
-		return sec;
+		return ((hours * 60) + minutes) * factor;
 	}
 
 	public static float MilitaryMinuteInSeconds() {

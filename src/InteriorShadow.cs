@@ -27,11 +27,10 @@ public class InteriorShadow : MonoBehaviour
         _transform.position = new Vector3(_cameraTransform.position.x, _cameraTransform.position.y, 0f);
         // Screen pixels divided by DisplayScale give world units; the extra 32 by 8 leaves a
         // margin beyond the edges.
-        Vector3 sizeScale = new Vector3((
+        _transform.localScale = new Vector3((
             32 +
             (Screen.width / Game.DisplayScale)),
             (8 +
             (Screen.height / Game.DisplayScale)), 1f);
-        _transform.localScale = sizeScale;
     }
 }

@@ -164,13 +164,11 @@ public class Player : StateKitLite<PlayerState>
     private float reloadTime = 1.5f;
     public float GetDistanceToPC(Vector2 position)
     {
-        float distance = Vector2.Distance(position, Game.Instance.PC.transform.position);
-        return distance;
+        return Vector2.Distance(position, Game.Instance.PC.transform.position);
     }
     public float GetDistanceToPC(Vector3 position)
     {
-        float distance = Vector2.Distance(position, Game.Instance.PC.transform.position);
-        return distance;
+        return Vector2.Distance(position, Game.Instance.PC.transform.position);
     }
     /// <summary>
     /// Every scene load either spawns the player at the StartPoint and resets tracking and menus,

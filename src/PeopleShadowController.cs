@@ -16,7 +16,7 @@ public class PeopleShadowController : MonoBehaviour
     void UpdateShadow()
     {
         int curTime = Game.CurrentGameTime();
-        // Time appears to be HHMM, e.g. 1330 gives hours 5 and minutes 30, so angle = 0.05 + 0.5 =
+        // Time is HHMM, e.g. 1330 gives hours 5 and minutes 30, so angle = 0.05 + 0.5 =
         // 0.55.
         int timeDelta = (curTime - 800) % 100;
         int timeHours = (curTime - 800) / 100;

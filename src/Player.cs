@@ -1421,8 +1421,8 @@ public class Player : StateKitLite<PlayerState>
     }
 
     /// <summary>
-    /// After the talk ends, the interior is marked hidden and Globals.Sleep is set. The pattern
-    /// suggests it counts down elsewhere. Only when it reaches 0 does the player return to Idle,
+    /// After the talk ends, the interior is marked hidden and Globals.Sleep is set; Game.Update
+    /// counts it down. Only when it reaches 0 does the player return to Idle,
     /// and a pending Arrestee is arrested next to them. The inner check is always true here, so
     /// Sleep becomes 150 + 500 = 650.
     /// </summary>

@@ -2587,9 +2587,8 @@ public class Player : StateKitLite<PlayerState>
     }
 
     /// <summary>
-    /// Assigning the state directly relies on StateKitLite running the Exit and Enter methods on
-    /// the next tick. That means several changes in one frame collapse into the last one, and code
-    /// after a ChangeState call in the same method still runs.
+    /// Assigning the state makes StateKitLite run the old state's Exit and the new state's Enter
+    /// at once. Code after a ChangeState call in the same method still runs, after them.
     /// </summary>
     public void ChangeState(PlayerState state)
     {

@@ -15,8 +15,8 @@ public class GameCameraPost : MonoBehaviour
 		gameCamera.cameraTransform.position = new Vector3(Mathf.RoundToInt(gameCamera.cameraTransform.position.x), 0.0f, gameCamera.cameraTransform.position.z);
 		
 		// calculate camera borders
-		float vertExtent = Camera.main.orthographicSize * Screen.width / Screen.height;
-		gameCamera.viewportLeft = gameCamera.cameraTransform.position.x - vertExtent;
-		gameCamera.viewportRight = gameCamera.cameraTransform.position.x + vertExtent;
+		float horizontalExtent = Camera.main.orthographicSize * Screen.width / Screen.height;
+		gameCamera.viewportLeft = gameCamera.cameraTransform.position.x - horizontalExtent;
+		gameCamera.viewportRight = gameCamera.cameraTransform.position.x + horizontalExtent;
 	}
 }

@@ -46,14 +46,14 @@ public class AutoAnimate : MonoBehaviour
 	{
 		stateNameHashes 			= new int[stateAmount];
 
-		int noteCount = 0;
+		int index = 0;
 
 		foreach(Animations key in Enum.GetValues(typeof(Animations)))
 		{
 			// Hashes come from enum names, so Animator state names must spell the same, for
 			// example "WalkLeft".
-			stateNameHashes[noteCount] = Animator.StringToHash(key.ToString());
-			noteCount++;
+			stateNameHashes[index] = Animator.StringToHash(key.ToString());
+			index++;
 		}
 
 		mvc 						= GetComponent<MoveVector>();
@@ -66,20 +66,20 @@ public class AutoAnimate : MonoBehaviour
 		// get the current state
 		currentAnim 				= animator.GetCurrentAnimatorStateInfo(0).shortNameHash;
 		// convert stateNum to the hash value for which we want to check
-		int trial 					= stateNameHashes[stateNum];
+		int targetHash 				= stateNameHashes[stateNum];
 
 		// check if the new hash is different from the old hash and play the new hash if true
-		if (trial != currentAnim)
+		if (targetHash != currentAnim)
 		{
 			// Play only when the state changes; calling Play every frame would restart the
 			// animation.
-			animator.Play(trial);
+			animator.Play(targetHash);
 		}
 	}
 
 	private void OnSpawned()
 	{
-		animator.Play(stateNameHashes[4]); // 4 idle
+		animator.Play(stateNameHashes[(int)Animations.Idle]);
 	}
 
 	Vector3 GetVector (float angle)
@@ -123,15 +123,15 @@ public class AutoAnimate : MonoBehaviour
 
 			// Heading sectors in degrees: left beyond ±135, front -135..-45, right -45..45, back
 			// 45..135.
-			if (dampedHeading < -135) { UpdateState(0);}
-			else if (dampedHeading < -45) UpdateState(2);
-			else if (dampedHeading < 45) UpdateState(1);
-			else if (dampedHeading < 135) UpdateState(3);
-			else UpdateState(0);
+			if (dampedHeading < -135) { UpdateState((int)Animations.WalkLeft);}
+			else if (dampedHeading < -45) UpdateState((int)Animations.WalkFront);
+			else if (dampedHeading < 45) UpdateState((int)Animations.WalkRight);
+			else if (dampedHeading < 135) UpdateState((int)Animations.WalkBack);
+			else UpdateState((int)Animations.WalkLeft);
 		}
 		else
 		{
-			UpdateState(4); // 4 idle
+			UpdateState((int)Animations.Idle);
 			// Resetting the smoothed heading at rest makes the next move start from its true
 			// direction.
 			_dampedHeading.Zero();

@@ -164,13 +164,11 @@ public class Player : StateKitLite<PlayerState>
     private float reloadTime = 1.5f;
     public float GetDistanceToPC(Vector2 position)
     {
-        float distance = Vector2.Distance(position, Game.Instance.PC.transform.position);
-        return distance;
+        return Vector2.Distance(position, Game.Instance.PC.transform.position);
     }
     public float GetDistanceToPC(Vector3 position)
     {
-        float distance = Vector2.Distance(position, Game.Instance.PC.transform.position);
-        return distance;
+        return Vector2.Distance(position, Game.Instance.PC.transform.position);
     }
     /// <summary>
     /// Every scene load either spawns the player at the StartPoint and resets tracking and menus,
@@ -804,16 +802,16 @@ public class Player : StateKitLite<PlayerState>
         isSkipChecked = true;
         skipBtn.SetActive(false);
 
-        var pathmanager = GetComponent<SWS.splineMove>();
+        var mover = GetComponent<SWS.splineMove>();
         // Waypoint indices above 3 mean the first pair of tires has been passed. That decides
         // which way the return path heads.
-        var leftPairChecked = pathmanager.currentPoint > 3;
+        var leftPairChecked = mover.currentPoint > 3;
         var car = lastParkingSlot.parkedCar;
         if (car.tiresReturnPath != null) Destroy(car.tiresReturnPath.gameObject);
         // Any earlier return path is destroyed first, so repeated skips do not leave stray paths
         // under the car. The way back follows the path of the check being skipped.
         var checkPath = CurrentState == PlayerState.CheckLights ? car.lightsPath : car.tiresPath;
-        car.tiresReturnPath = CreateTiresReturnPath(checkPath, pathmanager.currentPoint, leftPairChecked);
+        car.tiresReturnPath = CreateTiresReturnPath(checkPath, mover.currentPoint, leftPairChecked);
         // The state is assigned directly instead of through ChangeState, and the check's Exit then
         // skips ParkedCarTaskExit because of this flag. That keeps the agent disabled and the
         // sorting active for the return walk.
@@ -1326,17 +1324,15 @@ public class Player : StateKitLite<PlayerState>
             //calculate the new player avatar position: it should be above npc sprite
             if (avatarSpriteRenderer != null && actorCollider != null)
             {
-                // The names are crossed: actorBounds holds the avatar sprite's bounds and
-                // avatarBounds holds the NPC collider's bounds. The y offset is the collider
-                // height minus the sprite height.
-                Bounds actorBounds = avatarSpriteRenderer.sprite.bounds;
-                Bounds avatarBounds = actorCollider.bounds;
-                newPosition = new Vector3(1f, avatarBounds.size.y - actorBounds.size.y, 0f);
+                // The y offset is the NPC collider's height minus the avatar sprite's height.
+                Bounds avatarBounds = avatarSpriteRenderer.sprite.bounds;
+                Bounds actorBounds = actorCollider.bounds;
+                newPosition = new Vector3(1f, actorBounds.size.y - avatarBounds.size.y, 0f);
             }
             else if (avatarSpriteRenderer != null)
             {
-                Bounds actorBounds = avatarSpriteRenderer.sprite.bounds;
-                newPosition = new Vector3(1f, -actorBounds.size.y, 0f);
+                Bounds avatarBounds = avatarSpriteRenderer.sprite.bounds;
+                newPosition = new Vector3(1f, -avatarBounds.size.y, 0f);
             }
             else
             {
@@ -1425,8 +1421,8 @@ public class Player : StateKitLite<PlayerState>
     }
 
     /// <summary>
-    /// After the talk ends, the interior is marked hidden and Globals.Sleep is set. The pattern
-    /// suggests it counts down elsewhere. Only when it reaches 0 does the player return to Idle,
+    /// After the talk ends, the interior is marked hidden and Globals.Sleep is set; Game.Update
+    /// counts it down. Only when it reaches 0 does the player return to Idle,
     /// and a pending Arrestee is arrested next to them. The inner check is always true here, so
     /// Sleep becomes 150 + 500 = 650.
     /// </summary>
@@ -2574,7 +2570,7 @@ public class Player : StateKitLite<PlayerState>
     /// </summary>
     public bool SlotInUse(ParkingSlot slot)
     {
-        var define = CurrentState == PlayerState.CheckLights ||
+        var atParkedCarTask = CurrentState == PlayerState.CheckLights ||
                 CurrentState == PlayerState.CheckTires ||
                 CurrentState == PlayerState.CheckPlates ||
                 CurrentState == PlayerState.SearchCar ||
@@ -2583,7 +2579,7 @@ public class Player : StateKitLite<PlayerState>
                 CurrentState == PlayerState.ShowSlotMenu ||
                 CurrentState == PlayerState.Dispute ||
                 CurrentState == PlayerState.FillOutTicket;
-        if (define && lastParkingSlot != null)
+        if (atParkedCarTask && lastParkingSlot != null)
         {
             return lastParkingSlot == slot;
         }
@@ -2591,9 +2587,8 @@ public class Player : StateKitLite<PlayerState>
     }
 
     /// <summary>
-    /// Assigning the state directly relies on StateKitLite running the Exit and Enter methods on
-    /// the next tick. That means several changes in one frame collapse into the last one, and code
-    /// after a ChangeState call in the same method still runs.
+    /// Assigning the state makes StateKitLite run the old state's Exit and the new state's Enter
+    /// at once. Code after a ChangeState call in the same method still runs, after them.
     /// </summary>
     public void ChangeState(PlayerState state)
     {

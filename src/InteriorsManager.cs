@@ -253,7 +253,7 @@ public class InteriorsManager : MonoBehaviour {
         }
         Debug.LogFormat("[Interiors Manager] {0} interior events loaded", count);
         // First pass runs immediately, then every 0.2 s.
-        this.InvokeRepeating("UpdateInteriors", 0, 0.2f);
+        this.InvokeRepeating("UpdateInteriors", 0, Game.UPDATE_FREQ);
     }
 
     public void EnableInteriorNewcomers(bool isEnabled, string interiorName)

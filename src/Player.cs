@@ -1459,7 +1459,7 @@ public class Player : StateKitLite<PlayerState>
                 var go = people.GetPerson(actor);
                 // The arrested person is moved within about 1 unit of the player first, so the
                 // arrest jump starts from close by.
-                go.transform.position = (Vector3)Game.DrawRandomVectorNearToPosition(transform.position, 1, 1);
+                go.transform.position = Game.DrawRandomVectorNearToPosition(transform.position, 1, 1);
                 Arrestee = null;
                 Arrest(go, true);
             }

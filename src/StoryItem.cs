@@ -229,7 +229,7 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
     IEnumerator CheckActivateConditions() {
         while(!active)
         {
-            yield return new WaitForSeconds(0.2f);
+            yield return new WaitForSeconds(Game.UPDATE_FREQ);
             if(Globals.CheckConditions(ConditionsActivate))
             {
                 Globals.SetActive(AttachedEvent.name);

@@ -952,7 +952,7 @@ public class StoryManager : MonoBehaviour
 
     // Counts down with the 0.2 s repeat interval used by EnableUpdate. The clamp makes the value
     // land on exactly zero.
-    chatCooldown = Mathf.Max(0.0f, chatCooldown - 0.2f);
+    chatCooldown = Mathf.Max(0.0f, chatCooldown - Game.UPDATE_FREQ);
   }
 
   private void RemoveEvents()
@@ -1334,7 +1334,7 @@ public class StoryManager : MonoBehaviour
   public void EnableUpdate()
   {
     // First tick after 0.1 s, then every 0.2 s. The chat cooldown countdown assumes this interval.
-    InvokeRepeating("CallUpdate", 0.1f, 0.2f);
+    InvokeRepeating("CallUpdate", 0.1f, Game.UPDATE_FREQ);
   }
 
   void OnEnable()

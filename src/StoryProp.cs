@@ -84,7 +84,7 @@ public class StoryProp : MonoBehaviour
 	void OnEnable()
 	{
 		// The conditions are polled five times a second, and only while the object is enabled.
-		InvokeRepeating("CallUpdate", 0f, 0.2f);
+		InvokeRepeating("CallUpdate", 0f, Game.UPDATE_FREQ);
 	}
 	void OnDisable()
 	{
